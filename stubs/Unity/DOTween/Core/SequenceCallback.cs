@@ -1,0 +1,15 @@
+// Stand-in for DOTween (Demigiant): a callback placed at a time position inside a Sequence
+// (AppendCallback, InsertCallback, PrependCallback).
+namespace DG.Tweening.Core
+{
+    internal sealed class SequenceCallback : ABSSequentiable
+    {
+        internal readonly TweenCallback callback;
+
+        internal SequenceCallback(float position, TweenCallback callback)
+        {
+            sequencedPosition = sequencedEndPosition = position;
+            this.callback = callback;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+// Stand-in for DOTween (Demigiant): the Ease enum with DOTween's ease names.
+namespace DG.Tweening
+{
+    public enum Ease
+    {
+        Unset,
+        Linear,
+        InSine, OutSine, InOutSine,
+        InQuad, OutQuad, InOutQuad,
+        InCubic, OutCubic, InOutCubic,
+        InQuart, OutQuart, InOutQuart,
+        InQuint, OutQuint, InOutQuint,
+        InExpo, OutExpo, InOutExpo,
+        InCirc, OutCirc, InOutCirc,
+        InElastic, OutElastic, InOutElastic,
+        InBack, OutBack, InOutBack,
+        InBounce, OutBounce, InOutBounce,
+        Flash, InFlash, OutFlash, InOutFlash,
+        INTERNAL_Zero,
+        INTERNAL_Custom
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for DOTween (Demigiant): the LoopType enum (how a tween repeats).
+namespace DG.Tweening
+{
+    public enum LoopType
+    {
+        Restart,
+        Yoyo,
+        Incremental
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for DOTween (Demigiant): the options of a rotation tween (Quaternion driven by euler
+// angles).
+namespace DG.Tweening.Plugins.Options
+{
+    public struct QuaternionOptions : IPlugOptions
+    {
+        public RotateMode rotateMode;
+        public AxisConstraint axisConstraint;
+
+        public void Reset()
+        {
+            rotateMode = RotateMode.Fast;
+            axisConstraint = AxisConstraint.None;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for DOTween (Demigiant): the TweenCallback delegates used for tween and sequence callbacks.
+namespace DG.Tweening
+{
+    public delegate void TweenCallback();
+
+    public delegate void TweenCallback<in T>(T value);
+}

@@ -1,0 +1,49 @@
+// Stand-in for UnityEngine.Application: the data folder from the SBR2_DATA_DIR setting and the
+// log callback; the rest is plain state.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        public static event LogCallback logMessageReceived;
+        public static event LogCallback logMessageReceivedThreaded;
+
+        internal static void RaiseLog(string condition, string stackTrace, LogType type)
+        {
+            logMessageReceived?.Invoke(condition, stackTrace, type);
+            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
+        }
+
+        /// <summary>The folder behind persistentDataPath and PlayerPrefs: SBR2_DATA_DIR, else a folder under the user's home.</summary>
+        public static string persistentDataPath
+        {
+            get
+            {
+                var dir = Environment.GetEnvironmentVariable("SBR2_DATA_DIR");
+                if (string.IsNullOrEmpty(dir)) dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".sbr2");
+                Directory.CreateDirectory(dir);
+                return dir;
+            }
+        }
+        public static bool isPlaying => true;
+        public static bool isEditor => false;
+        public static bool isFocused { get; internal set; } = true;
+        public static bool isMobilePlatform => false;
+        public static bool runInBackground { get; set; }
+        public static int targetFrameRate { get; set; } = -1;
+        public static bool isQuitting { get; private set; }
+        public static event Action quitting;
+
+        public static void Quit() => Quit(0);
+        public static void Quit(int exitCode)
+        {
+            if (isQuitting) return;
+            isQuitting = true;
+            EngineLoop.ApplicationQuit();
+            quitting?.Invoke();
+        }
+    }
+}

@@ -1,0 +1,85 @@
+// Stand-in for what Unity's deserialization gives a scene object or asset that no scene file
+// describes: strings "", arrays and lists empty, [Serializable] classes a new instance, a
+// ScriptableObject reference the one shared asset of that type, and (for scene objects) a
+// Component reference the one of that type in the scene, else a new child carrying it, and a
+// GameObject reference a new child; both children are named after the field.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public static class SerializedDefaults
+    {
+        static readonly Dictionary<Type, ScriptableObject> sharedAssets = new Dictionary<Type, ScriptableObject>();
+
+        /// <summary>The one project asset of this type (made on first use).</summary>
+        public static ScriptableObject SharedAsset(Type type)
+        {
+            if (type.IsAbstract) return null;
+            if (!sharedAssets.TryGetValue(type, out var asset) || !asset)
+            {
+                asset = (ScriptableObject)Activator.CreateInstance(type, true);
+                asset.name = type.Name;
+                sharedAssets[type] = asset;
+                ScriptableObject.LiveInstances.Add(asset);
+                Fill(asset, null);
+                EngineLoop.Invoke(asset, "Awake", null);
+                EngineLoop.Invoke(asset, "OnEnable", null);
+            }
+            return asset;
+        }
+        public static T SharedAsset<T>() where T : ScriptableObject => (T)SharedAsset(typeof(T));
+
+        internal static void Reset() => sharedAssets.Clear();
+
+        /// <summary>Gives each serialized field that is still null its deserialized default.</summary>
+        public static void Fill(object target, GameObject owner) => Fill(target, owner, 0);
+
+        static void Fill(object target, GameObject owner, int depth)
+        {
+            if (depth > 8) return;
+            for (var t = target.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!ObjectCloner.IsSerialized(f)) continue;
+                    var current = f.GetValue(target);
+                    if (current is Object o ? o : current != null) continue;
+                    var value = DefaultFor(f.FieldType, f.Name, owner, depth);
+                    if (value != null) f.SetValue(target, value);
+                }
+        }
+
+        static object DefaultFor(Type type, string fieldName, GameObject owner, int depth)
+        {
+            if (type == typeof(string)) return "";
+            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+            if (typeof(ScriptableObject).IsAssignableFrom(type)) return SharedAsset(type);
+            if (typeof(GameObject) == type)
+                return owner == null ? null : NewChild(owner, fieldName);
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                if (owner == null || type.IsAbstract || type.IsInterface) return null;
+                var existing = Object.FindObjectOfType(type);
+                if (existing != null && !(existing is Transform)) return existing;
+                if (type == typeof(Transform)) return NewChild(owner, fieldName).transform;
+                return NewChild(owner, fieldName).AddComponent(type);
+            }
+            if (typeof(Object).IsAssignableFrom(type) || type.IsValueType || type.IsAbstract || type.IsInterface || typeof(Delegate).IsAssignableFrom(type)) return null;
+            if (!type.IsSerializable || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
+            if (typeof(IEnumerable).IsAssignableFrom(type)) return null;
+            var instance = Activator.CreateInstance(type, true);
+            Fill(instance, owner, depth + 1);
+            return instance;
+        }
+
+        static GameObject NewChild(GameObject owner, string fieldName)
+        {
+            var child = new GameObject(fieldName, owner.transform is RectTransform ? new[] { typeof(RectTransform) } : new Type[0]);
+            child.transform.SetParent(owner.transform, false);
+            return child;
+        }
+    }
+}
