@@ -1,0 +1,149 @@
+// Stand-in for the engine's player: builds the boot scene the way the game expects it, starts
+// the game server stand-in unless SBR2_SERVER_URL is set, runs the frame loop and carries out
+// typed commands (key, click, type, wait, screen, quit).
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Zenvelin.GameServer;
+using Zenvelin.InputSystem;
+using Zenvelin.SBR2;
+using Zenvelin.SBR2.server;
+
+namespace Zenvelin.Player
+{
+    public sealed class PlayerHost : IDisposable
+    {
+        public const float FrameTime = 1f / 60f;
+        GameServerStub server;
+
+        public bool Quit { get; private set; }
+        public Main Main { get; private set; }
+
+        /// <summary>Resets the engine, starts the server stand-in if no server is set, and builds the boot scene.</summary>
+        public void Boot()
+        {
+            EngineLoop.Reset();
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SBR2_SERVER_URL")))
+            {
+                server = new GameServerStub(Path.Combine(Application.persistentDataPath, "server"));
+                Environment.SetEnvironmentVariable("SBR2_SERVER_URL", server.Start());
+            }
+            Add<EventSystem>("EventSystem", "Untagged");
+            Add<KeyEventCatcherUpdater>("KeyEventCatcherUpdater", "Untagged");
+            Add<ServerAPI>("Server", "server");
+            Main = Add<Main>("Main", "main");
+        }
+
+        /// <summary>Makes a boot-scene object carrying T, its serialized fields given their deserialized defaults before Awake.</summary>
+        static T Add<T>(string name, string tag) where T : Component
+        {
+            var go = new GameObject(name);
+            go.tag = tag;
+            go.SetActive(false);
+            var component = go.AddComponent<T>();
+            SerializedDefaults.Fill(component, go);
+            go.SetActive(true);
+            return component;
+        }
+
+        /// <summary>Runs frames in real time for the given seconds (the server answers in real time too).</summary>
+        public void Wait(float seconds)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int frame = 1; frame * FrameTime <= seconds + 1e-4f; frame++)
+            {
+                EngineLoop.Frame(FrameTime);
+                int sleep = (int)(frame * FrameTime * 1000f - clock.ElapsedMilliseconds);
+                if (sleep > 0) System.Threading.Thread.Sleep(sleep);
+            }
+        }
+
+        /// <summary>Carries out one command line; what it shows goes to output.</summary>
+        public void Execute(string line, TextWriter output)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) return;
+            int space = line.IndexOf(' ');
+            string verb = space < 0 ? line : line.Substring(0, space);
+            string arg = space < 0 ? "" : line.Substring(space + 1).Trim();
+            switch (verb)
+            {
+                case "key":
+                    var key = (KeyCode)Enum.Parse(typeof(KeyCode), arg, true);
+                    Input.SimulateKeyDown(key);
+                    EngineLoop.Frame(FrameTime);
+                    Input.SimulateKeyUp(key);
+                    EngineLoop.Frame(FrameTime);
+                    break;
+                case "click":
+                    var target = FindActive(arg);
+                    if (target == null) output.WriteLine("no active object named '" + arg + "'");
+                    else Click(target);
+                    EngineLoop.Frame(FrameTime);
+                    break;
+                case "type":
+                    var field = ActiveObjects().Select(g => g.GetComponent<TMPro.TMP_InputField>()).FirstOrDefault(f => f != null);
+                    if (field == null) output.WriteLine("no active input field");
+                    else field.text = arg;
+                    EngineLoop.Frame(FrameTime);
+                    break;
+                case "wait":
+                    Wait(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
+                    break;
+                case "screen":
+                    output.Write(Screen());
+                    break;
+                case "quit":
+                    Application.Quit();
+                    Quit = true;
+                    break;
+                default:
+                    output.WriteLine("unknown command '" + verb + "' (key, click, type, wait, screen, quit)");
+                    break;
+            }
+        }
+
+        static System.Collections.Generic.IEnumerable<GameObject> ActiveObjects() =>
+            UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject);
+
+        static GameObject FindActive(string name) => ActiveObjects().FirstOrDefault(g => g.name == name);
+
+        /// <summary>A pointer press and release on the object, as the EventSystem sends it after a raycast hit.</summary>
+        public static void Click(GameObject target)
+        {
+            var data = new PointerEventData(EventSystem.current)
+            {
+                pointerEnter = target, rawPointerPress = target, pointerPress = target, eligibleForClick = true,
+                pointerCurrentRaycast = new RaycastResult { gameObject = target }, pointerPressRaycast = new RaycastResult { gameObject = target }
+            };
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerEnterHandler);
+            data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
+            ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerClickHandler);
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerExitHandler);
+        }
+
+        /// <summary>The path and text of each active object with a text component.</summary>
+        public static string Screen()
+        {
+            var sb = new StringBuilder();
+            foreach (var text in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>())
+            {
+                if (string.IsNullOrWhiteSpace(text.text)) continue;
+                sb.Append(PathOf(text.transform)).Append(": ").AppendLine(text.text.Replace("\n", " / "));
+            }
+            return sb.ToString();
+        }
+
+        static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+
+        public void Dispose()
+        {
+            server?.Stop();
+            server = null;
+        }
+    }
+}
