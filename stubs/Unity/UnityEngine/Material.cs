@@ -8,6 +8,7 @@ namespace UnityEngine
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public Material(Material source) { name = source.name; foreach (var kv in source.values) values[kv.Key] = kv.Value; shader = source.shader; }
         public Material(Shader shader) { this.shader = shader; }
+        public void CopyPropertiesFromMaterial(Material mat) { values.Clear(); foreach (var kv in mat.values) values[kv.Key] = kv.Value; }
         public Shader shader { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public int renderQueue { get; set; } = 2000;
