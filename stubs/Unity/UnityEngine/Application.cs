@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Application: the data folder from the SBR2_DATA_DIR setting and the
-// log callback; the rest is plain state.
+// log callback; OpenURL only logs; the rest is plain state.
 using System;
 using System.IO;
 
@@ -36,6 +36,9 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static bool isQuitting { get; private set; }
         public static event Action quitting;
+
+        /// <summary>Opens nothing: the stand-in only logs the address.</summary>
+        public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
 
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)

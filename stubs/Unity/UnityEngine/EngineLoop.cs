@@ -34,6 +34,9 @@ namespace UnityEngine
             Coroutines.Clear();
             SceneManagement.SceneRegistry.Reset();
             SerializedDefaults.Reset();
+            SceneManagement.SceneManager.Reset();
+            Resources.Reset();
+            QualitySettings.Reset();
             DG.Tweening.TweenEngine.Reset();
             Time.Reset();
             Input.Reset();
