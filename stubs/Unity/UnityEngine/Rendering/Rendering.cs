@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.Rendering: the renderer enums and the pipeline asset base type
+// (plain state, nothing is drawn).
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+    public enum LightProbeUsage { Off = 0, BlendProbes = 1, UseProxyVolume = 2, CustomProvided = 4 }
+    public enum ReflectionProbeUsage { Off = 0, BlendProbes = 1, BlendProbesAndSkybox = 2, Simple = 3 }
+
+    public abstract class RenderPipelineAsset : ScriptableObject { }
+}
