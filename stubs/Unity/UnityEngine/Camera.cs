@@ -41,6 +41,9 @@ namespace UnityEngine
             float h = HalfHeightAt(local.z), w = h * aspect;
             return new Vector3(local.x / (2f * w) + 0.5f, local.y / (2f * h) + 0.5f, local.z);
         }
+        public enum MonoOrStereoscopicEye { Left = 0, Right = 1, Mono = 2 }
+        public Vector3 WorldToViewportPoint(Vector3 p, MonoOrStereoscopicEye eye) => WorldToViewportPoint(p);
+        public Vector3 ViewportToWorldPoint(Vector3 v, MonoOrStereoscopicEye eye) => ViewportToWorldPoint(v);
         public Vector3 ScreenToWorldPoint(Vector3 s) => ViewportToWorldPoint(ScreenToViewportPoint(s));
         public Vector3 WorldToScreenPoint(Vector3 p) => ViewportToScreenPoint(WorldToViewportPoint(p));
         public Vector3 ScreenToViewportPoint(Vector3 s) => new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z);
