@@ -46,10 +46,10 @@ namespace UnityEngine
 
         public struct Burst
         {
-            public float time { get; set; }
-            public MinMaxCurve count { get; set; }
-            public int cycleCount { get; set; }
-            public float repeatInterval { get; set; }
+            [field: SerializeField] public float time { get; set; }
+            [field: SerializeField] public MinMaxCurve count { get; set; }
+            [field: SerializeField] public int cycleCount { get; set; }
+            [field: SerializeField] public float repeatInterval { get; set; }
             public Burst(float time, short count) : this() { this.time = time; this.count = count; cycleCount = 1; repeatInterval = 0.01f; }
             public Burst(float time, MinMaxCurve count) : this() { this.time = time; this.count = count; cycleCount = 1; repeatInterval = 0.01f; }
         }
@@ -58,31 +58,31 @@ namespace UnityEngine
         [Serializable]
         public sealed class MainModule
         {
-            public float duration { get; set; } = 5f;
-            public bool loop { get; set; } = true;
-            public bool prewarm { get; set; }
-            public bool playOnAwake { get; set; } = true;
-            public MinMaxCurve startDelay { get; set; }
-            public MinMaxCurve startLifetime { get; set; } = 5f;
-            public MinMaxCurve startSpeed { get; set; } = 5f;
-            public MinMaxCurve startSize { get; set; } = 1f;
-            public MinMaxCurve startRotation { get; set; }
-            public MinMaxGradient startColor { get; set; } = Color.white;
-            public MinMaxCurve gravityModifier { get; set; }
-            public float simulationSpeed { get; set; } = 1f;
-            public ParticleSystemSimulationSpace simulationSpace { get; set; }
-            public bool useUnscaledTime { get; set; }
-            public int maxParticles { get; set; } = 1000;
-            public ParticleSystemStopAction stopAction { get; set; }
+            [field: SerializeField] public float duration { get; set; } = 5f;
+            [field: SerializeField] public bool loop { get; set; } = true;
+            [field: SerializeField] public bool prewarm { get; set; }
+            [field: SerializeField] public bool playOnAwake { get; set; } = true;
+            [field: SerializeField] public MinMaxCurve startDelay { get; set; }
+            [field: SerializeField] public MinMaxCurve startLifetime { get; set; } = 5f;
+            [field: SerializeField] public MinMaxCurve startSpeed { get; set; } = 5f;
+            [field: SerializeField] public MinMaxCurve startSize { get; set; } = 1f;
+            [field: SerializeField] public MinMaxCurve startRotation { get; set; }
+            [field: SerializeField] public MinMaxGradient startColor { get; set; } = Color.white;
+            [field: SerializeField] public MinMaxCurve gravityModifier { get; set; }
+            [field: SerializeField] public float simulationSpeed { get; set; } = 1f;
+            [field: SerializeField] public ParticleSystemSimulationSpace simulationSpace { get; set; }
+            [field: SerializeField] public bool useUnscaledTime { get; set; }
+            [field: SerializeField] public int maxParticles { get; set; } = 1000;
+            [field: SerializeField] public ParticleSystemStopAction stopAction { get; set; }
         }
 
         [Serializable]
         public sealed class EmissionModule
         {
             [SerializeField] Burst[] bursts = new Burst[0];
-            public bool enabled { get; set; } = true;
-            public MinMaxCurve rateOverTime { get; set; } = 10f;
-            public MinMaxCurve rateOverDistance { get; set; }
+            [field: SerializeField] public bool enabled { get; set; } = true;
+            [field: SerializeField] public MinMaxCurve rateOverTime { get; set; } = 10f;
+            [field: SerializeField] public MinMaxCurve rateOverDistance { get; set; }
             public float rateOverTimeMultiplier { get => rateOverTime.constant; set { var r = rateOverTime; r.constant = value; rateOverTime = r; } }
             public float rateOverDistanceMultiplier { get => rateOverDistance.constant; set { var r = rateOverDistance; r.constant = value; rateOverDistance = r; } }
             public int burstCount { get => bursts.Length; set => Array.Resize(ref bursts, value); }
@@ -95,10 +95,10 @@ namespace UnityEngine
         [Serializable]
         public sealed class ShapeModule
         {
-            public bool enabled { get; set; } = true;
-            public ParticleSystemShapeType shapeType { get; set; } = ParticleSystemShapeType.Cone;
-            public float radius { get; set; } = 1f;
-            public float angle { get; set; } = 25f;
+            [field: SerializeField] public bool enabled { get; set; } = true;
+            [field: SerializeField] public ParticleSystemShapeType shapeType { get; set; } = ParticleSystemShapeType.Cone;
+            [field: SerializeField] public float radius { get; set; } = 1f;
+            [field: SerializeField] public float angle { get; set; } = 25f;
             public Vector3 position { get; set; }
             public Vector3 rotation { get; set; }
             public Vector3 scale { get; set; } = Vector3.one;
