@@ -1,6 +1,6 @@
 // Stand-in for the game's web API: the endpoint paths GameServerStub answers, relative to its
-// base URL. The first group is what the client's request classes append in prepareRequest; the
-// second group has no request class in the client yet, so these paths are chosen here.
+// base URL, as the client's request classes append them in prepareRequest (the first group was
+// named by the first commit, the second was chosen here and the later request classes follow it).
 namespace Zenvelin.GameServer
 {
     public static class Endpoints
@@ -16,7 +16,7 @@ namespace Zenvelin.GameServer
         public const string RecordingsDifficulty = "recordings/difficulty";
         public const string SupportRequestNew = "support/request/new";
 
-        // Chosen here (the request classes are missing in the client).
+        // Chosen here; PingRequest, PlayerNameGetRequest, ... and the Event*Request classes use them.
         public const string Ping = "ping";
         public const string PlayerNameGet = "player/name/get";
         public const string PlayerMessages = "player/messages";

@@ -257,7 +257,7 @@ namespace Zenvelin.GameServer
         {
             string id = Req(p, "uniqueId");
             CheckKey(id, Req(p, "playerKey"));
-            return new { uniqueId = id, messages = new object[0] };
+            return new { uniqueId = id, messages = new string[0] };
         }
 
         // ---- save games -----------------------------------------------------------------------

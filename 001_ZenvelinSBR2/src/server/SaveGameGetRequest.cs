@@ -15,6 +15,8 @@ namespace Zenvelin.SBR2.server
         /// </summary>
         public const string ErrorOldGameVersion = "oldGameVersion";
 
+        public SaveGameGetRequest() { }
+
         public SaveGameGetRequest(string baseUrl, string apiKey, string version) : base(baseUrl, apiKey, version)
         {
         }

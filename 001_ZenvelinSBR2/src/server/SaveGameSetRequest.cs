@@ -11,6 +11,8 @@ namespace Zenvelin.SBR2.server
     /// </summary>
     public class SaveGameSetRequest : Request
     {
+        public SaveGameSetRequest() { }
+
         public SaveGameSetRequest(string baseUrl, string apiKey, string version) : base(baseUrl, apiKey, version)
         {
         }

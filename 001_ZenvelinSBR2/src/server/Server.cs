@@ -133,6 +133,7 @@ namespace Zenvelin.SBR2.server
 
                 // With no callback, a failure at this stage is silent, and only the returned
                 // request remains.
+                request.Response = failedResponse; request.SetRequestError(RequestError.RequestFailed);
                 if (callback != null)
                     callback.Invoke(request, failedResponse);
             }
@@ -171,6 +172,7 @@ namespace Zenvelin.SBR2.server
                 failedResponse.ErrorMessage = "Recording new failed on client (probably json encode or base64 failed).";
                 failedResponse.Data = null;
 
+                request.Response = failedResponse; request.SetRequestError(RequestError.RequestFailed);
                 if (callback != null)
                     callback.Invoke(request, failedResponse);
             }

@@ -81,6 +81,8 @@ namespace Zenvelin.SBR2.server
 
             server.ApiKey = "YOUR_API_KEY";
             server.Url = "http://192.168.1.120/sbr2-server/sf/public/api/";
+            // Never the fixed address: the setting SBR2_SERVER_URL, else the local stand-in server.
+            server.Url = (Environment.GetEnvironmentVariable("SBR2_SERVER_URL") is string url && url.Length > 0 ? url : "http://127.0.0.1:8765").TrimEnd('/') + "/";
 
             OfflineMode = Config.OfflineMode;
             IsOnline = false;

@@ -46,7 +46,7 @@ namespace Zenvelin.SBR2.server
     {
         public override bool doHandleResponse(UnityWebRequest www, Dictionary<string, string> parameters)
         {
-            Data = JsonUtility.FromJson<PingData>(www.downloadHandler.text);
+            Data = JsonUtility.FromJson<SupportRequestNewData>(www.downloadHandler.text);
             return Data != null;
         }
     }

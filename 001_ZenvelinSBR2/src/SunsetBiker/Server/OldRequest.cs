@@ -26,4 +26,36 @@ namespace SunsetBiker.Server
         REQUEST_FAILED,
         INVALID_PARAMETERS
     }
+
+    /// <summary>
+    /// Legacy view of a request of the newer API, with the legacy state and error codes.
+    /// </summary>
+    public class OldRequest
+    {
+        public readonly Zenvelin.SBR2.server.Request Request;
+
+        public OldRequest(Zenvelin.SBR2.server.Request request)
+        {
+            Request = request;
+        }
+
+        // The legacy enums mirror the newer ones member by member.
+        public RequestState State
+        {
+            get { return (RequestState)(int)Request.State; }
+        }
+
+        public RequestError Error
+        {
+            get { return (RequestError)(int)Request.ErrorType; }
+        }
+
+        /// <summary>
+        /// Transport only: the server may still have answered with an error.
+        /// </summary>
+        public bool isSuccess()
+        {
+            return State == RequestState.SUCCESS;
+        }
+    }
 }

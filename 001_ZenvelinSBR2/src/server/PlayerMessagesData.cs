@@ -1,0 +1,12 @@
+namespace Zenvelin.SBR2.server
+{
+    /// <summary>
+    /// Messages the server holds for the player.
+    /// </summary>
+    [System.Serializable]
+    public class PlayerMessagesData
+    {
+        public string uniqueId;
+        public string[] messages;
+    }
+}
