@@ -57,9 +57,9 @@ namespace Zenvelin.SBR2.server
         public Response Response { get; set; }
 
         /// <summary>A request that is never sent, e.g. to report a failure made on the client.</summary>
-        public Request() { }
+        protected Request() { }
 
-        public Request(string baseUrl, string apiKey, string version)
+        protected Request(string baseUrl, string apiKey, string version)
         {
             this.baseUrl = baseUrl;
             this.apiKey = apiKey;
