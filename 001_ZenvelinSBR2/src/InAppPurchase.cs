@@ -16,6 +16,14 @@ namespace Zenvelin.SBR2
         Gems6 = 5,
         Start1 = 6,
         Start2 = 7,
-        Start3 = 8
+        Start3 = 8,
+        AdRemoval = 9,
+
+        // Names by pack size for the gem packs above (same stored values).
+        Gems75 = Gems1,
+        Gems420 = Gems2,
+        Gems1000 = Gems3,
+        Gems3000 = Gems4,
+        Gems7000 = Gems5
     }
 }

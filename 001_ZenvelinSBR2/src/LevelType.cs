@@ -8,6 +8,9 @@ namespace Zenvelin.SBR2
     {
         // LevelParts which are normally enabled in a race.
         Default = 0,
+        // Aliases of Default used by callers.
+        Normal = Default,
+        None = Default,
         // Both default and other level parts which contribute in some way to race (to increase replay value).
         All = -1,
         // A level part which is used in the level collection selector.

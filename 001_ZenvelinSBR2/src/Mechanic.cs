@@ -448,6 +448,19 @@ namespace Zenvelin.SBR2
         /// </summary>
         [GameInputEventCategory(GameControlCallback.Category.Custom)]
         [Gender(MechanicGender.It)]
-        [Type(MechanicCategory.Paint)] Paint20 = 90
+        [Type(MechanicCategory.Paint)] Paint20 = 90,
+
+        // Bike traits that only the abilities raise (Config.Abilities); no item slot.
+        [GameInputEventCategory(GameControlCallback.Category.Custom)]
+        [Gender(MechanicGender.She)]
+        [Type(MechanicCategory.Bike)] WheelLeeds = 91,
+
+        [GameInputEventCategory(GameControlCallback.Category.Custom)]
+        [Gender(MechanicGender.She)]
+        [Type(MechanicCategory.Bike)] Charge = 92,
+
+        [GameInputEventCategory(GameControlCallback.Category.Custom)]
+        [Gender(MechanicGender.She)]
+        [Type(MechanicCategory.Bike)] Traction = 93
     }
 }

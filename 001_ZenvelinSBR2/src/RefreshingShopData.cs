@@ -417,7 +417,7 @@ namespace Zenvelin.SBR2
             }
             else
             {
-                Debug.LogWarning("Not enough resources to buy the refresh.");
+                UnityEngine.Debug.LogWarning("Not enough resources to buy the refresh.");
             }
 
             return false;
@@ -448,7 +448,7 @@ namespace Zenvelin.SBR2
                     }
                     else
                     {
-                        Debug.LogWarning("Not enough resources to buy this item!");
+                        UnityEngine.Debug.LogWarning("Not enough resources to buy this item!");
                         return false;
                     }
                 }
@@ -519,7 +519,7 @@ namespace Zenvelin.SBR2
                     }
                     else
                     {
-                        Debug.LogWarning("BuyMapPack() Not enough resources to buy!");
+                        UnityEngine.Debug.LogWarning("BuyMapPack() Not enough resources to buy!");
                         return addedItems;
                     }
                 }
@@ -583,7 +583,7 @@ namespace Zenvelin.SBR2
             // With too few levels no maps are created, and an empty list is returned.
             if (levels.Count < totalMaps)
             {
-                Debug.LogError("expandMapPack: not enough levels found for maps");
+                UnityEngine.Debug.LogError("expandMapPack: not enough levels found for maps");
 
                 return items;
             }

@@ -18,6 +18,9 @@ namespace Zenvelin.SBR2
         CapabilityPoint = 7,
         Item = 8,
         Consumeable = 9,
-        Time = 10
+        Time = 10,
+
+        // The metal parts of the refreshing shop's price are the shards (same stored value).
+        MetalParts = Shard
     }
 }

@@ -47,6 +47,14 @@ namespace Zenvelin.SBR2
             this.RequiredKeys = requiredKeys;
         }
 
+        /// <summary>
+        /// A race chest: opening it takes Config.KeysPerLevelRace keys.
+        /// </summary>
+        public RewardBundle(ItemReward items, AbilityReward abilities, ResourceBundle resources, MapReward maps)
+            : this(items, abilities, resources, maps, null, Config.KeysPerLevelRace)
+        {
+        }
+
         public RewardBundle(ItemReward items, AbilityReward abilities, ResourceBundle resources, MapReward maps, ConsumeableReward consumeables, int requiredKeys)
         {
             this.items = items;

@@ -126,16 +126,16 @@ namespace Zenvelin.SBR2
 				}
 				else if (target.name.Contains("Btn Main Debug Reset") && !target.name.Contains("Btn Main Debug Reset Completely"))
 				{
-					this.SaveGameProvider.SaveGame.Reset(full:false);
+					this.SaveGameProvider.SaveGame.Reset(resetInitializationData: false);
 					this.SaveGameProvider.Persist();
 					return true;
 				}
 				else if (target.name.Contains("Btn Main Debug Reset Completely"))
 				{
 					// Full reset also forces an anchor reset and quits the application.
-					this.SaveGameProvider.SaveGame.Reset(full:true);
+					this.SaveGameProvider.SaveGame.Reset(resetInitializationData: true);
 					this.SaveGameProvider.Persist();
-					this.UserAnchorProvider.DoReset(force:true);
+					this.UserAnchorProvider.DoReset(delete: true);
 					Utils.Quit();
 					return true;
 				}

@@ -78,9 +78,9 @@ namespace Zenvelin.SBR2
                 {
                     // The save is wiped and persisted before the anchors are reset, and the quit
                     // is delayed 1 s so both can finish.
-                    this.SaveGameProvider.SaveGame.Reset(deleteAllRecordings: true);
+                    this.SaveGameProvider.SaveGame.Reset(resetInitializationData: true);
                     this.SaveGameProvider.Persist();
-                    this.UserAnchorProvider.DoReset(resetFilter:true);
+                    this.UserAnchorProvider.DoReset(delete: true);
                     StartCoroutine(this.quitDelayed(1f));
                     return true;
                 }

@@ -439,7 +439,7 @@ namespace Zenvelin.SBR2
 				+ num.ToString("###,##0.#", InvariantNumberFormatInfo);
 		}
 
-		public static int ApplyVariance(int baseValue, int variance, bool allowNegative)
+		public static int ApplyVariance(int baseValue, int variance, bool allowNegative = false)
 		{
 			// Random.Range with int arguments excludes its maximum, hence the +1. The clamp's
 			// lower bound is 0 unless allowNegative is set. Example: base 10 with variance 3 gives
