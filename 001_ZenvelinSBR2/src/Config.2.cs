@@ -262,6 +262,13 @@ namespace Zenvelin.SBR2 {
 					return "Paint19";
 				case (Mechanic.Paint20): 
 					return "Paint20";
+
+				case (Mechanic.WheelLeeds): 
+					return "WheelLeeds";
+				case (Mechanic.Charge): 
+					return "Charge";
+				case (Mechanic.Traction): 
+					return "Traction";
 			}
 
 			// Any mechanic not listed here produces keys under "Mechanic.Unknown".

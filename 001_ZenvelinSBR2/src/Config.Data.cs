@@ -222,7 +222,7 @@ namespace Zenvelin.SBR2
             {
                 new ResourceConfig(Resource.Gem, 50, 1f),
                 new ResourceConfig(Resource.XP, 0, 0.01f),
-                new ResourceConfig(Resource.Coin, 500, 0.02f),
+                new ResourceConfig(Resource.Coin, 500, 0.05f),
                 new ResourceConfig(Resource.Key, 5, 0.5f),
                 new ResourceConfig(Resource.Shard, 0, 0.1f),
                 new ResourceConfig(Resource.Token, 0, 0.1f),

@@ -168,8 +168,8 @@ namespace Zenvelin.SBR2
         }
 
         /// <summary>
-        /// One more upgrade (up to Config.ItemMaxNumOfUpgrades); the value rises by
-        /// Config.UpgradePercentagePerItemLevel of the step to the next item level.
+        /// One more upgrade (up to Config.ItemMaxNumOfUpgrades); a scaleable value rises by
+        /// Config.UpgradePercentagePerItemLevel of the step to the next item level (counts stay).
         /// </summary>
         public static void UpgradeItem(Item item, bool upgradeMechanicValuesToo)
         {
@@ -178,7 +178,7 @@ namespace Zenvelin.SBR2
 
             float value = item.MechanicValue;
             var values = Config.GetMechanicConfig(item.Mechanic).Values;
-            if (upgradeMechanicValuesToo && Config.HasMechanicValue(values) && value >= 0f && values.Length > 1)
+            if (upgradeMechanicValuesToo && Config.AreMechanicValuesScaleable(values) && values.Length > 1)
             {
                 int index = Mathf.Clamp(item.ItemLevel - 1, 0, values.Length - 1);
                 float step = index < values.Length - 1
