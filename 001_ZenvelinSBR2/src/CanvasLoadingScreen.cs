@@ -58,13 +58,14 @@ namespace Zenvelin.SBR2
             }
         }
 
-        public void SetTextTerm(string titleTerm, string textTerm, bool error)
+        public void SetTextTerm(string titleTerm, string textTerm = "", bool persistent = false)
         {
-            SetText(Localize.Term(titleTerm), Localize.Term(textTerm), error);
+            SetText(Localize.Term(titleTerm), textTerm.Length > 0 ? Localize.Term(textTerm) : "", persistent);
         }
 
-        public void SetText(string title, string text, bool error)
+        public void SetText(string title, string text = "", bool persistent = false)
         {
+            bool error = persistent; // a persistent text is an error screen
             IsShowingError = error;
             if (error)
             {

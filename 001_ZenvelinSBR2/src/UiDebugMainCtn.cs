@@ -121,7 +121,7 @@ namespace Zenvelin.SBR2
 					
 					string title = null;
 					string subline = null;
-					rewards.ShowGenericRewards(reward:reward, isFromNotification:true, Rewards.PresentAs.None, canSkip:true, title, subline, null, false);
+					rewards.ShowGenericRewards(rewards:reward, persistRewards:true, Rewards.PresentAs.None, presentEachResource:true, title, subline, null, false);
 					return true;
 				}
 				else if (target.name.Contains("Btn Main Debug Reset") && !target.name.Contains("Btn Main Debug Reset Completely"))
@@ -321,7 +321,7 @@ namespace Zenvelin.SBR2
 		protected void updateRenderScaleText()
 		{
 			UniversalRenderPipelineAsset pipelineAsset = QualitySettings.GetRenderPipelineAssetAt(QualitySettings.GetQualityLevel()) as UniversalRenderPipelineAsset;
-			RenderScaleText.text = "RenderScale:\n<size=70%>" + UtilsGame.FormatNumber(pipelineAsset.renderScale, decimals: 2) + "</size>";
+			RenderScaleText.text = "RenderScale:\n<size=70%>" + UtilsGame.FormatNumber(pipelineAsset.renderScale, digits: 2) + "</size>";
 		}
 
 		protected void updatePostProText()

@@ -204,14 +204,14 @@ namespace Zenvelin.SBR2
                 if (btn.gameObject.activeInHierarchy)
                 {
                     t += 0.01f;
-                    tmpSequence.Insert(t, UtilsGameAnimation.CreateAnchorMoveXTweenWithMemory(tweenWithMemoryList, btn, -50, 0.1f, relative: true, useTweenReverse: false, Ease.InCubic).GetTween());
-                    tmpSequence.Insert(t, UtilsGameAnimation.CreateFadeTweenWithMemory       (tweenWithMemoryList, btn.CanvasGroup, 0f, 0.1f, isFrom: false, useTweenReverse: false, Ease.InCubic).GetTween());
+                    tmpSequence.Insert(t, UtilsGameAnimation.CreateAnchorMoveXTweenWithMemory(tweenWithMemoryList, btn, -50, 0.1f, relative: true, from: false, Ease.InCubic).GetTween());
+                    tmpSequence.Insert(t, UtilsGameAnimation.CreateFadeTweenWithMemory       (tweenWithMemoryList, btn.CanvasGroup, 0f, 0.1f, relative: false, from: false, Ease.InCubic).GetTween());
                 }
             }
             // The back button leaves 0.1s before the last level button starts and the region label
             // leaves with it, so both finish near the end of the stagger.
-            tmpSequence.Insert(t - 0.1f, UtilsGameAnimation.CreateAnchorMoveXTweenWithMemory(tweenWithMemoryList, BackBtn, -570, 0.1f, relative: true, useTweenReverse: false, Ease.InCubic).GetTween());
-            tmpSequence.Insert(t       , UtilsGameAnimation.CreateAnchorMoveXTweenWithMemory(tweenWithMemoryList, RegionCtn, -320, 0.1f, relative: true, useTweenReverse: false, Ease.InCubic).GetTween());
+            tmpSequence.Insert(t - 0.1f, UtilsGameAnimation.CreateAnchorMoveXTweenWithMemory(tweenWithMemoryList, BackBtn, -570, 0.1f, relative: true, from: false, Ease.InCubic).GetTween());
+            tmpSequence.Insert(t       , UtilsGameAnimation.CreateAnchorMoveXTweenWithMemory(tweenWithMemoryList, RegionCtn, -320, 0.1f, relative: true, from: false, Ease.InCubic).GetTween());
             tmpSequence.Pause();
             HideAnimationSequence.PushAnimation(new ControllableAnimationDoTween(tmpSequence));
 
@@ -226,14 +226,14 @@ namespace Zenvelin.SBR2
                     t += 0.01f;
                     // Same offsets as the hide tweens but played in reverse, so buttons move in
                     // from 50 units left and fade in from 0.
-                    tmpSequence.Insert(t, UtilsGameAnimation.CreateAnchorMoveXTweenWithMemory(tweenWithMemoryList, btn, -50, 0.1f, relative: true, useTweenReverse: true, Ease.OutCubic).GetTween());
-                    tmpSequence.Insert(t, UtilsGameAnimation.CreateFadeTweenWithMemory       (tweenWithMemoryList, btn.CanvasGroup, 0f, 0.1f, isFrom: false, useTweenReverse: true, Ease.OutCubic).GetTween());
+                    tmpSequence.Insert(t, UtilsGameAnimation.CreateAnchorMoveXTweenWithMemory(tweenWithMemoryList, btn, -50, 0.1f, relative: true, from: true, Ease.OutCubic).GetTween());
+                    tmpSequence.Insert(t, UtilsGameAnimation.CreateFadeTweenWithMemory       (tweenWithMemoryList, btn.CanvasGroup, 0f, 0.1f, relative: false, from: true, Ease.OutCubic).GetTween());
                 }
             }
             // The region label starts at once and the back button 0.05s later, independent of how
             // many buttons are shown.
-            tmpSequence.Insert(0.05f, UtilsGameAnimation.CreateAnchorMoveXTweenWithMemory(tweenWithMemoryList, BackBtn, -570, 0.1f, relative: true, useTweenReverse: true, Ease.OutCubic).GetTween());
-            tmpSequence.Insert(     0, UtilsGameAnimation.CreateAnchorMoveXTweenWithMemory(tweenWithMemoryList, RegionCtn, -320, 0.1f, relative: true, useTweenReverse: true, Ease.OutCubic).GetTween());
+            tmpSequence.Insert(0.05f, UtilsGameAnimation.CreateAnchorMoveXTweenWithMemory(tweenWithMemoryList, BackBtn, -570, 0.1f, relative: true, from: true, Ease.OutCubic).GetTween());
+            tmpSequence.Insert(     0, UtilsGameAnimation.CreateAnchorMoveXTweenWithMemory(tweenWithMemoryList, RegionCtn, -320, 0.1f, relative: true, from: true, Ease.OutCubic).GetTween());
             tmpSequence.Pause();
             ShowAnimationSequence.PushAnimation(new ControllableAnimationDoTween(tmpSequence));
 

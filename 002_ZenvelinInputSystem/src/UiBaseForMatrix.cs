@@ -143,7 +143,7 @@ namespace Zenvelin.InputSystem
 
         public virtual async System.Threading.Tasks.Task<bool> SetActiveAndInputAsync(System.Threading.CancellationToken ct,
             bool active, System.Func<System.Threading.CancellationToken, System.Threading.Tasks.Task> funcToWaitFor,
-            bool changeInputImmediately = false)
+            bool changeInputImmediately = false, bool useCompatibilityTimeout = false)
         {
             stopSetActiveAndInputCoroutine();
 
@@ -154,7 +154,18 @@ namespace Zenvelin.InputSystem
                 SetInputEnabled(active);
             }
 
-            await funcToWaitFor(ct);
+            var waitTask = funcToWaitFor(ct);
+            // With useCompatibilityTimeout a wait that never ends is given up after
+            // CompatibilityTimeoutInSec (realtime), so the element can't stay half-switched.
+            float giveUpAt = Time.realtimeSinceStartup + CompatibilityTimeoutInSec;
+            while (useCompatibilityTimeout && !waitTask.IsCompleted && !ct.IsCancellationRequested && Time.realtimeSinceStartup < giveUpAt)
+            {
+                await System.Threading.Tasks.Task.Yield();
+            }
+            if (!useCompatibilityTimeout || waitTask.IsCompleted)
+            {
+                await waitTask;
+            }
 
             // On cancellation neither visibility nor the deferred input change is applied, and
             // false is returned. Input already switched immediately is not reverted.
@@ -176,6 +187,19 @@ namespace Zenvelin.InputSystem
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// Safety limit for SetActiveAndInputAsync(useCompatibilityTimeout: true).
+        /// </summary>
+        public const float CompatibilityTimeoutInSec = 5f;
+
+        /// <summary>
+        /// Same as SetActiveAndInput(false).
+        /// </summary>
+        public void Hide()
+        {
+            SetActiveAndInput(false);
         }
 
         private Coroutine tmpSetActiveCoroutine;
