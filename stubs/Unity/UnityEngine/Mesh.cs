@@ -11,6 +11,7 @@ namespace UnityEngine
         Vector2[] uv0 = new Vector2[0], uv1 = new Vector2[0];
         Color[] cols = new Color[0];
         List<int[]> subMeshes = new List<int[]> { new int[0] };
+        public Rendering.IndexFormat indexFormat { get; set; }
 
         public Mesh() { }
         public Bounds bounds { get; set; }
