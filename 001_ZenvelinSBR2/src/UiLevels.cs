@@ -293,7 +293,7 @@ namespace Zenvelin.SBR2
             var tutorialTargetButton = getLevelButton(1, 0, 4);
             Main.Instance.ShowMenuTutorialStep(
                 SaveGame.Tutorial.FirstMapLevel, 1,
-                targetTransforms: new RectTransform[] { tutorialTargetButton.transform as RectTransform }
+                encapsulationTargets: new RectTransform[] { tutorialTargetButton.transform as RectTransform }
             );
         }
 

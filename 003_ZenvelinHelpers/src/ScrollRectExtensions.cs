@@ -23,6 +23,13 @@ namespace Zenvelin.Helpers
             return Mathf.Clamp01((fromContentMin - viewport.rect.size[i] * 0.5f) / scrollable);
         }
 
+        /// <summary>Brings the scroll position up to date with a content size that just changed (clamped to the new bounds).</summary>
+        public static void ForceUpdate(this ScrollRect scrollRect)
+        {
+            Canvas.ForceUpdateCanvases();
+            scrollRect.normalizedPosition = scrollRect.normalizedPosition;
+        }
+
         /// <summary>Scrolls immediately so that target is centred on the axis.</summary>
         public static void ScrollToCenter(this ScrollRect scrollRect, RectTransform target, RectTransform.Axis axis)
         {

@@ -5,13 +5,19 @@ namespace UnityEngine
 {
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
+    public interface ILogger { bool logEnabled { get; set; } }
+    sealed class Logger : ILogger { public bool logEnabled { get; set; } = true; }
+
     public static class Debug
     {
         public static bool isDebugBuild => true;
         public static bool developerConsoleVisible { get; set; }
+        public static ILogger unityLogger { get; } = new Logger();
+
 
         static void Write(LogType type, object message, string stackTrace = "")
         {
+            if (!unityLogger.logEnabled) return;
             string text = message == null ? "Null" : message.ToString();
             string prefix = type == LogType.Log ? "" : type + ": ";
             Console.WriteLine(prefix + text);

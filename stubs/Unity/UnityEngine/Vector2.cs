@@ -30,6 +30,7 @@ namespace UnityEngine
         public void Normalize() { float m = magnitude; if (m > 1E-05f) this /= m; else this = zero; }
         public void Set(float newX, float newY) { x = newX; y = newY; }
 
+        public static float SqrMagnitude(Vector2 v) => v.sqrMagnitude;
         public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return LerpUnclamped(a, b, t); }
