@@ -102,6 +102,12 @@ namespace Zenvelin.SBR2
         {
             RegionsTabTf.SetTermAndLocalizeFont("TabRegions", Localize.Font.FontHeader);
             InventoryTabTf.SetTermAndLocalizeFont("TabInventory", Localize.Font.FontHeader);
+
+            // The shown tab screen is relabelled too.
+            if (UiRegions != null && UiRegions.IsActive())
+                UiRegions.UpdateVisuals();
+            if (UiInventory != null && UiInventory.IsActive())
+                UiInventory.UpdateVisuals();
         }
 
         public override bool OnPointerClick(GameObject target)

@@ -64,7 +64,7 @@ namespace Zenvelin.SBR2
             base.SetActiveAndInput(active);
             if (active)
             {
-                updateVisuals();
+                UpdateVisuals();
 
                 if (data.NeedsToShowLastestRaceResultInRegions)
                 {
@@ -83,7 +83,7 @@ namespace Zenvelin.SBR2
             UiLevels.Show(difficulty, region);
         }
 
-        protected void updateVisuals()
+        public void UpdateVisuals()
         {
             var saveGame = SaveGameProvider.SaveGame;
             int difficulty = saveGame.SelectedDifficulty;
@@ -141,7 +141,7 @@ namespace Zenvelin.SBR2
                 return;
 
             saveGame.SelectedDifficulty = difficulty;
-            updateVisuals();
+            UpdateVisuals();
         }
 
         public override bool OnPointerClick(GameObject target)
