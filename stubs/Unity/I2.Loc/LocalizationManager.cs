@@ -1,6 +1,6 @@
 // Stand-in for I2 Localization's LocalizationManager: the current language and translations
-// over the term table the game ships (001_ZenvelinSBR2/Resources/Localization.csv, found by
-// walking up from the program's folder, or in the folder SBR2_RESOURCES_DIR names).
+// over the term table the game ships (001_ZenvelinSBR2/Resources/Localization.csv, found
+// in the folder UnityEngine.Resources reads).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -44,15 +44,8 @@ namespace I2.Loc
 
         static string FindTableFile()
         {
-            var dir = Environment.GetEnvironmentVariable("SBR2_RESOURCES_DIR");
-            if (!string.IsNullOrEmpty(dir))
-                return File.Exists(Path.Combine(dir, TableFileName)) ? Path.Combine(dir, TableFileName) : null;
-            for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
-            {
-                var path = Path.Combine(d.FullName, "001_ZenvelinSBR2", "Resources", TableFileName);
-                if (File.Exists(path)) return path;
-            }
-            return null;
+            var path = Resources.Folder == null ? null : Path.Combine(Resources.Folder, TableFileName);
+            return path != null && File.Exists(path) ? path : null;
         }
 
         /// <summary>Drops the loaded table and language, so the next use reads the file again.</summary>
