@@ -7,6 +7,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Zenvelin.Helpers;
 using Zenvelin.InputSystem;
+using SelectionHelper = Zenvelin.Helpers.SelectionHelper;
 
 namespace Zenvelin.SBR2
 {
