@@ -810,8 +810,7 @@ namespace Zenvelin.SBR2
                     // Reaching
                     if (Mathf.Abs(cloudWheelCurrentValue - tcloudWheelTargetValue) <= Mathf.Abs(step))
                     {
-                        // This stops the collider wheel-size change, not the cloud wheels.
-                        stopChangingWheelSize();
+                        stopChangingCloudWheels();
                     }
                 }
 

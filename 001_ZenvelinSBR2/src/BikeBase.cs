@@ -431,59 +431,59 @@ namespace Zenvelin.SBR2
                     boosterSetActive(active);
                     break;
                 case Mechanic.Rocket:
-                    RocketLauncherIsEnabled = enabled;
+                    RocketLauncherIsActive = active;
                     break;
                 case Mechanic.ForceField:
-                    ForceFieldIsEnabled = enabled;
+                    ForceFieldIsActive = active;
                     break;
                 case Mechanic.Jump:
-                    JumpIsEnabled = enabled;
+                    JumpIsActive = active;
                     break;
                 case Mechanic.Size:
-                    SizeIsEnabled = enabled;
+                    SizeIsActive = active;
                     break;
                 // May start a glider load instead of switching the glider immediately.
                 case Mechanic.Glider:
                     gliderSetActive(coroutineRunner, active);
                     break;
                 case Mechanic.Brake:
-                    BrakeIsEnabled = enabled;
+                    BrakeIsActive = active;
                     break;
                 case Mechanic.Dash:
-                    DashIsEnabled = enabled;
+                    DashIsActive = active;
                     break;
                 case Mechanic.Teleport:
-                    TeleportIsEnabled = enabled;
+                    TeleportIsActive = active;
                     break;
                 case Mechanic.Bounce:
-                    BounceIsEnabled = enabled;
+                    BounceIsActive = active;
                     break;
                 case Mechanic.Jetpack:
-                    JetpackIsEnabled = enabled;
+                    JetpackIsActive = active;
                     break;
                 case Mechanic.Eject:
-                    EjectorIsEnabled = enabled;
+                    EjectorIsActive = active;
                     break;
                 case Mechanic.NoCrashHelmet:
-                    NoCrashHelmetIsEnabled = enabled;
+                    NoCrashHelmetIsActive = active;
                     break;
                 case Mechanic.Magnet:
-                    MagnetIsEnabled = enabled;
+                    MagnetIsActive = active;
                     break;
                 case Mechanic.Gravity:
-                    GravityWellIsEnabled = enabled;
+                    GravityWellIsActive = active;
                     break;
                 case Mechanic.GravityImmunity:
-                    GravityWellImmunityIsEnabled = enabled;
+                    GravityWellImmunityIsActive = active;
                     break;
                 case Mechanic.TimeMachine:
-                    TimeMachineIsEnabled = enabled;
+                    TimeMachineIsActive = active;
                     break;
                 case Mechanic.FreezeImmunity:
-                    FreezeImmunityIsEnabled = enabled;
+                    FreezeImmunityIsActive = active;
                     break;
                 case Mechanic.JumpInAir:
-                    JumpInAirIsEnabled = enabled;
+                    JumpInAirIsActive = active;
                     break;
                 default:
                     break;

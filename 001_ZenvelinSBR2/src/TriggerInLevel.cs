@@ -103,9 +103,9 @@ namespace Zenvelin.SBR2
 
             public void Reset()
             {
-                // RetainCurrentState and Ignore behave the same here: the current state is left
+                // RetainCurrentState and DoNothing behave the same here: the current state is left
                 // unchanged.
-                if(OnReset == ActivateOnResetBehaviour.RetainCurrentState || OnReset == ActivateOnResetBehaviour.Ignore)
+                if(OnReset == ActivateOnResetBehaviour.RetainCurrentState || OnReset == ActivateOnResetBehaviour.DoNothing)
                 {
                     // Do nothing aka keep current state
                 }
