@@ -62,7 +62,6 @@ namespace Zenvelin.SBR2
         protected float averageCountdown = 0f;
 
         protected MaterialPropertyBlock propertyBlock;
-        protected static readonly int baseColorId = Shader.PropertyToID("_BaseColor");
 
         public Bike Bike
         {
@@ -458,7 +457,7 @@ namespace Zenvelin.SBR2
                 if (r == null)
                     continue;
                 r.GetPropertyBlock(propertyBlock);
-                propertyBlock.SetColor(baseColorId, newColor);
+                propertyBlock.SetColor("_BaseColor", newColor);
                 r.SetPropertyBlock(propertyBlock);
             }
         }
