@@ -34,17 +34,19 @@ namespace Zenvelin.Player
             Add<EventSystem>("EventSystem", "Untagged");
             Add<KeyEventCatcherUpdater>("KeyEventCatcherUpdater", "Untagged");
             Add<ServerAPI>("Server", "server");
-            Main = Add<Main>("Main", "main");
+            // The boot scene's loading screen is a canvas of its own.
+            Main = Add<Main>("Main", "main", m => m.LoadingScreen.gameObject.AddComponent<Canvas>());
         }
 
         /// <summary>Makes a boot-scene object carrying T, its serialized fields given their deserialized defaults before Awake.</summary>
-        static T Add<T>(string name, string tag) where T : Component
+        static T Add<T>(string name, string tag, Action<T> setUp = null) where T : Component
         {
             var go = new GameObject(name);
             go.tag = tag;
             go.SetActive(false);
             var component = go.AddComponent<T>();
             SerializedDefaults.Fill(component, go);
+            setUp?.Invoke(component);
             go.SetActive(true);
             return component;
         }

@@ -11,10 +11,15 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
 
+        /// <summary>Sends a log line to the handlers; like Unity, an exception in a handler is only written out.</summary>
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
-            logMessageReceived?.Invoke(condition, stackTrace, type);
-            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
+            try
+            {
+                logMessageReceived?.Invoke(condition, stackTrace, type);
+                logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
+            }
+            catch (Exception e) { Console.WriteLine("Exception in a log handler: " + e); }
         }
 
         /// <summary>The folder behind persistentDataPath and PlayerPrefs: SBR2_DATA_DIR, else a folder under the user's home.</summary>

@@ -20,7 +20,7 @@ namespace UnityEngine
             if (!unityLogger.logEnabled) return;
             string text = message == null ? "Null" : message.ToString();
             string prefix = type == LogType.Log ? "" : type + ": ";
-            Console.WriteLine(prefix + text);
+            Console.WriteLine(prefix + text + (type == LogType.Exception && stackTrace.Length > 0 ? "\n" + stackTrace : ""));
             Application.RaiseLog(text, stackTrace, type);
         }
 

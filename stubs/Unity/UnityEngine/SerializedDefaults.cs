@@ -1,7 +1,8 @@
 // Stand-in for what Unity's deserialization gives a scene object or asset that no scene file
 // describes: strings "", arrays and lists empty, [Serializable] classes a new instance, a
 // ScriptableObject reference the one shared asset of that type, and (for scene objects) a
-// Component reference the one of that type in the scene, else a new child carrying it, and a
+// Component reference the one of that type in the scene (for the game's own classes; an engine
+// component such as a text is the naming object's own), else a new child carrying it, and a
 // GameObject reference a new child; both children are named after the field.
 using System;
 using System.Collections;
@@ -62,10 +63,15 @@ namespace UnityEngine
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (owner == null || type.IsAbstract || type.IsInterface) return null;
-                var existing = Object.FindObjectOfType(type);
-                if (existing != null && !(existing is Transform)) return existing;
+                // The game's own components are one to a scene; engine parts (texts, images,
+                // buttons) belong to the object that names them.
+                var existing = type.Assembly == typeof(Object).Assembly ? null : Object.FindObjectOfType(type, true);
+                if (existing != null) return existing;
                 if (type == typeof(Transform)) return NewChild(owner, fieldName).transform;
-                return NewChild(owner, fieldName).AddComponent(type);
+                var child = NewChild(owner, fieldName);
+                var component = child.AddComponent(type);
+                Fill(component, child, depth + 1);
+                return component;
             }
             if (typeof(Object).IsAssignableFrom(type) || type.IsValueType || type.IsAbstract || type.IsInterface || typeof(Delegate).IsAssignableFrom(type)) return null;
             if (!type.IsSerializable || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
@@ -79,6 +85,10 @@ namespace UnityEngine
         {
             var child = new GameObject(fieldName, owner.transform is RectTransform ? new[] { typeof(RectTransform) } : new Type[0]);
             child.transform.SetParent(owner.transform, false);
+            // A control the scene's author made clickable carries an EventTrigger, so its clicks
+            // reach the game's input system.
+            var lower = fieldName.ToLowerInvariant();
+            if (lower.Contains("btn") || lower.Contains("button")) child.AddComponent<EventSystems.EventTrigger>();
             return child;
         }
     }
