@@ -31,6 +31,9 @@ namespace Zenvelin.Player
                 server = new GameServerStub(Path.Combine(Application.persistentDataPath, "server"));
                 Environment.SetEnvironmentVariable("SBR2_SERVER_URL", server.Start());
             }
+            // The asset values a project holds beyond the deserialized defaults.
+            SerializedDefaults.SharedAsset<SaveGameProvider>().FileName = "savegame.json";
+            UnityEngine.SceneManagement.SceneManager.sceneBuilt += SceneContent.Add;
             Add<EventSystem>("EventSystem", "Untagged");
             Add<KeyEventCatcherUpdater>("KeyEventCatcherUpdater", "Untagged");
             Add<ServerAPI>("Server", "server");

@@ -50,7 +50,7 @@ namespace UnityEngine
 
         static GameObject Prefab(string name)
         {
-            var go = new GameObject(name);
+            var go = SerializedDefaults.NewObject(name);
             go.SetActiveSilently(false);
             go.sceneData.roots.Remove(go);
             go.sceneData = null;

@@ -81,9 +81,12 @@ namespace UnityEngine
             return instance;
         }
 
+        /// <summary>An object of a built scene or prefab; it has a RectTransform, so UI code finds one wherever it looks.</summary>
+        public static GameObject NewObject(string name) => new GameObject(name, typeof(RectTransform));
+
         static GameObject NewChild(GameObject owner, string fieldName)
         {
-            var child = new GameObject(fieldName, owner.transform is RectTransform ? new[] { typeof(RectTransform) } : new Type[0]);
+            var child = NewObject(fieldName);
             child.transform.SetParent(owner.transform, false);
             // A control the scene's author made clickable carries an EventTrigger, so its clicks
             // reach the game's input system.

@@ -18,6 +18,8 @@ namespace UnityEngine.SceneManagement
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
+        /// <summary>Stand-in hook: a scene's objects are built but not yet awake, so a host can add the content a scene file would hold.</summary>
+        public static event UnityAction<Scene> sceneBuilt;
 
         public static int sceneCount => SceneRegistry.Loaded.Count;
         public static Scene GetActiveScene() => new Scene(SceneRegistry.ActiveSceneData);
@@ -85,9 +87,11 @@ namespace UnityEngine.SceneManagement
             var type = BehaviourNamed(sceneName);
             if (type != null)
             {
-                var root = new GameObject(sceneName) { tag = sceneName.ToLowerInvariant() };
+                var root = SerializedDefaults.NewObject(sceneName);
+                root.tag = sceneName.ToLowerInvariant();
                 root.SetActiveSilently(false);
                 SerializedDefaults.Fill(root.AddComponent(type), root);
+                sceneBuilt?.Invoke(new Scene(data));
                 root.SetActive(true);
             }
             if (mode == LoadSceneMode.Additive && previous != data && previous.loaded) SceneRegistry.ActiveSceneData = previous;
@@ -106,6 +110,7 @@ namespace UnityEngine.SceneManagement
         internal static void Reset()
         {
             sceneLoaded = null;
+            sceneBuilt = null;
             sceneUnloaded = null;
         }
     }

@@ -1,0 +1,61 @@
+// Stand-in for the content of the engine scenes that the game's code reads and no field
+// default gives (the scenes themselves are not written): added when a scene is built, before
+// its objects wake.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Zenvelin.Helpers;
+using Zenvelin.SBR2;
+
+namespace Zenvelin.Player
+{
+    public static class SceneContent
+    {
+        public static void Add(Scene scene)
+        {
+            foreach (var root in scene.GetRootGameObjects())
+            {
+                // The garage showroom recycles two terrain pieces laid side by side.
+                var scenery = root.GetComponent<InventoryScenery>();
+                if (scenery != null && scenery.Terrains.Length == 0)
+                    scenery.Terrains = new[] { Piece(scenery, "Terrain 0", 0f), Piece(scenery, "Terrain 1", 20f) };
+
+                // The level map holds one button for each grid position a level of a region uses.
+                var levels = root.GetComponentInChildren<UiLevels>(true);
+                if (levels != null && levels.GetComponentInChildren<UiLevelButton>(true) == null)
+                {
+                    Build<ContentSizeFitterForChildren>(levels, "Levels Content").gameObject.SetActive(true);
+                    foreach (var position in Config.Levels.Select(l => l.PositionInUiGrid).Distinct())
+                    {
+                        var button = Build<UiLevelButton>(levels, "Btn Level " + position.x + "-" + position.y);
+                        button.GridPosition = position;
+                        button.gameObject.AddComponent<Button>();
+                        button.gameObject.AddComponent<EventTrigger>();
+                        button.gameObject.SetActive(true);
+                    }
+                }
+            }
+        }
+
+        /// <summary>An inactive child carrying T with its serialized defaults, as a scene author places one.</summary>
+        static T Build<T>(Component parent, string name) where T : Component
+        {
+            var go = SerializedDefaults.NewObject(name);
+            go.SetActive(false);
+            go.transform.SetParent(parent.transform, false);
+            var component = go.AddComponent<T>();
+            SerializedDefaults.Fill(component, go);
+            return component;
+        }
+
+        static GameObject Piece(Component owner, string name, float x)
+        {
+            var piece = SerializedDefaults.NewObject(name);
+            piece.transform.SetParent(owner.transform, false);
+            piece.transform.localPosition = new Vector3(x, 0f, 0f);
+            return piece;
+        }
+    }
+}
