@@ -33,23 +33,22 @@ namespace Zenvelin.Player
             }
             // The asset values a project holds beyond the deserialized defaults.
             SerializedDefaults.SharedAsset<SaveGameProvider>().FileName = "savegame.json";
-            UnityEngine.SceneManagement.SceneManager.sceneBuilt += SceneContent.Add;
+            SerializedDefaults.Built += SceneContent.Add;
             Add<EventSystem>("EventSystem", "Untagged");
             Add<KeyEventCatcherUpdater>("KeyEventCatcherUpdater", "Untagged");
             Add<ServerAPI>("Server", "server");
-            // The boot scene's loading screen is a canvas of its own.
-            Main = Add<Main>("Main", "main", m => m.LoadingScreen.gameObject.AddComponent<Canvas>());
+            Main = Add<Main>("Main", "main", SceneContent.Add);
         }
 
         /// <summary>Makes a boot-scene object carrying T, its serialized fields given their deserialized defaults before Awake.</summary>
-        static T Add<T>(string name, string tag, Action<T> setUp = null) where T : Component
+        static T Add<T>(string name, string tag, Action<GameObject> setUp = null) where T : Component
         {
             var go = new GameObject(name);
             go.tag = tag;
             go.SetActive(false);
             var component = go.AddComponent<T>();
             SerializedDefaults.Fill(component, go);
-            setUp?.Invoke(component);
+            setUp?.Invoke(go);
             go.SetActive(true);
             return component;
         }

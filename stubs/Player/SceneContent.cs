@@ -1,26 +1,39 @@
 // Stand-in for the content of the engine scenes that the game's code reads and no field
-// default gives (the scenes themselves are not written): added when a scene is built, before
-// its objects wake.
+// default gives (scenes and prefabs are not written): added when a scene root or prefab is
+// built, before its objects wake.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Zenvelin.Helpers;
+using Zenvelin.Helpers.ColorVolume;
 using Zenvelin.SBR2;
 
 namespace Zenvelin.Player
 {
     public static class SceneContent
     {
-        public static void Add(Scene scene)
+        public static void Add(GameObject root)
         {
-            foreach (var root in scene.GetRootGameObjects())
             {
                 // The garage showroom recycles two terrain pieces laid side by side.
                 var scenery = root.GetComponent<InventoryScenery>();
                 if (scenery != null && scenery.Terrains.Length == 0)
                     scenery.Terrains = new[] { Piece(scenery, "Terrain 0", 0f), Piece(scenery, "Terrain 1", 20f) };
+
+                // Bikes take their tint from the colour volumes they ride through.
+                foreach (var bike in root.GetComponentsInChildren<Bike>(true))
+                    if (bike.GetComponent<ColorVolumeReceiver>() == null) bike.gameObject.AddComponent<ColorVolumeReceiver>();
+
+                // Screens that switch their own canvas carry one.
+                foreach (var screen in root.GetComponentsInChildren<MonoBehaviour>(true))
+                    if ((screen is UiGameMenu || screen is UiDebugButtons || screen is UiDebugCanvas || screen is CanvasLoadingScreen) && screen.GetComponent<Canvas>() == null)
+                        screen.gameObject.AddComponent<Canvas>();
+
+                // The crash overlay's buttons, matched by name.
+                foreach (var crashed in root.GetComponentsInChildren<UiGameCrashed>(true))
+                    if (crashed.Buttons.Length == 0)
+                        crashed.Buttons = new[] { "Btn RestartFromBeginning", "Btn RestartFromCheckpoint", "Btn Menu" }.Select(n => Clickable(crashed, n)).ToArray();
 
                 // The level map holds one button for each grid position a level of a region uses.
                 var levels = root.GetComponentInChildren<UiLevels>(true);
@@ -37,6 +50,14 @@ namespace Zenvelin.Player
                     }
                 }
             }
+        }
+
+        static GameObject Clickable(Component parent, string name)
+        {
+            var go = SerializedDefaults.NewObject(name);
+            go.transform.SetParent(parent.transform, false);
+            go.AddComponent<EventTrigger>();
+            return go;
         }
 
         /// <summary>An inactive child carrying T with its serialized defaults, as a scene author places one.</summary>

@@ -56,6 +56,7 @@ namespace UnityEngine
             go.sceneData = null;
             var type = SceneManagement.SceneManager.BehaviourNamed(name);
             if (type != null) SerializedDefaults.Fill(go.AddComponent(type), go);
+            SerializedDefaults.RaiseBuilt(go);
             return go;
         }
 

@@ -33,7 +33,11 @@ namespace UnityEngine
         }
         public static T SharedAsset<T>() where T : ScriptableObject => (T)SharedAsset(typeof(T));
 
-        internal static void Reset() => sharedAssets.Clear();
+        /// <summary>Stand-in hook: a scene root or prefab was built from its class and is not awake yet, so a host can add what a scene or prefab file would hold.</summary>
+        public static event Action<GameObject> Built;
+        internal static void RaiseBuilt(GameObject root) => Built?.Invoke(root);
+
+        internal static void Reset() { sharedAssets.Clear(); Built = null; }
 
         /// <summary>Gives each serialized field that is still null its deserialized default.</summary>
         public static void Fill(object target, GameObject owner) => Fill(target, owner, 0);

@@ -18,8 +18,6 @@ namespace UnityEngine.SceneManagement
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
-        /// <summary>Stand-in hook: a scene's objects are built but not yet awake, so a host can add the content a scene file would hold.</summary>
-        public static event UnityAction<Scene> sceneBuilt;
 
         public static int sceneCount => SceneRegistry.Loaded.Count;
         public static Scene GetActiveScene() => new Scene(SceneRegistry.ActiveSceneData);
@@ -91,7 +89,7 @@ namespace UnityEngine.SceneManagement
                 root.tag = sceneName.ToLowerInvariant();
                 root.SetActiveSilently(false);
                 SerializedDefaults.Fill(root.AddComponent(type), root);
-                sceneBuilt?.Invoke(new Scene(data));
+                SerializedDefaults.RaiseBuilt(root);
                 root.SetActive(true);
             }
             if (mode == LoadSceneMode.Additive && previous != data && previous.loaded) SceneRegistry.ActiveSceneData = previous;
@@ -110,7 +108,6 @@ namespace UnityEngine.SceneManagement
         internal static void Reset()
         {
             sceneLoaded = null;
-            sceneBuilt = null;
             sceneUnloaded = null;
         }
     }
