@@ -53,16 +53,25 @@ namespace Zenvelin.Player
             return component;
         }
 
-        /// <summary>Runs frames in real time for the given seconds (the server answers in real time too).</summary>
-        public void Wait(float seconds)
+        /// <summary>False runs frames as fast as they go (tests); the game's clock advances the same.</summary>
+        public bool RealTime { get; set; } = true;
+
+        /// <summary>Runs frames for the given seconds of game time, in real time unless RealTime is off.</summary>
+        public void Wait(float seconds) => RunUntil(() => false, seconds);
+
+        /// <summary>Runs frames until the condition holds or the seconds of game time passed; true when it held.</summary>
+        public bool RunUntil(Func<bool> condition, float seconds)
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
             for (int frame = 1; frame * FrameTime <= seconds + 1e-4f; frame++)
             {
+                if (condition()) return true;
                 EngineLoop.Frame(FrameTime);
-                int sleep = (int)(frame * FrameTime * 1000f - clock.ElapsedMilliseconds);
+                // Without real time a frame still yields a little, so the server's answers arrive.
+                int sleep = RealTime ? (int)(frame * FrameTime * 1000f - clock.ElapsedMilliseconds) : 1;
                 if (sleep > 0) System.Threading.Thread.Sleep(sleep);
             }
+            return condition();
         }
 
         /// <summary>Carries out one command line; what it shows goes to output.</summary>
@@ -130,7 +139,7 @@ namespace Zenvelin.Player
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerExitHandler);
         }
 
-        /// <summary>The path and text of each active object with a text component.</summary>
+        /// <summary>The path and text of each active object with a text component, then the objects a click reaches.</summary>
         public static string Screen()
         {
             var sb = new StringBuilder();
@@ -139,6 +148,8 @@ namespace Zenvelin.Player
                 if (string.IsNullOrWhiteSpace(text.text)) continue;
                 sb.Append(PathOf(text.transform)).Append(": ").AppendLine(text.text.Replace("\n", " / "));
             }
+            var clickable = ActiveObjects().Where(g => g.GetComponent<EventTrigger>() != null || g.GetComponent<UnityEngine.UI.Button>() != null).Select(g => g.name).Distinct();
+            sb.Append("click: ").AppendLine(string.Join(", ", clickable));
             return sb.ToString();
         }
 
@@ -146,8 +157,10 @@ namespace Zenvelin.Player
 
         public void Dispose()
         {
-            server?.Stop();
+            if (server == null) return;
+            server.Stop();
             server = null;
+            Environment.SetEnvironmentVariable("SBR2_SERVER_URL", null);
         }
     }
 }

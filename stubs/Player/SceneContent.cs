@@ -44,12 +44,21 @@ namespace Zenvelin.Player
                     {
                         var button = Build<UiLevelButton>(levels, "Btn Level " + position.x + "-" + position.y);
                         button.GridPosition = position;
+                        button.ConnectionLines = Enumerable.Range(0, 5).Select(i => Child<Image>(button, "Line " + i)).ToArray();
                         button.gameObject.AddComponent<Button>();
+                        button.gameObject.AddComponent<CanvasGroup>();
                         button.gameObject.AddComponent<EventTrigger>();
                         button.gameObject.SetActive(true);
                     }
                 }
             }
+        }
+
+        static T Child<T>(Component parent, string name) where T : Component
+        {
+            var go = SerializedDefaults.NewObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go.AddComponent<T>();
         }
 
         static GameObject Clickable(Component parent, string name)

@@ -72,7 +72,11 @@ namespace UnityEngine
                 var existing = type.Assembly == typeof(Object).Assembly ? null : Object.FindObjectOfType(type, true);
                 if (existing != null) return existing;
                 if (type == typeof(Transform)) return NewChild(owner, fieldName).transform;
-                var child = NewChild(owner, fieldName);
+                // Screens sit side by side under the scene's root (a screen is not nested in the
+                // screen that names it) and wait, hidden, until the game shows them.
+                bool screen = type.GetInterface("IUiBaseForMatrix") != null;
+                var child = NewChild(screen ? owner.transform.root.gameObject : owner, fieldName);
+                if (screen) child.SetActiveSilently(false);
                 var component = child.AddComponent(type);
                 Fill(component, child, depth + 1);
                 return component;

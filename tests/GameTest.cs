@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Zenvelin.Player;
+using Zenvelin.SBR2;
+
+namespace Zenvelin.Tests
+{
+    /// <summary>Base of the game's tests: the Player's boot scene on a fresh data folder, with the server stand-in, driven without real-time pacing.</summary>
+    public abstract class GameTest : EngineTest
+    {
+        protected readonly string DataDir = Path.Combine(Path.GetTempPath(), "sbr2-test-" + Guid.NewGuid().ToString("N"));
+        protected PlayerHost Host;
+
+        protected GameTest()
+        {
+            Directory.CreateDirectory(DataDir);
+            Environment.SetEnvironmentVariable("SBR2_DATA_DIR", DataDir);
+            Environment.SetEnvironmentVariable("SBR2_SERVER_URL", null);
+            I2.Loc.LocalizationManager.Reset();
+        }
+
+        /// <summary>Boots as the Player does, without answering anything.</summary>
+        protected void Boot()
+        {
+            Host = new PlayerHost { RealTime = false };
+            Host.Boot();
+        }
+
+        /// <summary>Boots a first start: accepts the terms, types a name, and runs until the game is up.</summary>
+        protected void BootFirstStart(string name = "Rider One")
+        {
+            Boot();
+            Until(() => Dialog<DialogTermsOfService>() != null);
+            Do("click ButtonYes");
+            Until(() => Dialog<DialogChooseName>() != null);
+            Do("type " + name);
+            Do("click ButtonConfirm");
+            Until(() => Game() != null && Game().GameIsReady && Dialog<DialogChooseName>() == null);
+        }
+
+        protected static T Dialog<T>() where T : Component => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault();
+        protected static Game Game() => UnityEngine.Object.FindObjectOfType<Game>();
+
+        protected string Do(string command)
+        {
+            var output = new StringWriter();
+            Host.Execute(command, output);
+            return output.ToString();
+        }
+
+        protected void Until(Func<bool> condition, float seconds = 20f) => Assert(Host.RunUntil(condition, seconds), "timed out");
+
+        static void Assert(bool condition, string message) { if (!condition) throw new Xunit.Sdk.XunitException(message); }
+
+        public override void Dispose()
+        {
+            Host?.Dispose();
+            base.Dispose();
+            Environment.SetEnvironmentVariable("SBR2_SERVER_URL", null);
+            try { Directory.Delete(DataDir, true); } catch (IOException) { }
+        }
+    }
+}
