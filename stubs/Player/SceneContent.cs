@@ -4,6 +4,7 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Zenvelin.Helpers;
 using Zenvelin.Helpers.ColorVolume;
@@ -52,6 +53,69 @@ namespace Zenvelin.Player
                     }
                 }
             }
+            {
+                // ---- Race: the rider prefab, the race screens' buttons, the level scenes ----
+                // One rider: the bike holds the root's rider, whose head ends the race on the
+                // ground layer; the bike's body collider sits on the bike, where level triggers
+                // look for their receiver.
+                var rider = root.GetComponent<BikeAndCharacter>();
+                if (rider != null && rider.Bike.Character != rider.Character)
+                {
+                    Object.DestroyImmediate(rider.Bike.Character.gameObject);
+                    rider.Bike.Character = rider.Character;
+                    rider.Character.GroundLayers = 1 << GroundLayer;
+                    rider.Bike.gameObject.AddComponent<BoxCollider2D>();
+                    var head = Child<CircleCollider2D>(rider.Character, "Head").gameObject.AddComponent<CharacterTrigger>();
+                    head.IsHead = true;
+                }
+                foreach (var pause in root.GetComponentsInChildren<UiGamePause>(true))
+                    if (pause.transform.childCount <= 2)
+                        foreach (var n in new[] { "Btn ResumeRace", "Btn StartFromBeginning", "Btn StartFromCheckpoint", "Btn OpenSettings" }) Clickable(pause, n);
+                foreach (var end in root.GetComponentsInChildren<UiGameRaceEnd>(true))
+                    if (end.transform.Find("Btn Menu") == null)
+                        foreach (var n in new[] { "Btn Menu", "Btn RestartFromBeginning", "Btn RestartFromCheckpoint" }) Clickable(end, n);
+                SceneManager.sceneLoaded -= Level;
+                SceneManager.sceneLoaded += Level;
+            }
+        }
+
+        /// <summary>The layer of a level's ground.</summary>
+        public const int GroundLayer = 8;
+
+        /// <summary>A level scene (Level-DRL): ground, the spawn point at the start, a checkpoint at x 50, the goal at x 100.</summary>
+        static void Level(Scene scene, LoadSceneMode mode)
+        {
+            if (!scene.name.StartsWith("Level-") || scene.rootCount > 0) return;
+            var previous = SceneManager.GetActiveScene();
+            SceneManager.SetActiveScene(scene);
+            var level = SerializedDefaults.NewObject("Level");
+            level.SetActive(false);
+            var ground = Child<BoxCollider2D>(level.transform, "Ground");
+            ground.gameObject.layer = GroundLayer;
+            Child<SpawnPoint>(level.transform, "SpawnPoint").transform.position = new Vector3(0f, 1f, 0f);
+
+            var checkpoint = Build<CheckpointInLevel>(level.transform, "Checkpoint");
+            checkpoint.transform.position = new Vector3(50f, 0f, 0f);
+            var trigger = Child<TriggerInLevel>(checkpoint, "CheckpointTrigger");
+            trigger.Key = TriggerInLevel.TriggerKey.Checkpoint;
+            trigger.ReceiversInLevel = new[] { checkpoint.gameObject };
+            trigger.Trigger2D = Child<Trigger2D>(trigger, "Trigger");
+            trigger.Trigger2D.gameObject.AddComponent<BoxCollider2D>();
+            SerializedDefaults.Fill(trigger, trigger.gameObject);
+            checkpoint.gameObject.SetActive(true);
+
+            var goal = SerializedDefaults.NewObject("Goal").AddComponent<GoalInLevel>();
+            goal.gameObject.SetActive(false);
+            goal.transform.SetParent(level.transform, false);
+            goal.transform.position = new Vector3(100f, 0f, 0f);
+            goal.TearTrigger = Child<Trigger2D>(goal, "TearTrigger");
+            goal.DetectGliderTriggerLeft = Child<Trigger2D>(goal, "DetectGliderTriggerLeft");
+            goal.DetectGliderTriggerRight = Child<Trigger2D>(goal, "DetectGliderTriggerRight");
+            Child<Trigger2D>(goal, "GoalTrigger").gameObject.AddComponent<BoxCollider2D>();
+            SerializedDefaults.Fill(goal, goal.gameObject);
+            goal.gameObject.SetActive(true);
+            level.SetActive(true);
+            SceneManager.SetActiveScene(previous);
         }
 
         static T Child<T>(Component parent, string name) where T : Component

@@ -1,0 +1,109 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+using Zenvelin.Player;
+using Zenvelin.SBR2;
+using Zenvelin.Helpers;
+
+namespace Zenvelin.Tests
+{
+    public class RaceTests : GameTest
+    {
+        readonly ITestOutputHelper log;
+        public RaceTests(ITestOutputHelper log) { this.log = log; }
+
+        static SaveGame SaveGame => SerializedDefaults.SharedAsset<SaveGameProvider>().SaveGame;
+        static Bike Bike => Object.FindObjectsOfType<Bike>().FirstOrDefault();
+        static GameObject Named(string name) => Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
+        static bool Shown<T>() where T : Component => Dialog<T>() != null;
+        static Game.GameState State => Game().StateMachine.State;
+
+        /// <summary>The tutorial race of a first start, up to the wait for the first key.</summary>
+        void StartRace()
+        {
+            BootFirstStart();
+            Until(() => Game().IsALevelLoaded && State == Zenvelin.SBR2.Game.GameState.WaitingToRace);
+        }
+
+        List<Mechanic> Active()
+        {
+            var list = new List<Mechanic>();
+            Bike.GetActiveMechanics(list);
+            return list;
+        }
+
+        /// <summary>Holds a key for some frames (the Player's "key" presses and releases in two).</summary>
+        void Hold(KeyCode key, int frames = 3) { Input.SimulateKeyDown(key); EngineLoop.Frames(frames); }
+        void Release(KeyCode key) { Input.SimulateKeyUp(key); EngineLoop.Frame(); }
+
+        [Fact]
+        public void FirstStartRacesTheTutorialFromTheFirstKeyThroughTheCheckpointToTheGoalAndTheMenu()
+        {
+            StartRace();
+            Assert.Equal("0.00", Named("RaceTimeTf").GetComponent<TMPro.TMP_Text>().text);
+            Assert.Equal(new Vector3(0f, 1f, 0f), Bike.transform.position);
+
+            Hold(Zenvelin.SBR2.Game.KeySpeedRight);
+            Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
+            EngineLoop.Frame();
+            Assert.Contains(Mechanic.SpeedRight, Active());
+            Hold(Zenvelin.SBR2.Game.KeyTiltLeft);
+            Assert.Contains(Mechanic.TiltBackward, Active());
+            Release(Zenvelin.SBR2.Game.KeyTiltLeft);
+            Release(Zenvelin.SBR2.Game.KeySpeedRight);
+            Assert.DoesNotContain(Mechanic.SpeedRight, Active());
+            Assert.DoesNotContain(Mechanic.TiltBackward, Active());
+
+            var body = Bike.GetComponent<Collider2D>();
+            Named("Trigger").SendMessage("OnTriggerEnter2D", body);
+            EngineLoop.Frame();
+            Assert.True(Named("Checkpoint").transform.Find("On").gameObject.activeSelf);
+
+            Named("GoalTrigger").SendMessage("OnTriggerEnter2D", body);
+            Until(() => Shown<UiGameRaceEnd>());
+            Assert.Equal(Zenvelin.SBR2.Game.GameState.Nothing, State);
+            Do("click Btn Menu");
+            // The level's rewards, screen after screen, then Main takes the result to the menu.
+            Until(() => { if (Named("ContinueBtn") != null) Do("click ContinueBtn"); return Dialog<DialogTutorialCompleted>() != null; });
+            Assert.True(Game().IsPaused);
+            Assert.True(SaveGame.IsLevelFinished(Config.GetLevelConfig(1, 0, 1)));
+            Assert.False(SaveGame.NeedsToShowTutorial(SaveGame.Tutorial.Controls));
+        }
+
+        [Fact]
+        public void AHeadOnTheGroundCrashesAndTheOverlayRestartsFromTheCheckpointOrTheStart()
+        {
+            StartRace();
+            Hold(Zenvelin.SBR2.Game.KeySpeedRight);
+            Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
+            Named("Trigger").SendMessage("OnTriggerEnter2D", Bike.GetComponent<Collider2D>());
+            Host.Wait(0.5f);
+
+            Named("Head").SendMessage("OnTriggerEnter2D", Named("Ground").GetComponent<Collider2D>());
+            Until(() => State == Zenvelin.SBR2.Game.GameState.Crashed);
+            Assert.Empty(Active());
+            Until(() => Shown<UiGameCrashed>());
+            Do("click Btn RestartFromCheckpoint");
+            Until(() => State == Zenvelin.SBR2.Game.GameState.WaitingToRace);
+            Assert.False(Shown<UiGameCrashed>());
+            Assert.Equal(50f, Bike.transform.position.x);
+            Assert.NotEqual("0.00", Named("RaceTimeTf").GetComponent<TMPro.TMP_Text>().text);
+
+            // Back pauses the race (the clock stands), back again resumes it.
+            Hold(Zenvelin.SBR2.Game.KeySpeedRight);
+            Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
+            Do("key Escape");
+            Until(() => Shown<UiGamePause>());
+            string time = Named("RaceTimeTf").GetComponent<TMPro.TMP_Text>().text;
+            Host.Wait(0.5f);
+            Assert.Equal(time, Named("RaceTimeTf").GetComponent<TMPro.TMP_Text>().text);
+            Do("click Btn StartFromBeginning");
+            Until(() => State == Zenvelin.SBR2.Game.GameState.WaitingToRace);
+            Assert.Equal(new Vector3(0f, 1f, 0f), Bike.transform.position);
+            Assert.Equal("0.00", Named("RaceTimeTf").GetComponent<TMPro.TMP_Text>().text);
+            Assert.False(Named("Checkpoint").transform.Find("On").gameObject.activeSelf);
+        }
+    }
+}
