@@ -114,6 +114,15 @@ namespace Zenvelin.Player
             Child<Trigger2D>(goal, "GoalTrigger").gameObject.AddComponent<BoxCollider2D>();
             SerializedDefaults.Fill(goal, goal.gameObject);
             goal.gameObject.SetActive(true);
+
+            // Detail for the higher quality levels: props from level 3, a god ray from level 2.
+            var quality = Child<QualityChanger>(level.transform, "QualityProps");
+            var props = SerializedDefaults.NewObject("HighQualityProps");
+            props.transform.SetParent(quality.transform, false);
+            quality.gameObject.AddComponent<QualityEnabler>().Actions = new[] { new QualityEnabler.QualityEnableAction { QualityLevel = 3, Targets = new[] { props } } };
+            var ray = Child<QualityChanger>(level.transform, "GodRay");
+            ray.gameObject.AddComponent<MeshRenderer>();
+            ray.gameObject.AddComponent<GodRayInLevel>();
             level.SetActive(true);
             SceneManager.SetActiveScene(previous);
         }

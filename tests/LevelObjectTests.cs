@@ -1,0 +1,100 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Zenvelin.Helpers;
+using Zenvelin.SBR2;
+
+namespace Zenvelin.Tests
+{
+    /// <summary>Level objects in the tutorial race, built as a level scene holds them, entered the way the physics reports it.</summary>
+    public class LevelObjectTests : GameTest
+    {
+        static Bike Bike => Object.FindObjectsOfType<Bike>().FirstOrDefault();
+        static Collider2D BikeBody => Bike.GetComponent<Collider2D>();
+        static GameObject Named(string name) => Object.FindObjectsOfType<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
+
+        void Race()
+        {
+            BootFirstStart();
+            Until(() => Game().IsALevelLoaded && Game().StateMachine.IsState(Zenvelin.SBR2.Game.GameState.WaitingToRace));
+            Input.SimulateKeyDown(Zenvelin.SBR2.Game.KeySpeedRight);
+            Until(() => Game().IsRacing);
+        }
+
+        /// <summary>A trigger with its collider child, as placed in a level.</summary>
+        static T Trigger<T>(string name, GameObject receiver = null) where T : Component
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            var trigger2D = new GameObject("Trigger2D");
+            trigger2D.transform.SetParent(go.transform, false);
+            trigger2D.AddComponent<BoxCollider2D>();
+            var t = go.AddComponent<T>();
+            if (t is TriggerInLevel tl) { tl.Trigger2D = trigger2D.AddComponent<Trigger2D>(); if (receiver != null) tl.ReceiversInLevel = new[] { receiver }; }
+            if (t is TriggerAreaInLevel ta) { ta.Trigger2D = trigger2D.AddComponent<Trigger2D>(); ta.triggerLayers = ~0; }
+            SerializedDefaults.Fill(t, go);
+            if (receiver != null) go.transform.SetParent(receiver.transform, false);
+            go.SetActive(true);
+            EngineLoop.Frame();
+            return t;
+        }
+
+        [Fact]
+        public void TriggersReachTheBikeTheGameAndTheirReceiversAndPickupsRewind()
+        {
+            Race();
+
+            // A pickup collected a while after entering, once; its rewind state brings it back.
+            var pickup = new GameObject("Pickup").AddComponent<PickupInLevel>();
+            var collect = Trigger<TriggerInLevel>("Collect", pickup.gameObject);
+            collect.TriggerType = TriggerInLevel.TriggeredBy.TimeAfterOnEnter;
+            var before = RewinderUtils.GetRewindStatesInChildren(pickup.transform, true);
+            collect.Trigger2D.SendMessage("OnTriggerEnter2D", BikeBody);
+            Host.Wait(0.2f);
+            Assert.True(pickup.gameObject.activeSelf);
+            Host.Wait(0.5f);
+            Assert.False(pickup.gameObject.activeSelf);
+            Assert.False(collect.Trigger2D.gameObject.activeSelf);
+            RewinderUtils.SetRewindStatesInChildrenInOrder(pickup.transform, before, true);
+            Assert.True(pickup.gameObject.activeSelf);
+
+            // The magnet pulls a pickup to its centre within a second.
+            pickup.Magnetize(Bike.transform);
+            Host.Wait(1.1f);
+            Assert.Equal(Bike.transform.position, pickup.transform.position);
+
+            // A level key the bike forwards to the game: the jump unlocks.
+            Assert.False(Bike.ItemJumpEnabled);
+            var unlock = Trigger<TriggerInLevel>("JumpUnlock");
+            unlock.Key = TriggerInLevel.TriggerKey.JumpUnlock;
+            unlock.Trigger2D.SendMessage("OnTriggerEnter2D", BikeBody);
+            Host.Wait(0.1f);
+            Assert.True(Bike.ItemJumpEnabled);
+
+            // A slow-motion area slows the race while the bike is inside.
+            var area = Trigger<TriggerAreaInLevel>("SlowMotion");
+            area.Key = TriggerAreaInLevel.TriggerKey.SlowMotion;
+            area.FloatValue = 0.5f;
+            area.Trigger2D.SendMessage("OnTriggerEnter2D", BikeBody);
+            Host.Wait(0.1f);
+            Assert.Equal(0.5f, Time.timeScale);
+            area.Trigger2D.SendMessage("OnTriggerExit2D", BikeBody);
+            Host.Wait(0.1f);
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
+        public void QualityLevelsSwitchTheLevelsDetailAndGodRays()
+        {
+            Race();
+            Game().ChangeQuality(0);
+            Assert.False(Named("HighQualityProps").activeSelf);
+            Assert.False(Named("GodRay").GetComponent<MeshRenderer>().enabled);
+            Game().ChangeQuality(2);
+            Assert.False(Named("HighQualityProps").activeSelf);
+            Assert.True(Named("GodRay").GetComponent<MeshRenderer>().enabled);
+            Game().ChangeQuality(3);
+            Assert.True(Named("HighQualityProps").activeSelf);
+        }
+    }
+}
