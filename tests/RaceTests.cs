@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using Zenvelin.Player;
 using Zenvelin.SBR2;
 using Zenvelin.Helpers;
@@ -11,9 +10,6 @@ namespace Zenvelin.Tests
 {
     public class RaceTests : GameTest
     {
-        readonly ITestOutputHelper log;
-        public RaceTests(ITestOutputHelper log) { this.log = log; }
-
         static SaveGame SaveGame => SerializedDefaults.SharedAsset<SaveGameProvider>().SaveGame;
         static Bike Bike => Object.FindObjectsOfType<Bike>().FirstOrDefault();
         static GameObject Named(string name) => Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
@@ -104,6 +100,23 @@ namespace Zenvelin.Tests
             Assert.Equal(new Vector3(0f, 1f, 0f), Bike.transform.position);
             Assert.Equal("0.00", Named("RaceTimeTf").GetComponent<TMPro.TMP_Text>().text);
             Assert.False(Named("Checkpoint").transform.Find("On").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AFinishedRunRacesAgainAsAGhostAfterARestartFromTheResult()
+        {
+            StartRace();
+            Hold(Zenvelin.SBR2.Game.KeySpeedRight);
+            Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
+            Host.Wait(0.5f);
+            Named("GoalTrigger").SendMessage("OnTriggerEnter2D", Bike.GetComponent<Collider2D>());
+            Until(() => Shown<UiGameRaceEnd>());
+            Assert.Null(Dialog<BikeAndCharacterGhost>());
+            Do("click Btn RestartFromBeginning");
+            Until(() => State == Zenvelin.SBR2.Game.GameState.WaitingToRace);
+            var ghost = Dialog<BikeAndCharacterGhost>();
+            Assert.NotNull(ghost);
+            Assert.Equal(Bike.transform.position, ghost.BikeGhost.transform.position);
         }
     }
 }

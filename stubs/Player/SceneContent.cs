@@ -68,6 +68,16 @@ namespace Zenvelin.Player
                     var head = Child<CircleCollider2D>(rider.Character, "Head").gameObject.AddComponent<CharacterTrigger>();
                     head.IsHead = true;
                 }
+                // The ghost prefab: its bike belongs to the root and shares the root's rider, tinted like the bike.
+                var ghostRoot = root.GetComponent<BikeAndCharacterGhost>();
+                if (ghostRoot != null && ghostRoot.BikeGhost.BikeAndCharacterGhost != ghostRoot)
+                {
+                    Object.DestroyImmediate(ghostRoot.BikeGhost.BikeAndCharacterGhost.gameObject);
+                    Object.DestroyImmediate(ghostRoot.BikeGhost.CharacterGhost.gameObject);
+                    ghostRoot.BikeGhost.BikeAndCharacterGhost = ghostRoot;
+                    ghostRoot.BikeGhost.CharacterGhost = ghostRoot.CharacterGhost;
+                    ghostRoot.BikeGhost.gameObject.AddComponent<ColorVolumeReceiver>();
+                }
                 foreach (var pause in root.GetComponentsInChildren<UiGamePause>(true))
                     if (pause.transform.childCount <= 2)
                         foreach (var n in new[] { "Btn ResumeRace", "Btn StartFromBeginning", "Btn StartFromCheckpoint", "Btn OpenSettings" }) Clickable(pause, n);
