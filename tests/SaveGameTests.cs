@@ -88,7 +88,7 @@ namespace Zenvelin.Tests
             Assert.Equal((0, 0), (saveGame.GetAbilityLevel(Mechanic.Boost), saveGame.GetAbilityPoints(Mechanic.Boost)));
             Assert.True(saveGame.UnlockAbilityLevel(Mechanic.Boost));        // the first level is free
             Assert.False(saveGame.UnlockAbilityLevel(Mechanic.Boost));
-            Assert.False(saveGame.CanUnlockAnyNewAbilityLevel() && saveGame.CanUnlockNewAbilityLevel(Mechanic.Boost));
+            Assert.True(!saveGame.CanUnlockNewAbilityLevel(Mechanic.Boost) && saveGame.CanUnlockAnyNewAbilityLevel());   // the others' first levels
             Assert.Equal(-5, saveGame.AddAbilityPoints(Mechanic.Boost, -5));  // not stored
             Assert.Equal(6, saveGame.AddAbilityPoints(Mechanic.Boost, 6));
             Assert.True(Config.AreAbilityPointsAtMaxLevel(Mechanic.Boost, 6));
