@@ -13,7 +13,7 @@ namespace UnityEngine
                 return null;
             }
         }
-        public bool orthographic { get; set; } = true;
+        public bool orthographic { get; set; } // perspective, as a new camera is
         public float orthographicSize { get; set; } = 5f;
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
