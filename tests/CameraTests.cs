@@ -49,6 +49,95 @@ namespace Zenvelin.Tests
             Assert.False(Emitting(particles.ParticlesConstant) || Emitting(particles.ParticlesStanding) || Emitting(particles.ParticlesMoving));
         }
 
+        /// <summary>A tracked object as the rider gives it: one point to follow, its points of interest.</summary>
+        class Tracked : ICameraman2DObject
+        {
+            public Vector3 Position;
+            public Vector3[] Interest = new Vector3[0];
+            public bool IsActive() => true;
+            public Vector3 GetWorldPosition() => Position;
+            public void FillPositionsToTrackForCamera(List<Vector3> positions) { positions.Clear(); positions.Add(Position); }
+            public void FillPointsOfInterestForCamera(List<Vector3> positions) { positions.Clear(); positions.Add(Position); positions.AddRange(Interest); }
+            public Vector2 GetVelocityVectorInWorld() => Vector2.zero;
+            public Vector2 GetForwardVectorInWorld() => Vector2.right;
+        }
+
+        [Fact]
+        public void TheCameramanZoomsWithinItsLimitsAveragesExtraFocusAndHoldsWhileSlowedDown()
+        {
+            var holder = new GameObject("CameraHolder").transform;
+            var camera = new GameObject("Camera").AddComponent<Camera>();
+            camera.transform.SetParent(holder, false);
+            var cameraman = new GameObject("Cameraman").AddComponent<Cameraman2D>();
+            cameraman.Config = ScriptableObject.CreateInstance<CameramanConfig>();
+            var tracked = new Tracked { Interest = new[] { new Vector3(0, 10, 0), new Vector3(0, -10, 0) } };
+            cameraman.SetGameCamera(holder, camera);
+            cameraman.SetObjectToTrack(tracked);
+
+            // 10 above and below at a 60 degree field of view, plus the extra distance of 3.
+            cameraman.CenterCameraOnTrackedObjects(true);
+            Assert.Equal(-(10f / Mathf.Tan(30f * Mathf.Deg2Rad) + 3f), holder.position.z, 3);
+            // Close points stop at the minimum distance; far ones at the maximum plus its offset, then moved by the offset.
+            tracked.Interest = new Vector3[0];
+            cameraman.CenterCameraOnTrackedObjects(true);
+            Assert.Equal(-7f, holder.position.z, 3);
+            tracked.Interest = new[] { new Vector3(0, 100, 0) };
+            cameraman.MaxDistanceOffset = 5f;
+            cameraman.DistanceOffset = 2f;
+            cameraman.CenterCameraOnTrackedObjects(true);
+            Assert.Equal(-28f, holder.position.z, 3);
+
+            // Extra focus locations join the centre, once each, until removed.
+            tracked.Interest = new Vector3[0];
+            cameraman.AddExtraFocusLocations(new[] { new Vector3(6, 0, 0), new Vector3(6, 0, 0) });
+            cameraman.CenterCameraOnTrackedObjects(true);
+            Assert.Equal(3f, holder.position.x, 3);
+            cameraman.RemoveExtraFocusLocations(new[] { new Vector3(6, 0, 0) });
+            cameraman.CenterCameraOnTrackedObjects(true);
+            Assert.Equal(0f, holder.position.x, 3);
+
+            // Slowed to nothing for half a second the camera stays while the object moves in the safe zone, then follows.
+            cameraman.ChangeFollowSpeedByFactorForTime(Vector2.zero, 0.5f);
+            tracked.Position = new Vector3(2, 0, 0);
+            EngineLoop.RunFor(0.4f);
+            Assert.Equal(0f, holder.position.x, 3);
+            EngineLoop.RunFor(2f);
+            Assert.Equal(2f, holder.position.x, 2);
+        }
+
+        [Fact]
+        public void TheJournalRidesWithItsCameraHolderAndScalesToTheScreen()
+        {
+            var journal = new GameObject("JournalHolder");
+            var holder = journal.AddComponent<MenuJournalHolder>();
+            holder.Animations = journal.AddComponent<Animation>();
+            holder.Animations.AddClip(new AnimationClip { length = 0.75f }, MenuJournalHolder.ShowAnimClipName);
+            holder.CameraHolder = new GameObject("MenuCameraHolder").transform;
+            holder.CameraHolder.position = new Vector3(3, 4, -10);
+            EngineLoop.Frame();
+            Assert.Equal(new Vector3(3, 4, -10), journal.transform.position);
+            holder.PlayShowAnimation();
+            Assert.True(holder.Animations.IsPlaying(MenuJournalHolder.ShowAnimClipName));
+            Assert.Equal(0.75f, holder.GetShowAnimLengthInSec());
+
+            int width = Screen.width;
+            try
+            {
+                var scalerObject = new GameObject("Journal");
+                scalerObject.SetActive(false);
+                var scaler = scalerObject.AddComponent<MenuJournalScaler>();
+                scaler.Journal = journal;
+                scalerObject.SetActive(true);
+                Assert.Equal(new Vector3(1920f / 1080f / 1.71f, 1.09f, 1f), journal.transform.localScale);
+                Screen.width = 2520; // a wider window: rescaled on the next frame
+                EngineLoop.Frame();
+                Assert.Equal(2520f / 1080f / 1.71f, journal.transform.localScale.x, 4);
+                scaler.enabled = false;
+                Assert.Equal(Vector3.one, journal.transform.localScale);
+            }
+            finally { Screen.width = width; }
+        }
+
         static bool Emitting(ParticleSystem p) => Zenvelin.Helpers.UtilsParticles.IsPlayingAndEmitting(p);
 
         static void AssertInView(Camera camera, Vector3 point, float margin)
