@@ -102,6 +102,118 @@ namespace Zenvelin.Tests
             Assert.False(SaveGame.NameSynced);
         }
 
+        [Fact]
+        public void TheServersNameWinsAndAnAnchorTheServerDoesNotKnowIsRegisteredAgainWithTheSameIdAndKey()
+        {
+            var first = Serve();
+            BootFirstStart("Rider One");
+            string id = Anchor.UniqueId, key = Anchor.PlayerKey;
+            first.Answer(Endpoints.PlayerNameSet, new Dictionary<string, string> { { "uniqueId", id }, { "playerKey", key }, { "name", "Renamed" } });
+            Reboot();
+            Until(() => Game() != null && Game().GameIsReady);
+            Assert.Equal("Renamed", SaveGame.Name);
+            Assert.Contains("anchor is valid on server", Main.InitLog);
+
+            // A server that has never seen the anchor: the player registers again under it and the local name goes up.
+            var second = Serve();
+            Reboot();
+            Until(() => Game() != null && Game().GameIsReady);
+            Assert.Contains("reregister succeded", Main.InitLog);
+            Assert.Equal(id, Anchor.UniqueId);
+            Assert.Equal(key, Anchor.PlayerKey);
+            Assert.Contains("\"name\":\"Renamed\"", second.Answer(Endpoints.PlayerNameGet, new Dictionary<string, string> { { "uniqueId", id } }));
+            Assert.Equal("Renamed", SaveGame.Name);
+        }
+
+        [Fact]
+        public void UploadsInTheirThreeFormsKeepToTheIncrementAndADownloadOverwritesTheLocalSaveGame()
+        {
+            BootFirstStart();
+            var main = Host.Main;
+            Assert.False(main.LoadingScreen.gameObject.activeSelf);
+            Assert.True(Await(Saves.Upload(CancellationToken.None, false, "first")));
+            Assert.Contains("Attempting upload because: first", main.SaveGameUploadLog);
+            Assert.Contains("SaveGame uploaded successfully", main.SaveGameUploadLog);
+            Assert.Equal("Sync OK SaveG.", main.UiSyncResult.TextTf.text);
+            Assert.True(main.UiSyncResult.ToastCtn.activeSelf);
+
+            // An older copy than the server's is refused, unless the increment is ignored.
+            SaveGame.Increment -= 3;
+            Request refused = null, forced = null;
+            Saves.Upload(false, r => refused = r, "older");
+            Until(() => refused != null);
+            Assert.Equal("savegameIncrementTooLow", refused.GetError());
+            Assert.Equal("Sync failed SaveG.", main.UiSyncResult.TextTf.text);
+            Assert.Contains("Error: savegameIncrementTooLow", main.SaveGameUploadLog);
+            SaveGame.Name = "Uploaded";
+            Saves.Upload(true, r => forced = r, "forced");
+            Until(() => forced != null);
+            Assert.True(forced.IsSuccess());
+            int uploaded = SaveGame.Increment;
+            Saves.Upload("same again");
+            Until(() => main.SaveGameUploadLog.Split("uploaded successfully").Length == 4);
+
+            SaveGame.Name = "Local only";
+            Assert.True(Await(Saves.Download(CancellationToken.None)).IsSuccess());
+            Assert.Equal("Uploaded", SaveGame.Name);
+            Assert.Equal(uploaded, SaveGame.Increment);
+        }
+
+        [Fact]
+        public void AnOldGameVersionShowsTheSaveGameFailedDialogAndLeavesTheGameOffline()
+        {
+            var server = Serve();
+            BootFirstStart();
+            using (var relay = new OldVersionRelay(server))
+            {
+                Environment.SetEnvironmentVariable("SBR2_SERVER_URL", relay.Url);
+                Reboot();
+                Until(() => Dialog<DialogSaveGameFailed>() != null && Dialog<DialogSaveGameFailed>().isActiveAndEnabled);
+                var failed = Dialog<DialogSaveGameFailed>();
+                Assert.True(failed.UpgradeNeededCtn.activeSelf);
+                Assert.False(failed.OfflineCtn.activeSelf);
+                Assert.Contains("too old", failed.ErrorTf.text);
+                Do("click ButtonConfirm");
+                Until(() => !ServerAPI.IsOnline);
+                Host.Wait(2f);
+                Assert.Null(Game());
+                Assert.True(Host.Main.LoadingScreen.gameObject.activeSelf);
+            }
+        }
+
+        /// <summary>Passes the game's calls on to a server stand-in as from a game too old for the save game calls.</summary>
+        sealed class OldVersionRelay : IDisposable
+        {
+            readonly System.Net.HttpListener listener = new System.Net.HttpListener();
+            public readonly string Url;
+
+            public OldVersionRelay(GameServerStub server)
+            {
+                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                probe.Start();
+                Url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
+                probe.Stop();
+                listener.Prefixes.Add(Url);
+                listener.Start();
+                Task.Run(() =>
+                {
+                    while (listener.IsListening)
+                    {
+                        System.Net.HttpListenerContext ctx;
+                        try { ctx = listener.GetContext(); } catch (Exception) { return; }
+                        var p = new StreamReader(ctx.Request.InputStream).ReadToEnd().Split('&').Select(kv => kv.Split('='))
+                            .ToDictionary(kv => System.Net.WebUtility.UrlDecode(kv[0]), kv => kv.Length > 1 ? System.Net.WebUtility.UrlDecode(kv[1]) : "");
+                        if (ctx.Request.Url.AbsolutePath.Contains("savegame")) p["version"] = "0.9";
+                        byte[] body = System.Text.Encoding.UTF8.GetBytes(server.Answer(ctx.Request.Url.AbsolutePath, p));
+                        ctx.Response.OutputStream.Write(body, 0, body.Length);
+                        ctx.Response.Close();
+                    }
+                });
+            }
+
+            public void Dispose() => listener.Close();
+        }
+
         public override void Dispose()
         {
             base.Dispose();

@@ -30,6 +30,11 @@ namespace Zenvelin.Player
                     if ((screen is UiGameMenu || screen is UiDebugButtons || screen is UiDebugCanvas || screen is CanvasLoadingScreen) && screen.GetComponent<Canvas>() == null)
                         screen.gameObject.AddComponent<Canvas>();
 
+                // The boot scene shows its loading screen from the start (Main hides it once Init is done).
+                var main = root.GetComponent<Main>();
+                if (main != null && main.LoadingScreen != null)
+                    main.LoadingScreen.gameObject.SetActive(true);
+
                 // The crash overlay's buttons, matched by name.
                 foreach (var crashed in root.GetComponentsInChildren<UiGameCrashed>(true))
                     if (crashed.Buttons.Length == 0)
