@@ -181,6 +181,75 @@ namespace Zenvelin.Tests
             }
         }
 
+        [Fact]
+        public void RecordingsGoToTheServerAndTheirHeadersComeBackAtTheNextStart()
+        {
+            BootFirstStart("Rider One");
+            var api = ServerAPI.Instance;
+            var time = Recording.RecordingType.Time;
+            var run = new Recording { Label = "1-1-1", Type = time, TimeInSec = 42.5f };
+            Assert.True(Await(api.RecordingSet(Anchor.UniqueId, Anchor.PlayerKey, "", run)).IsSuccess());
+            Assert.Equal(42.5f, Await(api.RecordingGet(Anchor.UniqueId, "1-1-1", time, "")).GetData<PlayerRecordingGetData>().recording.TimeInSec);
+            Assert.Equal("recordingNotFound", Await(api.RecordingGet(Anchor.UniqueId, "1-1-2", time, "")).GetError());
+            var nearest = Await(api.RecordingsDifficulty("1-1-1", time, 0.5f, false)).GetData<RecordingsDifficultyData>().recordings.Single();
+            Assert.Equal(42500, nearest.header.recordingValue);
+            Assert.Equal(42.5f, nearest.recording.TimeInSec);
+            var header = Await(api.RecordingsValue("1-1-1", time, 40000, true)).GetData<RecordingsDifficultyData>().recordings.Single();
+            Assert.Equal("Rider One", header.header.playerName);
+            Assert.Null(header.recording);
+            Assert.Empty(Await(api.RecordingsValue("1-1-1", Recording.RecordingType.Score, 0, true)).GetData<RecordingsDifficultyData>().recordings);
+
+            Reboot();
+            Until(() => Game() != null && Game().GameIsReady);
+            var cached = SerializedDefaults.SharedAsset<RecordingLibrariesProvider>().Libs.CachedHeaders.Single();
+            Assert.Equal("1-1-1", cached.recordingLabel);
+            Assert.Equal(42500, cached.recordingValue);
+        }
+
+        [Fact]
+        public void SupportNewsletterMessagesAndTheCompetitionsEventsReachTheServerAlsoThroughTheLegacyApi()
+        {
+            var server = Serve();
+            string cup = server.AddEvent("Cup");
+            BootFirstStart();
+            var api = ServerAPI.Instance;
+            string id = Anchor.UniqueId, key = Anchor.PlayerKey;
+            Assert.NotEmpty(Await(api.SendSupportRequest("rider@mail.test", "Stuck on 1-0-1")).GetData<SupportRequestNewData>().supportRequestId);
+            Assert.Equal("rider@mail.test", Await(api.NewsletterNew("rider@mail.test", "settings")).GetData<NewsletterNewData>().email);
+            Assert.Equal("invalidEmail", Await(api.NewsletterNew("nobody", "settings")).GetError());
+            Assert.Empty(Await(api.PlayerMessages(id, key)).GetData<PlayerMessagesData>().messages);
+
+            // Main loaded the running events at the start; the player had joined none.
+            var competition = SerializedDefaults.SharedAsset<CompetitionProvider>().Competition;
+            Assert.True(competition.Initialized);
+            Assert.Equal(cup, competition.Events.Single().eventUniqueId);
+            Assert.Empty(competition.CohortIds);
+            string cohort = Await(api.EventJoin(cup, id, key)).GetData<EventCohortIdData>().eventCohortUniqueId;
+            Assert.Equal(1234, Await(api.EventParticipationDataSet(cup, id, key, 1234, 0, "{}")).GetData<EventParticipationData>().value);
+            Assert.Equal(cohort, Await(api.EventParticipationDataGet(cup, id)).GetData<EventParticipationData>().eventCohortUniqueId);
+            Assert.Equal(1234, Await(api.EventCohort(cup, cohort)).GetData<EventCohortData>().players.Single().value);
+            Reboot();
+            Until(() => Game() != null && Game().GameIsReady);
+            Assert.Equal(cohort, SerializedDefaults.SharedAsset<CompetitionProvider>().Competition.CohortIds[cup]);
+
+            // The legacy API answers through its callbacks.
+            GameObject.FindGameObjectWithTag("server").AddComponent<Zenvelin.SBR2.oldserver.OldServerAPI>();
+            var legacy = Zenvelin.SBR2.oldserver.OldServerAPI.GetInstance();
+            string supportId = null, email = null, error = null, pinged = null;
+            Application.LogCallback onLog = (text, stack, type) => { if (text.StartsWith("onServerPing")) pinged = text; };
+            Application.logMessageReceived += onLog;
+            legacy.Ping();
+            legacy.SendSupportRequest("rider@mail.test", "Again", (ok, data, e) => supportId = ok ? data.supportRequestId : e);
+            legacy.NewsletterNew("rider@mail.test", "legacy", (ok, data, e) => email = ok ? data.email : e);
+            legacy.NewsletterNew("nobody", "legacy", (ok, data, e) => error = ok ? data.email : e);
+            Until(() => pinged != null && supportId != null && email != null && error != null);
+            Application.logMessageReceived -= onLog;
+            Assert.Equal("onServerPingResponse success", pinged);
+            Assert.True(Guid.TryParse(supportId, out _));
+            Assert.Equal("rider@mail.test", email);
+            Assert.Equal("invalidEmail", error);
+        }
+
         /// <summary>Passes the game's calls on to a server stand-in as from a game too old for the save game calls.</summary>
         sealed class OldVersionRelay : IDisposable
         {
