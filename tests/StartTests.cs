@@ -250,6 +250,38 @@ namespace Zenvelin.Tests
             Assert.Equal("invalidEmail", error);
         }
 
+        [Fact]
+        public void AnUnknownDeviceLanguageFallsBackToEnglishAndTheLanguageChosenInTheDialogRelabelsAndComesBack()
+        {
+            var source = I2.Loc.LocalizationManager.Sources[0];
+            source.mLanguages.Add(new I2.Loc.LanguageData { Name = "German", Code = "de" });
+            source.GetTermData("TabRegions").Languages = new[] { "Regions", "Regionen" };
+            var culture = System.Globalization.CultureInfo.CurrentUICulture;
+            System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo("fr-FR");
+            try
+            {
+                BootFirstStart();
+                Assert.Contains("Detected Language is: French.", Main.InitLog);
+                Assert.Equal("English", I2.Loc.LocalizationManager.CurrentLanguage);
+                Assert.Equal("English", SaveGame.Language);
+
+                Host.Main.ShowChangeLanguageDialog();
+                Until(() => Dialog<DialogChangeLanguage>() != null && Dialog<DialogChangeLanguage>().isActiveAndEnabled);
+                Do("click Btn Language German");
+                Until(() => Dialog<DialogChangeLanguage>() == null);
+                Assert.Equal("German", SaveGame.Language);
+                Assert.Equal("Regionen", Host.Main.Menu.UiTabBar.RegionsTabTf.text);
+
+                // The save game's language (here as uploaded, since the start downloads it) wins over the device's.
+                Assert.True(Await(Saves.Upload(CancellationToken.None, false, "language")));
+                Reboot();
+                Until(() => Game() != null && Game().GameIsReady);
+                Assert.Equal("German", I2.Loc.LocalizationManager.CurrentLanguage);
+                Assert.Contains("Final Language is: German.", Main.InitLog);
+            }
+            finally { System.Globalization.CultureInfo.CurrentUICulture = culture; }
+        }
+
         /// <summary>Passes the game's calls on to a server stand-in as from a game too old for the save game calls.</summary>
         sealed class OldVersionRelay : IDisposable
         {
