@@ -282,6 +282,96 @@ namespace Zenvelin.Tests
             finally { System.Globalization.CultureInfo.CurrentUICulture = culture; }
         }
 
+        bool Shown<T>() where T : Component => Dialog<T>() != null && Dialog<T>().gameObject.activeInHierarchy;
+
+        [Fact]
+        public void RefusedTermsAreAskedAgainTheConsentTogglesGoIntoTheSaveGameAndAnEmptyNameIsAskedAgain()
+        {
+            Boot();
+            Until(Shown<DialogTermsOfService>);
+            Do("click ToggleAds");
+            Do("click ToggleAnalytics");
+            Do("click ToggleAnalytics");
+            Assert.True(SaveGame.PersonalizedAdsEnabled);
+            Assert.True(Dialog<DialogTermsOfService>().PersonalizedAdsCbx.Checked);
+            Assert.False(SaveGame.AnalyticsEnabled);
+            Assert.False(Dialog<DialogTermsOfService>().AnalyticsCbx.Checked);
+            Assert.False(Dialog<DialogTermsOfService>().DemoBanner.activeSelf);
+            Do("click ButtonNo");
+            Until(Shown<DialogTermsOfServiceRequired>);
+            Assert.False(SaveGame.TermsOfServiceAccepted);
+            Do("click ButtonConfirm");
+            Until(Shown<DialogTermsOfService>);
+            Do("click ButtonYes");
+            Until(Shown<DialogChooseName>);
+            Assert.True(SaveGame.TermsOfServiceAccepted);
+            Do("type   ");
+            Do("click ButtonConfirm");
+            Host.Wait(1f);
+            Until(Shown<DialogChooseName>);
+            Do("type Rider Three");
+            Do("click ButtonConfirm");
+            Until(() => Game() != null && Game().GameIsReady);
+            Assert.Equal("Rider Three", SaveGame.Name);
+        }
+
+        [Fact]
+        public void ADemoGreetsFirstSkipsTheNameDialogAndSaysGoodbye()
+        {
+            Config.IsDemo = true;
+            try
+            {
+                Boot();
+                Until(Shown<DialogDemoStart>);
+                Assert.Null(Dialog<DialogTermsOfService>());
+                Do("click ButtonConfirm");
+                Until(Shown<DialogTermsOfService>);
+                Assert.True(SaveGame.IntroMessageRead);
+                Assert.True(Dialog<DialogTermsOfService>().DemoBanner.activeSelf);
+                Do("click ButtonYes");
+                Until(() => Game() != null && Game().GameIsReady);
+                Assert.StartsWith("Rider ", SaveGame.Name);
+
+                var end = Host.Main.DemoEndMessageDialog(0f);
+                Until(Shown<DialogDemoEnd>);
+                Do("click ButtonConfirm");
+                Assert.True(Await(end));
+            }
+            finally { Config.IsDemo = false; }
+        }
+
+        [Fact]
+        public void KeysRechargeWhileTheGameIsSuspendedUpToTheCapAndTheCheckStopsOnResume()
+        {
+            BootFirstStart();
+            Until(() => Time.realtimeSinceStartup > 10f);
+            EngineLoop.ApplicationPause(false);
+            SaveGame.SetResource(Resource.Key, 0);
+            SaveGame.LastKeyTimestamp = Zenvelin.Helpers.Utils.GetTimestamp(-2, -30, 0);
+            Host.Wait(0.5f);
+            Assert.Equal(0, SaveGame.GetResource(Resource.Key));
+
+            // Suspended: two whole recharge periods give two keys, the half hour left over is kept.
+            EngineLoop.ApplicationPause(true);
+            Host.Wait(0.1f);
+            Assert.Equal(2, SaveGame.GetResource(Resource.Key));
+            Assert.InRange(Zenvelin.Helpers.Utils.GetTimestampDiff(SaveGame.LastKeyTimestamp), 1800, 1802);
+
+            // Recharging fills up to the cap and never takes bought keys away.
+            EngineLoop.ApplicationPause(false);
+            SaveGame.SetResource(Resource.Key, Config.MaxRechargingKeys - 1);
+            SaveGame.LastKeyTimestamp = Zenvelin.Helpers.Utils.GetTimestamp(-5, 0, 0);
+            EngineLoop.ApplicationPause(true);
+            Host.Wait(0.1f);
+            Assert.Equal(Config.MaxRechargingKeys, SaveGame.GetResource(Resource.Key));
+            EngineLoop.ApplicationPause(false);
+            SaveGame.SetResource(Resource.Key, Config.MaxRechargingKeys + 5);
+            SaveGame.LastKeyTimestamp = Zenvelin.Helpers.Utils.GetTimestamp(-5, 0, 0);
+            EngineLoop.ApplicationPause(true);
+            Host.Wait(0.1f);
+            Assert.Equal(Config.MaxRechargingKeys + 5, SaveGame.GetResource(Resource.Key));
+        }
+
         /// <summary>Passes the game's calls on to a server stand-in as from a game too old for the save game calls.</summary>
         sealed class OldVersionRelay : IDisposable
         {

@@ -35,6 +35,15 @@ namespace Zenvelin.Player
                 if (main != null && main.LoadingScreen != null)
                     main.LoadingScreen.gameObject.SetActive(true);
 
+                // The terms dialog's consent buttons, which it tells apart by name, each with its own checkbox.
+                foreach (var terms in root.GetComponentsInChildren<DialogTermsOfService>(true))
+                {
+                    terms.PersonalizedAdsBtn.name = "ToggleAds";
+                    terms.AnalyticsBtn.name = "ToggleAnalytics";
+                    terms.PersonalizedAdsCbx = Filled<UiCheckbox>(terms.PersonalizedAdsBtn.gameObject);
+                    terms.AnalyticsCbx = Filled<UiCheckbox>(terms.AnalyticsBtn.gameObject);
+                }
+
                 // The crash overlay's buttons, matched by name.
                 foreach (var crashed in root.GetComponentsInChildren<UiGameCrashed>(true))
                     if (crashed.Buttons.Length == 0)
@@ -64,6 +73,13 @@ namespace Zenvelin.Player
             var go = SerializedDefaults.NewObject(name);
             go.transform.SetParent(parent.transform, false);
             return go.AddComponent<T>();
+        }
+
+        static T Filled<T>(GameObject owner) where T : Component
+        {
+            var component = owner.AddComponent<T>();
+            SerializedDefaults.Fill(component, owner);
+            return component;
         }
 
         static GameObject Clickable(Component parent, string name)
