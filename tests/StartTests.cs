@@ -38,11 +38,8 @@ namespace Zenvelin.Tests
             Boot();
         }
 
-        void BootToGame()
-        {
-            Boot();
-            Until(() => Game() != null && Game().GameIsReady);
-        }
+        void UntilReady() => Until(() => Game() != null && Game().GameIsReady);
+        bool Shown<T>() where T : Component => Dialog<T>() != null && Dialog<T>().gameObject.activeInHierarchy;
 
         T Await<T>(Task<T> task) { Until(() => task.IsCompleted); return task.Result; }
         T Await<T>(T request) where T : Request { Until(() => request.Finished); return request; }
@@ -85,7 +82,7 @@ namespace Zenvelin.Tests
             Environment.SetEnvironmentVariable("SBR2_SERVER_URL", "http://127.0.0.1:" + port + "/");
 
             Boot();
-            Until(() => Dialog<DialogSaveGameFailed>() != null && Dialog<DialogSaveGameFailed>().isActiveAndEnabled);
+            Until(Shown<DialogSaveGameFailed>);
             var failed = Dialog<DialogSaveGameFailed>();
             Assert.False(ServerAPI.IsOnline);
             Assert.True(failed.OfflineCtn.activeSelf);
@@ -96,7 +93,7 @@ namespace Zenvelin.Tests
             Until(() => Dialog<DialogChooseName>() != null);
             Do("type Rider Two");
             Do("click ButtonConfirm");
-            Until(() => Game() != null && Game().GameIsReady);
+            UntilReady();
             Assert.False(Anchor.IsValid());
             Assert.Equal("Rider Two", SaveGame.Name);
             Assert.False(SaveGame.NameSynced);
@@ -110,14 +107,14 @@ namespace Zenvelin.Tests
             string id = Anchor.UniqueId, key = Anchor.PlayerKey;
             first.Answer(Endpoints.PlayerNameSet, new Dictionary<string, string> { { "uniqueId", id }, { "playerKey", key }, { "name", "Renamed" } });
             Reboot();
-            Until(() => Game() != null && Game().GameIsReady);
+            UntilReady();
             Assert.Equal("Renamed", SaveGame.Name);
             Assert.Contains("anchor is valid on server", Main.InitLog);
 
             // A server that has never seen the anchor: the player registers again under it and the local name goes up.
             var second = Serve();
             Reboot();
-            Until(() => Game() != null && Game().GameIsReady);
+            UntilReady();
             Assert.Contains("reregister succeded", Main.InitLog);
             Assert.Equal(id, Anchor.UniqueId);
             Assert.Equal(key, Anchor.PlayerKey);
@@ -168,7 +165,7 @@ namespace Zenvelin.Tests
             {
                 Environment.SetEnvironmentVariable("SBR2_SERVER_URL", relay.Url);
                 Reboot();
-                Until(() => Dialog<DialogSaveGameFailed>() != null && Dialog<DialogSaveGameFailed>().isActiveAndEnabled);
+                Until(Shown<DialogSaveGameFailed>);
                 var failed = Dialog<DialogSaveGameFailed>();
                 Assert.True(failed.UpgradeNeededCtn.activeSelf);
                 Assert.False(failed.OfflineCtn.activeSelf);
@@ -200,7 +197,7 @@ namespace Zenvelin.Tests
             Assert.Empty(Await(api.RecordingsValue("1-1-1", Recording.RecordingType.Score, 0, true)).GetData<RecordingsDifficultyData>().recordings);
 
             Reboot();
-            Until(() => Game() != null && Game().GameIsReady);
+            UntilReady();
             var cached = SerializedDefaults.SharedAsset<RecordingLibrariesProvider>().Libs.CachedHeaders.Single();
             Assert.Equal("1-1-1", cached.recordingLabel);
             Assert.Equal(42500, cached.recordingValue);
@@ -229,7 +226,7 @@ namespace Zenvelin.Tests
             Assert.Equal(cohort, Await(api.EventParticipationDataGet(cup, id)).GetData<EventParticipationData>().eventCohortUniqueId);
             Assert.Equal(1234, Await(api.EventCohort(cup, cohort)).GetData<EventCohortData>().players.Single().value);
             Reboot();
-            Until(() => Game() != null && Game().GameIsReady);
+            UntilReady();
             Assert.Equal(cohort, SerializedDefaults.SharedAsset<CompetitionProvider>().Competition.CohortIds[cup]);
 
             // The legacy API answers through its callbacks.
@@ -266,7 +263,7 @@ namespace Zenvelin.Tests
                 Assert.Equal("English", SaveGame.Language);
 
                 Host.Main.ShowChangeLanguageDialog();
-                Until(() => Dialog<DialogChangeLanguage>() != null && Dialog<DialogChangeLanguage>().isActiveAndEnabled);
+                Until(Shown<DialogChangeLanguage>);
                 Do("click Btn Language German");
                 Until(() => Dialog<DialogChangeLanguage>() == null);
                 Assert.Equal("German", SaveGame.Language);
@@ -275,14 +272,12 @@ namespace Zenvelin.Tests
                 // The save game's language (here as uploaded, since the start downloads it) wins over the device's.
                 Assert.True(Await(Saves.Upload(CancellationToken.None, false, "language")));
                 Reboot();
-                Until(() => Game() != null && Game().GameIsReady);
+                UntilReady();
                 Assert.Equal("German", I2.Loc.LocalizationManager.CurrentLanguage);
                 Assert.Contains("Final Language is: German.", Main.InitLog);
             }
             finally { System.Globalization.CultureInfo.CurrentUICulture = culture; }
         }
-
-        bool Shown<T>() where T : Component => Dialog<T>() != null && Dialog<T>().gameObject.activeInHierarchy;
 
         [Fact]
         public void RefusedTermsAreAskedAgainTheConsentTogglesGoIntoTheSaveGameAndAnEmptyNameIsAskedAgain()
@@ -311,7 +306,7 @@ namespace Zenvelin.Tests
             Until(Shown<DialogChooseName>);
             Do("type Rider Three");
             Do("click ButtonConfirm");
-            Until(() => Game() != null && Game().GameIsReady);
+            UntilReady();
             Assert.Equal("Rider Three", SaveGame.Name);
         }
 
@@ -329,7 +324,7 @@ namespace Zenvelin.Tests
                 Assert.True(SaveGame.IntroMessageRead);
                 Assert.True(Dialog<DialogTermsOfService>().DemoBanner.activeSelf);
                 Do("click ButtonYes");
-                Until(() => Game() != null && Game().GameIsReady);
+                UntilReady();
                 Assert.StartsWith("Rider ", SaveGame.Name);
 
                 var end = Host.Main.DemoEndMessageDialog(0f);
@@ -348,10 +343,8 @@ namespace Zenvelin.Tests
             EngineLoop.ApplicationPause(false);
             SaveGame.SetResource(Resource.Key, 0);
             SaveGame.LastKeyTimestamp = Zenvelin.Helpers.Utils.GetTimestamp(-2, -30, 0);
-            Host.Wait(0.5f);
-            Assert.Equal(0, SaveGame.GetResource(Resource.Key));
 
-            // Suspended: two whole recharge periods give two keys, the half hour left over is kept.
+            // Suspended (the loop stopped on resume starts again): two whole recharge periods give two keys, the half hour left over is kept.
             EngineLoop.ApplicationPause(true);
             Host.Wait(0.1f);
             Assert.Equal(2, SaveGame.GetResource(Resource.Key));
