@@ -15,7 +15,7 @@ namespace Zenvelin.Helpers
 
         /// <summary>
         /// Main light shadows of the current quality level's URP asset. URP keeps the setter of
-        /// supportsMainLightShadows non-public, so it is set through reflection.
+        /// supportsMainLightShadows read-only, so its backing field is set through reflection.
         /// </summary>
         public static bool CurrentMainLightCastShadows
         {
@@ -29,7 +29,7 @@ namespace Zenvelin.Helpers
                 var asset = Current;
                 if (asset != null)
                 {
-                    typeof(UniversalRenderPipelineAsset).GetProperty("supportsMainLightShadows").SetValue(asset, value);
+                    typeof(UniversalRenderPipelineAsset).GetField("m_MainLightShadowsSupported", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(asset, value);
                 }
             }
         }

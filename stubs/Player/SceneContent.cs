@@ -35,6 +35,44 @@ namespace Zenvelin.Player
                     if (crashed.Buttons.Length == 0)
                         crashed.Buttons = new[] { "Btn RestartFromBeginning", "Btn RestartFromCheckpoint", "Btn Menu" }.Select(n => Clickable(crashed, n)).ToArray();
 
+                // Settings pages and their overlays: the buttons each matches by name.
+                foreach (var page in root.GetComponentsInChildren<UiSettingsContentGeneral>(true))
+                    Buttons(page, "Btn Music Minus", "Btn Music Plus", "Btn Sound Effect Minus", "Btn Sound Effect Plus", "Btn Button Sounds", "Btn Enable Audio", "Btn Show Debug Info", "Btn Main Change Language");
+                foreach (var page in root.GetComponentsInChildren<UiSettingsContentGraphics>(true))
+                    Buttons(page, "Btn Main Quality Minus", "Btn Main Quality Plus", "Btn Main Render Scale Minus", "Btn Main Render Scale Plus", "Btn Main Toggle PostProcessing", "Btn Main Toggle Shadows", "Btn Main Toggle Fullscreen");
+                foreach (var page in root.GetComponentsInChildren<UiSettingsContentControlsKeyboard>(true))
+                    Buttons(page, "Btn Main Use Gravity Inverted Controls", "Btn Main Use Tilt Inverted Controls", "Btn Key SpeedLeft", "Btn Key SpeedRight", "Btn Key TiltLeft", "Btn Key TiltRight", "Btn Key Action0", "Btn Key Action1", "Btn Key Action2", "Btn Key ResetToDefault");
+                foreach (var page in root.GetComponentsInChildren<UiSettingsContentControlsTouch>(true))
+                    Buttons(page, "Btn Main Use Gravity Inverted Controls", "Btn Main Use Tilt Inverted Controls", "Btn Main Touch Left Hand Controls", "Btn Main Touch Right Hand Controls", "Btn Main Touch Custom Controls");
+                foreach (var page in root.GetComponentsInChildren<UiSettingsContentDebug>(true))
+                    Buttons(page, "Btn Main Cam Minus", "Btn Main Cam Plus", "Btn Main Toggle Fps", "Btn Main Toggle HUD", "Btn Main Toggle Debug HUD", "Btn Show Recordings", "Btn Main Debug Reset Completely");
+                // Each key cap, draggable control and icon of the controls pages is an object of its own.
+                foreach (var page in root.GetComponentsInChildren<UiSettingsContentControlsKeyboard>(true))
+                {
+                    page.SpeedLeft = Own(page, page.SpeedLeft, "SpeedLeft"); page.SpeedRight = Own(page, page.SpeedRight, "SpeedRight");
+                    page.TiltLeft = Own(page, page.TiltLeft, "TiltLeft"); page.TiltRight = Own(page, page.TiltRight, "TiltRight");
+                    page.Action0 = Own(page, page.Action0, "Action0"); page.Action1 = Own(page, page.Action1, "Action1"); page.Action2 = Own(page, page.Action2, "Action2");
+                }
+                foreach (var overlay in root.GetComponentsInChildren<UiSettingsAssignNewKeyOverlay>(true))
+                    overlay.Key = Own(overlay, overlay.Key, "Key");
+                foreach (var editor in root.GetComponentsInChildren<UiSettingsAssignCustomTouch>(true))
+                {
+                    editor.SpeedLeft = Own(editor, editor.SpeedLeft, "SpeedLeft"); editor.SpeedRight = Own(editor, editor.SpeedRight, "SpeedRight");
+                    editor.TiltLeft = Own(editor, editor.TiltLeft, "TiltLeft"); editor.TiltRight = Own(editor, editor.TiltRight, "TiltRight");
+                    editor.Action0 = Own(editor, editor.Action0, "Action0"); editor.Action1 = Own(editor, editor.Action1, "Action1"); editor.Action2 = Own(editor, editor.Action2, "Action2");
+                }
+                foreach (var preview in root.GetComponentsInChildren<UiSettingsContentControlsTouchCustomPreview>(true))
+                {
+                    preview.SpeedLeft = Own(preview, preview.SpeedLeft, "SpeedLeft"); preview.SpeedRight = Own(preview, preview.SpeedRight, "SpeedRight");
+                    preview.TiltLeft = Own(preview, preview.TiltLeft, "TiltLeft"); preview.TiltRight = Own(preview, preview.TiltRight, "TiltRight");
+                    preview.Action0 = Own(preview, preview.Action0, "Action0"); preview.Action1 = Own(preview, preview.Action1, "Action1"); preview.Action2 = Own(preview, preview.Action2, "Action2");
+                    preview.Action0Icon = Own(preview, preview.Action0Icon, "Action0Icon"); preview.Action1Icon = Own(preview, preview.Action1Icon, "Action1Icon"); preview.Action2Icon = Own(preview, preview.Action2Icon, "Action2Icon");
+                }
+                foreach (var overlay in root.GetComponentsInChildren<UiSettingsAssignNewKeyOverlay>(true))
+                    Buttons(overlay, "Btn Cancel");
+                foreach (var overlay in root.GetComponentsInChildren<UiSettingsAssignCustomTouch>(true))
+                    Buttons(overlay, "Btn Confirm", "Btn Reset");
+
                 // The level map holds one button for each grid position a level of a region uses.
                 var levels = root.GetComponentInChildren<UiLevels>(true);
                 if (levels != null && levels.GetComponentInChildren<UiLevelButton>(true) == null)
@@ -59,6 +97,21 @@ namespace Zenvelin.Player
             var go = SerializedDefaults.NewObject(name);
             go.transform.SetParent(parent.transform, false);
             return go.AddComponent<T>();
+        }
+
+        /// <summary>The owner's own part for a field: the child made for it, else a new one.</summary>
+        static T Own<T>(Component owner, T current, string name) where T : Component
+        {
+            if (current != null && current.transform.parent == owner.transform && current.name == name) return current;
+            var part = Build<T>(owner, name);
+            part.gameObject.SetActive(true);
+            return part;
+        }
+
+        static void Buttons(Component parent, params string[] names)
+        {
+            foreach (var name in names)
+                if (parent.transform.Find(name) == null) Clickable(parent, name);
         }
 
         static GameObject Clickable(Component parent, string name)

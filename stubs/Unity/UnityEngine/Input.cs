@@ -51,6 +51,9 @@ namespace UnityEngine
         /// <summary>Driver call: the key goes up at the start of the next frame.</summary>
         public static void SimulateKeyUp(KeyCode key) { lock (pending) pending.Add((key, false)); }
 
+        /// <summary>Driver call: the fingers on the screen from now on (none lifts them all).</summary>
+        public static void SimulateTouches(params Touch[] fingers) { touchList.Clear(); touchList.AddRange(fingers); }
+
         /// <summary>Applies at most one change per key per frame, so a press and its release land on two frames.</summary>
         internal static void BeginFrame()
         {

@@ -1,0 +1,194 @@
+using System.Linq;
+using System.Threading;
+using DarkTonic.MasterAudio;
+using UnityEngine;
+using UnityEngine.Rendering.Universal;
+using Xunit;
+using Zenvelin.Helpers;
+using Zenvelin.SBR2;
+
+namespace Zenvelin.Tests
+{
+    public class SettingsTests : GameTest
+    {
+        static SaveGameProvider Save => SerializedDefaults.SharedAsset<SaveGameProvider>();
+        static UiSettings Settings => Dialog<Menu>().UiSettings;
+
+        /// <summary>A player past the controls tutorial, booted into the menu, who opens the settings from the meta menu.</summary>
+        protected void OpenSettings()
+        {
+            BootFirstStart();
+            Save.SaveGame.CompleteTutorial(SaveGame.Tutorial.Controls);
+            var upload = Save.Upload(CancellationToken.None, true, "test");
+            Until(() => upload.IsCompleted);
+            Host.Dispose();
+            Boot();
+            Until(() => Game() != null && Game().GameIsReady && Dialog<UiFooter>() != null);
+            Do("click MetaMenuBtn");
+            Do("click SettingsBtn");
+            Assert.True(Settings.IsActive());
+        }
+
+        string Text(string name) => Object.FindObjectsOfType<TMPro.TMP_Text>().First(t => t.name == name).text;
+
+        [Fact]
+        public void GeneralPageStepsVolumesTogglesAudioAndDebugInfoAndChangesLanguage()
+        {
+            OpenSettings();
+            Assert.Equal(UiSettings.TabGeneral, Settings.CurrentTab);
+            var save = Save.SaveGame;
+            Do("click Btn Music Plus");
+            Assert.Equal(0.6f, save.MusicVolume, 3);
+            Assert.Equal(0.6f, PlaylistController.InstanceByName(Config.AudioMusicPlaylistControllerId).PlaylistVolume, 3);
+            Assert.Contains("60", Text("MusicVolumeTf"));
+            for (int i = 0; i < 7; i++) Do("click Btn Sound Effect Minus");
+            Assert.Equal(0f, save.SoundEffectsVolume);
+            Assert.Equal(0f, MasterAudio.GrabBusByName(Config.AudioEffectsBusId).volume);
+
+            bool audio = save.EnableAudio, sounds = save.ButtonSounds;
+            Do("click Btn Enable Audio");
+            Assert.Equal(!audio, save.EnableAudio);
+            Assert.Equal(audio, MasterAudio.MixerMuted);
+            Do("click Btn Button Sounds");
+            Assert.Equal(!sounds, save.ButtonSounds);
+
+            Assert.True(Host.Main.UiBuildInfoAlwaysVisible.gameObject.activeSelf);
+            Do("click Btn Show Debug Info");
+            Assert.False(save.ShowBuildInfo);
+            Assert.False(save.ShowFps);
+            Assert.False(Host.Main.UiBuildInfoAlwaysVisible.gameObject.activeSelf);
+            Assert.False(Host.Main.UiFps.FpsTf.enabled);
+
+            Do("click Btn Main Change Language");
+            Until(() => Dialog<DialogChangeLanguage>() != null);
+            Do("click Btn Language English");
+            Until(() => Dialog<DialogChangeLanguage>() == null);
+            Assert.Equal("English", save.Language);
+
+            // Closing the page writes the changes once.
+            Do("click CloseBtn");
+            Assert.False(Settings.IsActive());
+            var saved = ScriptableObject.CreateInstance<SaveGame>();
+            saved.Load(Save.FileName);
+            Assert.Equal(0.6f, saved.MusicVolume, 3);
+        }
+
+        [Fact]
+        public void GraphicsPageStepsQualityInItsRangeAndTogglesRenderSettings()
+        {
+            OpenSettings();
+            Do("click TabGraphicsBtn");
+            var save = Save.SaveGame;
+            var pipeline = (UniversalRenderPipelineAsset)QualitySettings.renderPipeline;
+            int level = QualitySettings.GetQualityLevel();
+            Do("click Btn Main Quality Plus");
+            Assert.Equal(System.Math.Min(level + 1, 4), QualitySettings.GetQualityLevel());
+            for (int i = 0; i < 6; i++) Do("click Btn Main Quality Minus");
+            Assert.Equal(0, QualitySettings.GetQualityLevel());
+            Assert.Equal(0, save.GfxGraphicsQualityLevel);
+            Assert.Contains(I2.Loc.LocalizationManager.GetTranslation("QualityLevel0"), Text("QualityTextTf"));
+
+            pipeline = (UniversalRenderPipelineAsset)QualitySettings.renderPipeline;
+            float scale = pipeline.renderScale;
+            Do("click Btn Main Render Scale Minus");
+            Assert.Equal(Mathf.Clamp(scale - 0.1f, 0.1f, 1.9f), save.GfxRenderScale, 3);
+            for (int i = 0; i < 25; i++) Do("click Btn Main Render Scale Plus");
+            Assert.Equal(1.9f, pipeline.renderScale, 3);
+            Assert.Contains("190", Text("RenderScaleTextTf"));
+
+            int post = save.GfxPostProcessing;
+            Do("click Btn Main Toggle PostProcessing");
+            Assert.Equal(post == 1 ? 0 : 1, save.GfxPostProcessing);
+            Assert.Equal(save.GfxPostProcessing == 1, Game().Camera.GetComponent<UniversalAdditionalCameraData>().renderPostProcessing);
+            bool shadows = UtilsUniversalRenderPipelineAsset.CurrentMainLightCastShadows;
+            Do("click Btn Main Toggle Shadows");
+            Assert.Equal(!shadows, UtilsUniversalRenderPipelineAsset.CurrentMainLightCastShadows);
+            Assert.Equal(shadows ? 0 : 1, save.GfxShadows);
+            bool full = Screen.fullScreen;
+            Do("click Btn Main Toggle Fullscreen");
+            Host.Wait(0.1f);
+            Assert.Equal(!full, Screen.fullScreen);
+        }
+
+        [Fact]
+        public void KeyboardPageRebindsKeysWarnsOfTakenKeysCancelsAndResets()
+        {
+            OpenSettings();
+            Do("click TabControlsBtn");
+            var save = Save.SaveGame;
+            var overlay = Dialog<UiSettingsContentControlsKeyboard>().AssignKeyUi;
+
+            Do("click Btn Key SpeedLeft");
+            Assert.True(overlay.IsActive());
+            Do("key Q");
+            Host.Wait(0.2f);
+            Assert.False(overlay.IsActive());
+            Assert.Equal(KeyCode.Q, save.KeyboardSpeedLeft);
+
+            // A key bound elsewhere shows the warning, still binds after a second.
+            Do("click Btn Key Action0");
+            Do("key Space");
+            Assert.True(overlay.KeyAlreadyInUseMsg.activeSelf);
+            Host.Wait(0.5f);
+            Assert.True(overlay.IsActive());
+            Host.Wait(0.7f);
+            Assert.Equal(KeyCode.Space, save.KeyboardAction0);
+
+            // Escape and the cancel button leave the binding as it was.
+            Do("click Btn Key TiltRight");
+            Do("key Escape");
+            Assert.False(overlay.IsActive());
+            Do("click Btn Key TiltRight");
+            Do("click Btn Cancel");
+            Assert.False(overlay.IsActive());
+            Assert.Equal(SaveGame.KeyboardDefaultTiltRight, save.KeyboardTiltRight);
+            Assert.True(Settings.IsActive());
+
+            Do("click Btn Key ResetToDefault");
+            Assert.Equal(SaveGame.KeyboardDefaultSpeedLeft, save.KeyboardSpeedLeft);
+            Assert.Equal(SaveGame.KeyboardDefaultAction0, save.KeyboardAction0);
+
+            bool gravity = save.UseGravityInvertedControls, tilt = save.UseTiltInvertedControls;
+            Do("click Btn Main Use Gravity Inverted Controls");
+            Do("click Btn Main Use Tilt Inverted Controls");
+            Assert.Equal(!gravity, save.UseGravityInvertedControls);
+            Assert.Equal(!tilt, save.UseTiltInvertedControls);
+        }
+
+        [Fact]
+        public void TouchPageSwitchesHandSchemesAndSavesACustomLayoutIntoThePreview()
+        {
+            OpenSettings();
+            Input.SimulateTouches(new Touch { position = Vector2.one, phase = TouchPhase.Began });
+            Host.Wait(0.1f);
+            Input.SimulateTouches();
+            Do("click TabControlsBtn");
+            var page = Dialog<UiSettingsContentControlsTouch>();
+            Assert.NotNull(page);
+            Assert.Null(Dialog<UiSettingsContentControlsKeyboard>());
+            var save = Save.SaveGame;
+
+            Do("click Btn Main Touch Left Hand Controls");
+            Assert.Equal(GameControlScheme.TouchLeftHand, save.GetControlScheme());
+            Assert.True(page.LeftHandCtn.activeSelf);
+            Assert.False(page.RightHandCtn.activeSelf);
+            Do("click Btn Main Touch Right Hand Controls");
+            Assert.Equal(GameControlScheme.TouchRightHand, save.GetControlScheme());
+            Assert.True(page.RightHandCtn.activeSelf);
+
+            // The custom scheme is taken only once the editor is confirmed, with the layout dragged there.
+            Do("click Btn Main Touch Custom Controls");
+            Assert.True(page.AssignCustomTouchUi.IsActive());
+            Assert.Equal(GameControlScheme.TouchRightHand, save.GetControlScheme());
+            var dragged = new Vector4(100f, 200f, 300f, 150f);
+            page.AssignCustomTouchUi.SpeedLeft.SetRectData(dragged);
+            Do("click Btn Confirm");
+            Assert.False(page.AssignCustomTouchUi.IsActive());
+            Assert.Equal(GameControlScheme.TouchCustom, save.GetControlScheme());
+            Assert.Equal(dragged, save.TouchSpeedLeft);
+            Assert.True(page.CustomCtn.activeSelf);
+            var preview = page.CustomTouchPreview.SpeedLeft;
+            Assert.True(preview.transform.localScale.x > 0f && preview.transform.localScale.x <= 1f);
+        }
+    }
+}
