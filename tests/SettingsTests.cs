@@ -190,5 +190,71 @@ namespace Zenvelin.Tests
             var preview = page.CustomTouchPreview.SpeedLeft;
             Assert.True(preview.transform.localScale.x > 0f && preview.transform.localScale.x <= 1f);
         }
+
+        [Fact]
+        public void DebugTabOnlyInDebugBuildsTunesCameraFpsAndHudsAndTheDebugOverlayFollows()
+        {
+            OpenSettings();
+            Assert.False(Settings.TabDebugBtn.activeSelf);
+            Dialog<Menu>().OpenSettings(UiSettings.TabDebug);
+            Assert.Equal(UiSettings.TabGeneral, Settings.CurrentTab);
+
+            Config.Debug = true;
+            Do("click CloseBtn");
+            Do("click MetaMenuBtn");
+            Do("click SettingsBtn");
+            Do("click TabDebugBtn");
+            Assert.True(Settings.ContentDebug.gameObject.activeSelf);
+            for (int i = 0; i < 20; i++) Do("click Btn Main Cam Plus");
+            Assert.Equal(-10f, Game().Cameraman.DistanceOffset);
+            Assert.Contains("is 10", Text("CamOffsetTf"));
+            Application.targetFrameRate = 60;
+            Do("click Btn Main Toggle Fps");
+            Assert.Equal(30, Application.targetFrameRate);
+            Do("click Btn Main Toggle Fps");
+            Assert.Equal(Screen.currentResolution.refreshRate, Application.targetFrameRate);
+            var data = SerializedDefaults.SharedAsset<RuntimeDataProvider>().Data;
+            Do("click Btn Main Toggle HUD");
+            Assert.False(data.ShowInGameHUDs);
+            Assert.False(Host.Main.UiFps.gameObject.activeSelf);
+            Do("click Btn Main Toggle HUD");
+            Do("click Btn Main Toggle Debug HUD");
+            Assert.True(data.ShowDebugHUDs);
+            Do("click CloseBtn");
+
+            // The overlay shows with the debug HUDs; hiding its canvases also hides those made later.
+            var canvas = Object.Instantiate(Resources.Load<GameObject>("UiDebugCanvas")).GetComponent<UiDebugCanvas>();
+            var overlay = Object.Instantiate(Resources.Load<GameObject>("UiDebugButtons")).GetComponent<UiDebugButtons>();
+            var gameDebug = Object.Instantiate(Resources.Load<GameObject>("GameDebug")).GetComponent<GameDebug>();
+            Host.Wait(0.1f);
+            Assert.True(overlay.Canvas.enabled);
+            bool open = overlay.MainDebugCtn.activeSelf;
+            Do("click Btn Main Debug Open Ctn");
+            Assert.Equal(!open, overlay.MainDebugCtn.activeSelf);
+            Do("click Btn Main Debug Show Buttons");
+            var later = Object.Instantiate(Resources.Load<GameObject>("UiDebugCanvas")).GetComponent<UiDebugCanvas>();
+            Assert.False(canvas.Canvas.enabled || later.Canvas.enabled);
+            Do("click Btn Main Debug Show Buttons");
+            Assert.True(canvas.Canvas.enabled && later.Canvas.enabled);
+
+            // The main debug menu steps quality and hands over to the game's debug panel.
+            if (!overlay.MainDebugCtn.activeSelf) Do("click Btn Main Debug Open Ctn");
+            int level = QualitySettings.GetQualityLevel();
+            Do("click Btn Main Quality Minus");
+            Assert.Equal(System.Math.Max(level - 1, 0), QualitySettings.GetQualityLevel());
+            Do("click Btn Main Debug Game");
+            Assert.False(overlay.MainDebugCtn.activeSelf);
+            Assert.True(gameDebug.GameDebugButtonsCtn.activeSelf);
+            Assert.True(gameDebug.UiGameDebugInfo.IsActive());
+            Assert.Contains("speedRightPressed", gameDebug.UiGameDebugInfo.Text.text);
+        }
+
+        public override void Dispose()
+        {
+            Config.Debug = false;
+            UiDebugButtons.ShowDebugCanvases = true;
+            UiDebugButtons.HiddenDebugCanvases.Clear();
+            base.Dispose();
+        }
     }
 }

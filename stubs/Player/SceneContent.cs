@@ -73,6 +73,20 @@ namespace Zenvelin.Player
                 foreach (var overlay in root.GetComponentsInChildren<UiSettingsAssignCustomTouch>(true))
                     Buttons(overlay, "Btn Confirm", "Btn Reset");
 
+                // The game's camera is the main camera (the debug menu reads its render settings there).
+                var game = root.GetComponent<Game>();
+                if (game != null && game.Camera != null) game.Camera.tag = "MainCamera";
+
+                // The debug overlay's buttons; its container holds the main debug menu and that menu's buttons.
+                foreach (var overlay in root.GetComponentsInChildren<UiDebugButtons>(true))
+                {
+                    Buttons(overlay, "Btn Main Debug Open Ctn", "Btn Main Debug Show Buttons");
+                    if (overlay.MainDebugCtn.GetComponent<UiDebugMainCtn>() != null) continue;
+                    var menu = overlay.MainDebugCtn.AddComponent<UiDebugMainCtn>();
+                    SerializedDefaults.Fill(menu, overlay.MainDebugCtn);
+                    Buttons(menu, "Btn Main Quality Minus", "Btn Main Quality Plus", "Btn Main Toggle Fps", "Btn Main Cam Plus", "Btn Main Cam Minus", "Btn Main Debug Game");
+                }
+
                 // The level map holds one button for each grid position a level of a region uses.
                 var levels = root.GetComponentInChildren<UiLevels>(true);
                 if (levels != null && levels.GetComponentInChildren<UiLevelButton>(true) == null)

@@ -158,6 +158,9 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>A copied behaviour (Instantiate) gets its frame messages; it wakes when its copy is activated.</summary>
+        internal static void Track(MonoBehaviour mb) => behaviours.Add(mb);
+
         internal static void OnComponentAdded(Component c)
         {
             if (c is MonoBehaviour mb) behaviours.Add(mb);

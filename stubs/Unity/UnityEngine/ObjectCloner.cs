@@ -32,7 +32,7 @@ namespace UnityEngine
                 if (pair.Key is Component src && !(src is Transform)) CopySerialized(src, (Component)pair.Value, map);
 
             // Attach the copy inactive, then activate so Awake/OnEnable run on the finished hierarchy.
-            bool active = clone.activeSelf;
+            bool active = clone.activeSelf || Resources.IsPrefab(go);
             clone.SetActiveSilently(false);
             if (parent != null) clone.transform.SetParent(parent, worldPositionStays);
             else { clone.transform.localPosition = go.transform.position; clone.transform.localRotation = go.transform.rotation; }
@@ -59,6 +59,7 @@ namespace UnityEngine
                 if (c is Transform || c.isDestroyed) continue;
                 var copy = (Component)Activator.CreateInstance(c.GetType(), true);
                 dst.Attach(copy);
+                if (copy is MonoBehaviour mb) EngineLoop.Track(mb);
                 map[c] = copy;
             }
             foreach (var child in st.children)

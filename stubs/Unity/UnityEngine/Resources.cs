@@ -69,5 +69,8 @@ namespace UnityEngine
         }
 
         internal static void Reset() => loaded.Clear();
+
+        /// <summary>A loaded prefab: held inactive only so it never wakes; its copies start active, as a prefab asset is.</summary>
+        internal static bool IsPrefab(Object o) => o is GameObject && loaded.ContainsValue(o);
     }
 }
