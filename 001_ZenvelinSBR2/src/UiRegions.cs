@@ -96,7 +96,16 @@ namespace Zenvelin.SBR2
             for (int i = 0; i < regions.Count; i++)
             {
                 if (i >= regionButtons.Count)
-                    regionButtons.Add(Instantiate(RegionBtnTemplate, RegionBtnTemplate.transform.parent));
+                {
+                    // A copy keeps the template's trigger but not the callbacks added at run time,
+                    // so it is wired to the event catcher on its own.
+                    var copy = Instantiate(RegionBtnTemplate, RegionBtnTemplate.transform.parent);
+                    var helper = copy.GetComponent<UiEventCatcherHelper>();
+                    if (helper != null)
+                        DestroyImmediate(helper);
+                    InputMatrixProvider.InputMatrix.UiEventCatcherProvider.UiEventCatcher.CreateEventTriggersInChildren(copy);
+                    regionButtons.Add(copy);
+                }
 
                 var btn = regionButtons[i];
                 int region = regions[i];

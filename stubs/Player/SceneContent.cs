@@ -2,6 +2,7 @@
 // default gives (scenes and prefabs are not written): added when a scene root or prefab is
 // built, before its objects wake.
 using System.Linq;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -51,6 +52,24 @@ namespace Zenvelin.Player
                         button.gameObject.SetActive(true);
                     }
                 }
+
+                // Menu: the levels' back button, the region button template with its label, and
+                // the three challenge entries of the level details.
+                if (levels != null) levels.BackBtn.name = "Btn Levels Back To Region";
+                var regions = root.GetComponentInChildren<UiRegions>(true);
+                if (regions != null && regions.RegionBtnTemplate.GetComponent<Button>() == null)
+                {
+                    regions.RegionBtnTemplate.AddComponent<Button>();
+                    Child<TextMeshProUGUI>(regions.RegionBtnTemplate.transform, "Label");
+                }
+                var challenges = root.GetComponentInChildren<UiLevelDetailsChallenges>(true);
+                if (challenges != null && challenges.GetComponentInChildren<UiLevelChallengeEntry>(true) == null)
+                    for (int i = 0; i < 3; i++)
+                    {
+                        var entry = Build<UiLevelChallengeEntry>(challenges, "Challenge Entry " + i);
+                        entry.gameObject.AddComponent<EventTrigger>();
+                        entry.gameObject.SetActive(true);
+                    }
             }
         }
 

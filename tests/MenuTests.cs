@@ -1,0 +1,93 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Zenvelin.SBR2;
+
+namespace Zenvelin.Tests
+{
+    public class MenuTests : GameTest
+    {
+        static SaveGame SaveGame => SerializedDefaults.SharedAsset<SaveGameProvider>().SaveGame;
+        static bool Loaded(string level) => SceneManager.GetSceneByName("Level-" + level).isLoaded;
+        static bool Shown(string name) => GameObject.Find(name) != null;
+        static string Text(string name) => GameObject.Find(name).GetComponentInChildren<TMPro.TMP_Text>().text;
+
+        /// <summary>A first start, then the menu request a race screen sends: the menu opens on the tutorial region's levels.</summary>
+        void BootToMenu()
+        {
+            BootFirstStart();
+            Until(() => Game().IsALevelLoaded);
+            Game().RequestMenu(UiMainMenuTabBar.TabId.Regions, false, SBR2.Game.GameState.Racing, null);
+            Until(() => Shown("Btn Level 0-1") && !Game().IsALevelLoaded);
+        }
+
+        [Fact]
+        public void RegionsLeadToLevelsWhoseDetailsStartARaceOrAChallenge()
+        {
+            BootToMenu();
+            Assert.Contains("Tutorial", Text("RegionNameLbl"));
+            Assert.False(Shown("Btn Level 0-2"));
+
+            // Back to the regions: one button per region with its finished levels; a locked region stays closed.
+            Do("click Btn Levels Back To Region");
+            Until(() => Shown("Btn Region 0"));
+            Assert.Equal("Tutorial\n0/6", Text("Btn Region 0"));
+            Do("click Btn Region 1");
+            Assert.True(Shown("Btn Region 1"));
+            Do("click Btn Region 0");
+            Until(() => Shown("Btn Level 0-1"));
+
+            // A locked level's details start nothing.
+            Do("click Btn Level 1-1");
+            Until(() => Shown("UiLevelDetailsDialog"));
+            Assert.Equal("Tutorial - 2", Text("TitleTf"));
+            Assert.Equal("Locked", Text("RaceInfoTf"));
+            Do("click StartRaceBtn");
+            Do("wait 1");
+            Assert.True(Shown("UiLevelDetailsDialog"));
+            Assert.False(Game().IsALevelLoaded);
+            Do("click CloseBtn");
+            Assert.False(Shown("UiLevelDetailsDialog"));
+
+            // The first level opens on the race tab; its challenges tab lists three entries, and one starts that challenge.
+            Do("click Btn Level 0-1");
+            Until(() => Shown("UiLevelDetailsDialog"));
+            Assert.Equal(UiLevelDetailsDialog.Tab.Race, Object.FindObjectOfType<UiLevelDetailsDialog>().CurrentTab);
+            Do("click TabChallengesBtn");
+            Assert.Equal("0 / 3 challenges completed", Text("CompletedChallengesTf"));
+            Do("click Challenge Entry 1");
+            Until(() => Loaded("101") && Shown("ChallengeTf") && Text("ChallengeTf") == "Collect all balls in 3:00");
+            Assert.False(Shown("UiLevelDetailsDialog"));
+        }
+
+        [Fact]
+        public void WithoutKeysALevelThatDropsItemsWarnsFirst()
+        {
+            BootToMenu();
+            SaveGame.UnlockLevel(1, 0, 2);
+            SaveGame.SetResource(Resource.Key, 0);
+            Do("click Btn Levels Back To Region");
+            Do("click Btn Region 0");
+            Until(() => Shown("Btn Level 1-1"));
+
+            // No keeps the menu; Yes with "don't show again" starts the race and the warning stays off.
+            Do("click Btn Level 1-1");
+            Do("click StartRaceBtn");
+            Until(() => Dialog<DialogOutOfKeysWarning>() != null);
+            Do("click ButtonNo");
+            Until(() => Dialog<DialogOutOfKeysWarning>() == null);
+            Do("wait 1");
+            Assert.False(Game().IsALevelLoaded);
+            Assert.True(SaveGame.ShowOutOfKeysWarning);
+
+            Do("click Btn Level 1-1");
+            Do("click StartRaceBtn");
+            Until(() => Dialog<DialogOutOfKeysWarning>() != null);
+            Do("click DoNotShowAgainBtn");
+            Do("click ButtonYes");
+            Until(() => Loaded("102"));
+            Assert.False(SaveGame.ShowOutOfKeysWarning);
+        }
+    }
+}
