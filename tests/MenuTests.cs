@@ -89,5 +89,32 @@ namespace Zenvelin.Tests
             Until(() => Loaded("102"));
             Assert.False(SaveGame.ShowOutOfKeysWarning);
         }
+    
+        [Fact]
+        public void AfterTheSecondTutorialLevelTheMenuShowsTheFirstItemTutorialUntilTheInventoryIsOpened()
+        {
+            BootFirstStart();
+            SaveGame.FinishLevel(1, 0, 1);
+            SaveGame.FinishLevel(1, 0, 2);
+            SaveGame.CompleteTutorial(SaveGame.Tutorial.Controls);
+            bool uploaded = false;
+            SerializedDefaults.SharedAsset<SaveGameProvider>().Upload(false, r => uploaded = true, "test");
+            Until(() => uploaded);
+            Host.Dispose();
+            Boot();
+
+            Until(() => Shown("Tutorial EquipFirstBikeItem"));
+            Assert.False(Shown("Tutorial EquipSecondBikeItem"));
+            Assert.False(Game().IsALevelLoaded);
+            Assert.Null(Object.FindObjectOfType<UiInventory>());
+
+            // The masked tab is the one way on; its click completes the tutorial into the save game and still opens the tab.
+            Do("click RegionsTabBtn");
+            Assert.True(Shown("Tutorial EquipFirstBikeItem"));
+            Do("click InventoryTabBtn");
+            Until(() => !Shown("Tutorial EquipFirstBikeItem"));
+            Assert.True(SaveGame.IsTutorialCompleted(SaveGame.Tutorial.EquipFirstBikeItem));
+            Until(() => Object.FindObjectOfType<UiInventory>() != null);
+        }
     }
 }

@@ -70,6 +70,21 @@ namespace Zenvelin.Player
                         entry.gameObject.AddComponent<EventTrigger>();
                         entry.gameObject.SetActive(true);
                     }
+
+                // Menu tutorials: one step each; the equip steps point at the inventory tab, the
+                // first map step gets its level button from the code.
+                var tutorials = root.GetComponentInChildren<UiTutorials>(true);
+                var tabBar = root.GetComponentInChildren<UiMainMenuTabBar>(true);
+                if (tutorials != null && tabBar != null && tutorials.Tutorials.Count == 0)
+                    foreach (var tutorial in new[] { SaveGame.Tutorial.EquipFirstBikeItem, SaveGame.Tutorial.EquipSecondBikeItem, SaveGame.Tutorial.EquipBooster, SaveGame.Tutorial.FirstMapLevel })
+                    {
+                        var step = Build<UiTutorialInverseMask>(tutorials, "Tutorial " + tutorial);
+                        step.Tutorial = tutorial;
+                        step.TutorialStep = 1;
+                        if (tutorial != SaveGame.Tutorial.FirstMapLevel)
+                            step.ActiveTriggers.Add(tabBar.InventoryTabBtn.GetComponent<EventTrigger>());
+                        tutorials.Tutorials.Add(step.gameObject);
+                    }
             }
         }
 
