@@ -142,11 +142,20 @@ namespace Zenvelin.SBR2
             return string.Join(" ", bundle.Resources.Where(p => p.Value > 0).Select(p => Config.ResourceAndAmountToStringWithIcon(p.Key, p.Value)));
         }
 
-        protected static GameObject getButton(List<GameObject> buttons, GameObject template, int index, string name)
+        protected GameObject getButton(List<GameObject> buttons, GameObject template, int index, string name)
         {
             template.SetActive(false);
             if (index >= buttons.Count)
-                buttons.Add(Instantiate(template, template.transform.parent));
+            {
+                // A copy keeps the template's trigger but not the callbacks added at run time,
+                // so it is wired to the event catcher on its own.
+                var copy = Instantiate(template, template.transform.parent);
+                var helper = copy.GetComponent<UiEventCatcherHelper>();
+                if (helper != null)
+                    DestroyImmediate(helper);
+                InputMatrixProvider.InputMatrix.UiEventCatcherProvider.UiEventCatcher.CreateEventTriggersInChildren(copy);
+                buttons.Add(copy);
+            }
             var btn = buttons[index];
             btn.name = name;
             btn.SetActive(true);

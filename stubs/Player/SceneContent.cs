@@ -53,14 +53,22 @@ namespace Zenvelin.Player
                     }
                 }
 
-                // Menu: the levels' back button, the region button template with its label, and
-                // the three challenge entries of the level details.
+                // Menu: the levels' back button, the region, slot and item button templates with their
+                // labels, and the three challenge entries of the level details.
                 if (levels != null) levels.BackBtn.name = "Btn Levels Back To Region";
                 var regions = root.GetComponentInChildren<UiRegions>(true);
                 if (regions != null && regions.RegionBtnTemplate.GetComponent<Button>() == null)
                 {
                     regions.RegionBtnTemplate.AddComponent<Button>();
                     Child<TextMeshProUGUI>(regions.RegionBtnTemplate.transform, "Label");
+                }
+                // The garage showroom's bike rolls at a walking pace.
+                if (scenery != null && scenery.Speed == 0f) scenery.Speed = 1.5f;
+                var inventory = root.GetComponentInChildren<UiInventory>(true);
+                if (inventory != null && inventory.SlotBtnTemplate.GetComponentInChildren<TextMeshProUGUI>(true) == null)
+                {
+                    Child<TextMeshProUGUI>(inventory.SlotBtnTemplate.transform, "Label");
+                    Child<TextMeshProUGUI>(inventory.ItemBtnTemplate.transform, "Label");
                 }
                 var challenges = root.GetComponentInChildren<UiLevelDetailsChallenges>(true);
                 if (challenges != null && challenges.GetComponentInChildren<UiLevelChallengeEntry>(true) == null)
