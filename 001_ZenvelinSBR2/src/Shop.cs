@@ -380,7 +380,7 @@ namespace Zenvelin.SBR2
             }
 
             // A return of 0 or less is taken as not enough resources, and no consumable is added.
-            if(saveGameProvider.SaveGame.RemoveResource(config.Price) <= 0)
+            if(saveGameProvider.SaveGame.RemoveResource(config.Price) < 0)
             {
                 return 0;
             }
