@@ -2,6 +2,7 @@
 // default gives (scenes and prefabs are not written): added when a scene root or prefab is
 // built, before its objects wake.
 using System.Linq;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -118,6 +119,47 @@ namespace Zenvelin.Player
                         button.gameObject.SetActive(true);
                     }
                 }
+
+                // Menu: the levels' back button, the region, slot and item button templates with their
+                // labels, and the three challenge entries of the level details.
+                if (levels != null) levels.BackBtn.name = "Btn Levels Back To Region";
+                var regions = root.GetComponentInChildren<UiRegions>(true);
+                if (regions != null && regions.RegionBtnTemplate.GetComponent<Button>() == null)
+                {
+                    regions.RegionBtnTemplate.AddComponent<Button>();
+                    Child<TextMeshProUGUI>(regions.RegionBtnTemplate.transform, "Label");
+                }
+                // The garage showroom's bike rolls at a walking pace.
+                if (scenery != null && scenery.Speed == 0f) scenery.Speed = 1.5f;
+                var inventory = root.GetComponentInChildren<UiInventory>(true);
+                if (inventory != null && inventory.SlotBtnTemplate.GetComponentInChildren<TextMeshProUGUI>(true) == null)
+                {
+                    Child<TextMeshProUGUI>(inventory.SlotBtnTemplate.transform, "Label");
+                    Child<TextMeshProUGUI>(inventory.ItemBtnTemplate.transform, "Label");
+                }
+                var challenges = root.GetComponentInChildren<UiLevelDetailsChallenges>(true);
+                if (challenges != null && challenges.GetComponentInChildren<UiLevelChallengeEntry>(true) == null)
+                    for (int i = 0; i < 3; i++)
+                    {
+                        var entry = Build<UiLevelChallengeEntry>(challenges, "Challenge Entry " + i);
+                        entry.gameObject.AddComponent<EventTrigger>();
+                        entry.gameObject.SetActive(true);
+                    }
+
+                // Menu tutorials: one step each; the equip steps point at the inventory tab, the
+                // first map step gets its level button from the code.
+                var tutorials = root.GetComponentInChildren<UiTutorials>(true);
+                var tabBar = root.GetComponentInChildren<UiMainMenuTabBar>(true);
+                if (tutorials != null && tabBar != null && tutorials.Tutorials.Count == 0)
+                    foreach (var tutorial in new[] { SaveGame.Tutorial.EquipFirstBikeItem, SaveGame.Tutorial.EquipSecondBikeItem, SaveGame.Tutorial.EquipBooster, SaveGame.Tutorial.FirstMapLevel })
+                    {
+                        var step = Build<UiTutorialInverseMask>(tutorials, "Tutorial " + tutorial);
+                        step.Tutorial = tutorial;
+                        step.TutorialStep = 1;
+                        if (tutorial != SaveGame.Tutorial.FirstMapLevel)
+                            step.ActiveTriggers.Add(tabBar.InventoryTabBtn.GetComponent<EventTrigger>());
+                        tutorials.Tutorials.Add(step.gameObject);
+                    }
             }
             {
                 // ---- Race: the rider prefab, the race screens' buttons, the level scenes ----
