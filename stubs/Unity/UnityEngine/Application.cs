@@ -22,6 +22,9 @@ namespace UnityEngine
             catch (Exception e) { Console.WriteLine("Exception in a log handler: " + e); }
         }
 
+        /// <summary>A new run starts without the log handlers of the objects the last one destroyed (as a fresh player does).</summary>
+        internal static void ResetLogHandlers() { logMessageReceived = null; logMessageReceivedThreaded = null; }
+
         /// <summary>The folder behind persistentDataPath and PlayerPrefs: SBR2_DATA_DIR, else a folder under the user's home.</summary>
         public static string persistentDataPath
         {

@@ -40,6 +40,7 @@ namespace UnityEngine
             DG.Tweening.TweenEngine.Reset();
             Time.Reset();
             Input.Reset();
+            Application.ResetLogHandlers();
             BeforeUpdate = null;
             fixedAccumulator = 0f;
             context = new MainThreadContext();
