@@ -195,6 +195,12 @@ namespace Zenvelin.Player
                 SceneManager.sceneLoaded -= Level;
                 SceneManager.sceneLoaded += Level;
             }
+            {
+                // ---- Shop: the confirmation's refresh toggle, which it tells by name, holding its own checkbox ----
+                foreach (var confirm in root.GetComponentsInChildren<DialogShopConfirm>(true))
+                    if (confirm.RefreshShopCtn.transform.Find("DoNotAskAgainBtn") == null)
+                        confirm.RefreshDoNotCheckAgainCbx = Filled<UiCheckbox>(Clickable(confirm.RefreshShopCtn.transform, "DoNotAskAgainBtn"));
+            }
         }
 
         /// <summary>The layer of a level's ground.</summary>
