@@ -46,6 +46,11 @@ namespace Zenvelin.Player
                     terms.AnalyticsCbx = Filled<UiCheckbox>(terms.AnalyticsBtn.gameObject);
                 }
 
+                // The terms dialog shows one paragraph widget for each legal paragraph.
+                foreach (var terms in root.GetComponentsInChildren<DialogTermsOfService>(true))
+                    if (terms.GetComponentInChildren<UiLegalTextParagraph>(true) == null)
+                        for (int i = 0; i < Config.LegalParagraphs.Length; i++) Build<UiLegalTextParagraph>(terms, "Paragraph " + i).gameObject.SetActive(true);
+
                 // The crash overlay's buttons, matched by name.
                 foreach (var crashed in root.GetComponentsInChildren<UiGameCrashed>(true))
                     if (crashed.Buttons.Length == 0)
