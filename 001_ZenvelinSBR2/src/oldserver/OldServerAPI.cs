@@ -44,8 +44,7 @@ namespace Zenvelin.SBR2.oldserver
                 ApiKey = "YOUR_API_KEY",
                 Url = "https://racer.example/api/"
             };
-            // As in ServerAPI: the setting SBR2_SERVER_URL, else the local stand-in server.
-            server.Url = (Environment.GetEnvironmentVariable("SBR2_SERVER_URL") is string url && url.Length > 0 ? url : "http://127.0.0.1:8765").TrimEnd('/') + "/";
+            server.Url = Zenvelin.SBR2.server.ServerAPI.SettingUrl;
             return server;
         }
 

@@ -75,14 +75,17 @@ namespace Zenvelin.SBR2.server
         /// Every call returns a new Server and overwrites the static OfflineMode and IsOnline
         /// flags. IsOnline stays false until UpdateIsOnline gets a successful reply.
         /// </summary>
+        /// <summary>Never the fixed address: the setting SBR2_SERVER_URL, else the local stand-in server.</summary>
+        public static string SettingUrl =>
+            (Environment.GetEnvironmentVariable("SBR2_SERVER_URL") is string url && url.Length > 0 ? url : "http://127.0.0.1:8765").TrimEnd('/') + "/";
+
         public Server SetupServer()
         {
             Server server = new Server();
 
             server.ApiKey = "YOUR_API_KEY";
             server.Url = "http://192.168.1.120/sbr2-server/sf/public/api/";
-            // Never the fixed address: the setting SBR2_SERVER_URL, else the local stand-in server.
-            server.Url = (Environment.GetEnvironmentVariable("SBR2_SERVER_URL") is string url && url.Length > 0 ? url : "http://127.0.0.1:8765").TrimEnd('/') + "/";
+            server.Url = SettingUrl;
 
             OfflineMode = Config.OfflineMode;
             IsOnline = false;
