@@ -195,6 +195,15 @@ namespace Zenvelin.Player
                 SceneManager.sceneLoaded -= Level;
                 SceneManager.sceneLoaded += Level;
             }
+            {
+                // ---- Time machine: the bike's time machine canvas prefab is a canvas; the rider's
+                // bike rewinds its place with a transform rewinder ----
+                if (root.name == "TimeMachineCanvas" && root.GetComponent<Canvas>() == null)
+                    root.AddComponent<Canvas>();
+                var rewound = root.GetComponent<BikeAndCharacter>();
+                if (rewound != null && rewound.Bike.GetComponent<RewinderForTransform>() == null)
+                    rewound.Bike.gameObject.AddComponent<RewinderForTransform>();
+            }
         }
 
         /// <summary>The layer of a level's ground.</summary>

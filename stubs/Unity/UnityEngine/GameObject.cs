@@ -13,6 +13,9 @@ namespace UnityEngine
         internal Transform transformField;
         internal SceneRegistry.SceneData sceneData;
         bool activeSelfField = true;
+        /// <summary>A loaded prefab stays asleep; SetActive on it sets the flag its copies start with.</summary>
+        internal bool isPrefabAsset;
+        bool assetActive = true;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, new Type[0]) { }
@@ -33,7 +36,7 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool isStatic { get; set; }
-        public bool activeSelf => activeSelfField;
+        public bool activeSelf => isPrefabAsset ? assetActive : activeSelfField;
         public bool activeInHierarchy => !isDestroyed && activeSelfField && (transformField.parent == null || transformField.parent.gameObject.activeInHierarchy);
         public Scene scene => new Scene(transform.root.gameObject.sceneData);
 
@@ -55,6 +58,7 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
+            if (isPrefabAsset) { assetActive = value; return; }
             if (activeSelfField == value) return;
             bool before = activeInHierarchy;
             activeSelfField = value;

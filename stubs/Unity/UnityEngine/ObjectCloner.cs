@@ -32,7 +32,7 @@ namespace UnityEngine
                 if (pair.Key is Component src && !(src is Transform)) CopySerialized(src, (Component)pair.Value, map);
 
             // Attach the copy inactive, then activate so Awake/OnEnable run on the finished hierarchy.
-            bool active = clone.activeSelf || Resources.IsPrefab(go);
+            bool active = clone.activeSelf;
             clone.SetActiveSilently(false);
             if (parent != null) clone.transform.SetParent(parent, worldPositionStays);
             else { clone.transform.localPosition = go.transform.position; clone.transform.localRotation = go.transform.rotation; }

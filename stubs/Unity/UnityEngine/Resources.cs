@@ -52,6 +52,7 @@ namespace UnityEngine
         {
             var go = SerializedDefaults.NewObject(name);
             go.SetActiveSilently(false);
+            go.isPrefabAsset = true;
             go.sceneData.roots.Remove(go);
             go.sceneData = null;
             var type = SceneManagement.SceneManager.BehaviourNamed(name);
@@ -69,8 +70,5 @@ namespace UnityEngine
         }
 
         internal static void Reset() => loaded.Clear();
-
-        /// <summary>A loaded prefab: held inactive only so it never wakes; its copies start active, as a prefab asset is.</summary>
-        internal static bool IsPrefab(Object o) => o is GameObject && loaded.ContainsValue(o);
     }
 }
