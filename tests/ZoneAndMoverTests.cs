@@ -136,5 +136,61 @@ namespace Zenvelin.Tests
             Assert.False(gravity.ActiveEffects.activeSelf);
             Assert.True(gravity.ProximityRing.activeSelf);
         }
+
+        [Fact]
+        public void MoversFollowTheRaceClockAndRestartFromTheCheckpointOrTheStart()
+        {
+            Waiting();
+            var platform = new GameObject("Platform").transform;
+            var path = Place<MovementOnPathInLevel>("Path", m =>
+            {
+                m.transform.localPosition = new Vector3(10f, 5f, 0f);
+                Child<Transform>(m, "P1", 2f, 0f);
+                Child<Transform>(m, "P2", 2f, 4f);
+                m.target = platform;
+                m.totalTimeForPath = 2f;
+            });
+            var rotor = Place<RotateInLevel>("Rotor");
+            var pendulum = Place<PendulumInLevel>("Pendulum");
+            var release = Trig(pendulum, "Release");
+            var seesaw = Place<SeesawInLevel>("Seesaw", s => s.gameObject.AddComponent<MeshRenderer>());
+
+            // Still while waiting; along the path and turning (90 degrees in 2 s, then 2 s still) while racing.
+            Host.Wait(0.5f);
+            Assert.Equal(0f, rotor.transform.localEulerAngles.z);
+            Assert.Equal(Vector3.zero, platform.position);
+            Racing();
+            Host.Wait(0.5f);
+            Assert.InRange(platform.position.x, 10.8f, 11.2f);
+            Assert.InRange(rotor.transform.localEulerAngles.z, 20f, 25f);
+            Host.Wait(1f);
+            Assert.Equal(12f, platform.position.x, 3);
+            Assert.InRange(platform.position.y, 6.8f, 7.2f);
+            Host.Wait(1f);
+            Assert.Equal(new Vector3(12f, 9f, 0f), platform.position);
+            Assert.Equal(90f, rotor.transform.localEulerAngles.z, 3);
+
+            // The pendulum drops off its joint when something passes; the seesaw's mesh is hidden by the level.
+            Enter(release, BikeBody);
+            Assert.False(pendulum.distanceJoint.enabled);
+            Assert.False(pendulum.distanceJointObject.activeSelf);
+            seesaw.GetComponent<MeshRenderer>().enabled = false;
+
+            // The checkpoint keeps the path's time; a restart from there puts the platform back where it was.
+            Restart("Btn StartFromBeginning");
+            Assert.Equal(new Vector3(10f, 5f, 0f), platform.position);
+            Assert.Equal(0f, rotor.transform.localEulerAngles.z);
+            Assert.True(pendulum.distanceJoint.enabled);
+            Assert.True(pendulum.distanceJointObject.activeSelf);
+            Assert.True(seesaw.GetComponent<MeshRenderer>().enabled);
+            Racing();
+            Host.Wait(0.5f);
+            Named("Trigger").SendMessage("OnTriggerEnter2D", BikeBody);
+            var atCheckpoint = platform.position;
+            Host.Wait(1f);
+            Assert.NotEqual(atCheckpoint, platform.position);
+            Restart("Btn StartFromCheckpoint");
+            Assert.Equal(atCheckpoint, platform.position);
+        }
     }
 }
