@@ -192,5 +192,66 @@ namespace Zenvelin.Tests
             Restart("Btn StartFromCheckpoint");
             Assert.Equal(atCheckpoint, platform.position);
         }
+
+        [Fact]
+        public void ExplosionsLeafPilesAndPropsGoOffOnceAndComeBackOnRestart()
+        {
+            Waiting();
+            var explosion = Place<ExplosionInLevel>("Mine", e => { e.Explosion = Child<SingleExplosion>(e, "Explosion"); e.ExplosionForBike = Child<SingleExplosion>(e, "ExplosionForBike"); });
+            var fuse = Trig(explosion, "Fuse");
+            var leaves = Place<LeafPileInLevel>("LeafPile", l => { l.ExplodeTrigger = Trig(l, "ExplodeTrigger"); l.ProximityTrigger = Trig(l, "ProximityTrigger"); });
+            var group = Place<PhysicsGroupInLevel>("Crates", g => Child<Rigidbody2D>(g, "Crate"));
+            var crate = group.GetComponentInChildren<Rigidbody2D>();
+            var log = Place<RigidbodyInLevel>("Log", r => { r.gameObject.AddComponent<Rigidbody2D>(); r.transform.localPosition = new Vector3(20f, 3f, 0f); });
+            var spawn = Place<TreasureSpawnPointInLevel>("TreasureSpawn");
+            spawn.TreasureItem = Place<TreasureItemInLevel>("Treasure");
+            spawn.TreasureItem.SetData(null);
+            Racing();
+
+            // The mine blows once (its sprites go, its particles play); a rewind to before brings it back.
+            var before = explosion.RewindGetState();
+            Enter(fuse, BikeBody);
+            Assert.False(explosion.Sprites.activeSelf);
+            Assert.True(explosion.ExplosionParticles.isPlaying);
+            explosion.ExplosionParticles.Stop();
+            Enter(fuse, BikeBody);
+            Assert.False(explosion.ExplosionParticles.isPlaying);
+            explosion.RewindSetState(before);
+            Assert.True(explosion.Sprites.activeSelf);
+            Enter(fuse, BikeBody);
+            Assert.True(explosion.ExplosionParticles.isPlaying);
+
+            // Leaves burst in the bike's direction of travel and pile up again once it has left.
+            Bike.BikeBody.velocity = new Vector2(-4f, 0f);
+            Enter(leaves.ProximityTrigger, BikeBody);
+            Enter(leaves.ExplodeTrigger, BikeBody);
+            Assert.False(leaves.LeafPileMesh.activeSelf);
+            Assert.True(leaves.LeavesExplodingParticles.isPlaying);
+            Assert.Equal(-1f, leaves.LeavesExplodingParticles.transform.localScale.x);
+            Exit(leaves.ProximityTrigger, BikeBody);
+            Assert.True(leaves.LeafPileMesh.activeSelf);
+            Assert.Equal(1f, leaves.LeavesExplodingParticles.transform.localScale.x);
+
+            // A group of bodies wakes while something is inside and sleeps when it leaves.
+            var area = Trig(group, "Area");
+            crate.Sleep();
+            Enter(area, BikeBody);
+            Assert.True(crate.IsAwake());
+            Exit(area, BikeBody);
+            Assert.True(crate.IsSleeping());
+
+            // A restart puts the log back where the level placed it, the mine back up, the treasure away.
+            var logBody = log.GetComponent<Rigidbody2D>();
+            logBody.position = new Vector2(25f, 0f);
+            logBody.velocity = new Vector2(3f, 1f);
+            Assert.True(spawn.IsActive);
+            Assert.True(spawn.TreasureItem.Chest.activeSelf);
+            Assert.False(spawn.TreasureItem.Item.activeSelf);
+            Restart("Btn StartFromBeginning");
+            Assert.Equal(new Vector3(20f, 3f, 0f), log.transform.position);
+            Assert.Equal(Vector2.zero, logBody.velocity);
+            Assert.True(explosion.Sprites.activeSelf);
+            Assert.False(spawn.IsActive);
+        }
     }
 }
