@@ -206,6 +206,10 @@ namespace Zenvelin.Tests
             var spawn = Place<TreasureSpawnPointInLevel>("TreasureSpawn");
             spawn.TreasureItem = Place<TreasureItemInLevel>("Treasure");
             spawn.TreasureItem.SetData(null);
+            // A pickup of a mechanic the rider already carries stays away.
+            var carried = SerializedDefaults.SharedAsset<SaveGameProvider>().SaveGame.Inventory.GetItemsInSlots().First(i => i != null).Mechanic;
+            Assert.False(Place<DisableIfMechanicInInventoryInLevel>("CarriedPickup", d => d.Mechanic = carried).gameObject.activeSelf);
+            Assert.True(Place<DisableIfMechanicInInventoryInLevel>("NewPickup", d => d.Mechanic = Mechanic.Jetpack).gameObject.activeSelf);
             Racing();
 
             // The mine blows once (its sprites go, its particles play); a rewind to before brings it back.
