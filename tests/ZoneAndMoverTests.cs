@@ -257,5 +257,55 @@ namespace Zenvelin.Tests
             Assert.True(explosion.Sprites.activeSelf);
             Assert.False(spawn.IsActive);
         }
+
+        [Fact]
+        public void CloudsSnowWhileTheBikeIsNearAndLightningFlashesOverTheNearestCloud()
+        {
+            Waiting();
+            Racing();
+            // Entering the cloud area makes its clouds (one per 50 square units) snowing; leaving takes them away.
+            var area = Place<CloudAreaInLevel>("CloudArea", c => { c.Width = 20f; c.Height = 10f; });
+            var near = Trig(area, "BikeProximity");
+            Enter(near, BikeBody);
+            var clouds = area.GetComponentsInChildren<CloudInLevel>();
+            Assert.Equal(4, clouds.Length);
+            Assert.All(clouds, c => Assert.True(c.SnowParticles.isPlaying));
+            Assert.True(area.FreezeTrigger.activeSelf);
+            Exit(near, BikeBody);
+            Host.Wait(0.1f);
+            Assert.Empty(area.GetComponentsInChildren<CloudInLevel>());
+            Assert.False(area.FreezeTrigger.activeSelf);
+
+            // Lightning within its interval over the cloud nearest the rider; the sky's light is put back when it goes.
+            var ambient = RenderSettings.ambientLight;
+            var lightnings = Place<LightningsInLevel>("Lightnings", l =>
+            {
+                l.DeltaTimeMin = l.DeltaTimeMax = 1f;
+                l.CloudsParent = Child<Transform>(l, "Clouds");
+                Child<MeshRenderer>(l.CloudsParent, "Near", Bike.transform.position.x + 5f, 10f);
+                Child<MeshRenderer>(l.CloudsParent, "Far", Bike.transform.position.x + 300f, 10f);
+                Child<ParticleSystem>(l, "Rays");
+                l.CloudsMaterial = new MaterialWithMemory { Material = new Material(Shader.Find("Clouds")) };
+            });
+            var rays = lightnings.GetComponentInChildren<ParticleSystem>();
+            Host.Wait(1.1f);
+            Assert.True(rays.isPlaying);
+            Assert.Equal(Named("Near").transform.position, rays.transform.position);
+            Assert.True(lightnings.CloudsMaterial.Material.GetFloat("_EdgeBrightness") > 0f);
+            lightnings.gameObject.SetActive(false);
+            Assert.Equal(ambient, RenderSettings.ambientLight);
+            Assert.Equal(0f, lightnings.CloudsMaterial.Material.GetFloat("_EdgeBrightness"));
+
+            // A fire light flickers within its ranges around where it stands.
+            var fire = Place<FireLightInLevel>("Fire", f => { Child<Light>(f, "Light", 3f, 1f).intensity = 2f; f.colors = new[] { Color.red, Color.yellow }; });
+            var light = fire.GetComponentInChildren<Light>();
+            for (int i = 0; i < 5; i++)
+            {
+                Host.Wait(0.4f);
+                Assert.InRange(light.range, fire.SizeMin, fire.SizeMax);
+                Assert.InRange(light.intensity, 1.5f, 2.5f);
+                Assert.InRange(light.transform.position.x, 2.5f, 3.5f);
+            }
+        }
     }
 }

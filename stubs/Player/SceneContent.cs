@@ -207,6 +207,11 @@ namespace Zenvelin.Player
                         confirm.RefreshDoNotCheckAgainCbx = Filled<UiCheckbox>(Clickable(confirm.RefreshShopCtn.transform, "DoNotAskAgainBtn"));
             }
             {
+                // ---- Level clouds: the cloud prefab a cloud area spawns snows from its particles ----
+                if (root.name == "Cloud1" && root.GetComponent<CloudInLevel>() == null)
+                    Filled<CloudInLevel>(root);
+            }
+            {
                 // ---- Time machine: the bike's time machine canvas prefab is a canvas; the rider's
                 // bike rewinds its place with a transform rewinder ----
                 if (root.name == "TimeMachineCanvas" && root.GetComponent<Canvas>() == null)
