@@ -307,5 +307,41 @@ namespace Zenvelin.Tests
                 Assert.InRange(light.transform.position.x, 2.5f, 3.5f);
             }
         }
+
+        [Fact]
+        public void QualityLevelsSwapTerrainAndPropMaterialsAndThinTheFoliage()
+        {
+            Waiting();
+            var quality = new QualityMaterial { Low = new Material(Shader.Find("Low")), High = new Material(Shader.Find("High")) };
+            var terrain = Place<TerrainGenerator>("Terrain", t =>
+            {
+                t.QualityMaterial = quality;
+                t.CombinedTerrain = Child<MeshRenderer>(t, "Combined").gameObject;
+                t.gameObject.AddComponent<FoliageGenerator>();
+            });
+            var trees = terrain.GetComponent<FoliageGenerator>().Trees;
+            var tree = Enumerable.Range(0, 6).Select(i => Child<MeshRenderer>(trees, "Tree " + i)).ToArray();
+            var sign = Place<QualityMaterialUpdater>("Sign", u => { u.gameObject.AddComponent<QualityChanger>(); u.QualityMaterial = quality; u.MeshRenderers.Add(u.gameObject.AddComponent<MeshRenderer>()); });
+            var signRenderer = sign.GetComponent<MeshRenderer>();
+            var ground = terrain.CombinedTerrain.GetComponent<MeshRenderer>();
+
+            // Each level takes the best material at or below it, else the next one up; the lowest
+            // levels show a third, then half of the trees.
+            Game().ChangeQuality(0);
+            Assert.Same(quality.Low, signRenderer.sharedMaterial);
+            Assert.Same(quality.Low, ground.sharedMaterial);
+            Assert.Equal(new[] { true, false, false, true, false, false }, tree.Select(r => r.enabled));
+            Game().ChangeQuality(1);
+            Assert.Equal(new[] { true, false, true, false, true, false }, tree.Select(r => r.enabled));
+            Game().ChangeQuality(2);
+            Assert.Same(quality.Low, signRenderer.sharedMaterial);
+            Assert.All(tree, r => Assert.True(r.enabled));
+            Game().ChangeQuality(4);
+            Assert.Same(quality.High, signRenderer.sharedMaterial);
+            Assert.Same(quality.High, ground.sharedMaterial);
+            quality.Low = null;
+            Game().ChangeQuality(0);
+            Assert.Same(quality.High, signRenderer.sharedMaterial);
+        }
     }
 }
