@@ -34,13 +34,6 @@ namespace ClipperLib
             return true;
         }
 
-        public bool AddPaths(List<List<IntPoint>> ppg, PolyType polyType, bool closed)
-        {
-            bool any = false;
-            foreach (var pg in ppg) any |= AddPath(pg, polyType, closed);
-            return any;
-        }
-
         public bool Execute(ClipType clipType, List<List<IntPoint>> solution, PolyFillType fillType = PolyFillType.pftEvenOdd) =>
             Execute(clipType, solution, fillType, fillType);
 

@@ -49,18 +49,6 @@ namespace DG.Tweening
             return killed;
         }
 
-        public static int KillAll(bool complete = false)
-        {
-            int killed = 0;
-            foreach (Tween t in TweenEngine.tweens.ToArray())
-            {
-                if (!t.active) continue;
-                t.Kill(complete);
-                killed++;
-            }
-            return killed;
-        }
-
         internal static TweenerCore<T1, T2, TPlugOptions> ApplyTo<T1, T2, TPlugOptions>(
             DOGetter<T1> getter, DOSetter<T1> setter, T2 endValue, float duration, TweenPlugin<T1, T2, TPlugOptions> plugin)
             where TPlugOptions : struct, IPlugOptions

@@ -42,34 +42,6 @@ namespace DG.Tweening
             return s;
         }
 
-        internal static Sequence DoPrepend(Sequence s, Tween t)
-        {
-            if (!CanAdd(s, t)) return s;
-            float shift = t.FullDuration + t.delay;
-            DoPrependInterval(s, shift);
-            return DoInsert(s, t, 0f);
-        }
-
-        internal static Sequence DoPrependInterval(Sequence s, float interval)
-        {
-            if (!s.active || s.creationLocked) return s;
-            foreach (ABSSequentiable o in s.sequencedObjs)
-            {
-                o.sequencedPosition += interval;
-                o.sequencedEndPosition += interval;
-            }
-            s.duration += interval;
-            return s;
-        }
-
-        internal static Sequence DoInsertCallback(Sequence s, TweenCallback callback, float atPosition)
-        {
-            if (!s.active || s.creationLocked || callback == null) return s;
-            s.sequencedObjs.Add(new SequenceCallback(atPosition, callback));
-            if (atPosition > s.duration) s.duration = atPosition;
-            return s;
-        }
-
         internal override bool DoStartup()
         {
             // An empty sequence without callbacks has nothing to do and is killed, as in DOTween.

@@ -69,17 +69,6 @@ namespace DG.Tweening
             return done > int.MaxValue ? int.MaxValue : (int)done;
         }
 
-        // Position inside the current loop (the end of the last loop once complete).
-        internal float LoopPosition
-        {
-            get
-            {
-                if (duration <= 0f) return 0f;
-                if (loops >= 0 && fullPosition >= FullDuration) return duration;
-                return fullPosition - CompletedLoopsAt(fullPosition) * duration;
-            }
-        }
-
         internal bool HasAnyCallback()
         {
             return onStart != null || onPlay != null || onPause != null || onRewind != null || onUpdate != null

@@ -209,21 +209,6 @@ namespace DG.Tweening
             if (Goto(t, t.FullDuration, withCallbacks ? UpdateMode.Update : UpdateMode.Goto)) Kill(t, true);
         }
 
-        internal static void GotoAndSetPlaying(Tween t, float to, bool andPlay)
-        {
-            bool wasPlaying = t.isPlaying;
-            t.isPlaying = andPlay;
-            t.delayComplete = true;
-            t.elapsedDelay = t.delay;
-            bool needsKill = Goto(t, to, UpdateMode.Goto);
-            if (needsKill)
-            {
-                Kill(t, true);
-                return;
-            }
-            if (!andPlay && wasPlaying && t.active) Fire(t, t.onPause);
-        }
-
         // Runs a callback; an exception in it is logged and the tweens go on.
         internal static void Fire(Tween t, TweenCallback callback)
         {

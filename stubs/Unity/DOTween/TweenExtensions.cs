@@ -30,13 +30,6 @@ namespace DG.Tweening
             TweenEngine.Play(t);
         }
 
-        public static void PlayBackwards(this Tween t)
-        {
-            if (!CanControl(t)) return;
-            t.isBackwards = true;
-            TweenEngine.Play(t);
-        }
-
         public static void Restart(this Tween t, bool includeDelay = true, float changeDelayTo = -1f)
         {
             if (CanControl(t)) TweenEngine.Restart(t, includeDelay, changeDelayTo);
@@ -45,23 +38,6 @@ namespace DG.Tweening
         public static void Rewind(this Tween t, bool includeDelay = true)
         {
             if (CanControl(t)) TweenEngine.Rewind(t, includeDelay);
-        }
-
-        // Jumps to the end and fires OnComplete (an auto-kill tween is then killed); loops forever
-        // can't complete.
-        public static void Complete(this Tween t)
-        {
-            Complete(t, false);
-        }
-
-        public static void Complete(this Tween t, bool withCallbacks)
-        {
-            if (CanControl(t)) TweenEngine.Complete(t, withCallbacks);
-        }
-
-        public static void Goto(this Tween t, float to, bool andPlay = false)
-        {
-            if (CanControl(t)) TweenEngine.GotoAndSetPlaying(t, to, andPlay);
         }
 
         // Kill(true) first completes the tween (OnComplete), then OnKill fires.
@@ -96,12 +72,6 @@ namespace DG.Tweening
             if (t == null || !t.active) return 0f;
             if (!includeLoops) return t.duration;
             return t.loops < 0 ? float.PositiveInfinity : t.duration * t.loops;
-        }
-
-        public static float Elapsed(this Tween t, bool includeLoops = true)
-        {
-            if (t == null || !t.active) return 0f;
-            return includeLoops ? t.fullPosition : t.LoopPosition;
         }
     }
 }

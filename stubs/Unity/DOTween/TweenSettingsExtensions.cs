@@ -80,43 +80,6 @@ namespace DG.Tweening
             return t;
         }
 
-        // Tweens are never recycled by the stand-in.
-        public static T SetRecyclable<T>(this T t, bool recyclable = true) where T : Tween
-        {
-            return t;
-        }
-
-        // The tween is killed (without callbacks) once the GameObject is destroyed.
-        public static T SetLink<T>(this T t, GameObject gameObject) where T : Tween
-        {
-            if (t != null && t.active && !t.isSequenced) t.linkedGameObject = gameObject;
-            return t;
-        }
-
-        public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active) t.onStart = action;
-            return t;
-        }
-
-        public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active) t.onPlay = action;
-            return t;
-        }
-
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active) t.onUpdate = action;
-            return t;
-        }
-
-        public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active) t.onStepComplete = action;
-            return t;
-        }
-
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
         {
             if (t != null && t.active) t.onComplete = action;
@@ -153,51 +116,9 @@ namespace DG.Tweening
             return t;
         }
 
-        public static Sequence Append(this Sequence s, Tween t)
-        {
-            return Sequence.DoInsert(s, t, s.duration);
-        }
-
-        public static Sequence Prepend(this Sequence s, Tween t)
-        {
-            return Sequence.DoPrepend(s, t);
-        }
-
-        // Starts t together with the last appended or inserted tween.
-        public static Sequence Join(this Sequence s, Tween t)
-        {
-            return Sequence.DoInsert(s, t, s.lastTweenInsertTime);
-        }
-
         public static Sequence Insert(this Sequence s, float atPosition, Tween t)
         {
             return Sequence.DoInsert(s, t, atPosition);
-        }
-
-        public static Sequence AppendInterval(this Sequence s, float interval)
-        {
-            if (s.active && !s.creationLocked) s.duration += interval;
-            return s;
-        }
-
-        public static Sequence PrependInterval(this Sequence s, float interval)
-        {
-            return Sequence.DoPrependInterval(s, interval);
-        }
-
-        public static Sequence AppendCallback(this Sequence s, TweenCallback callback)
-        {
-            return Sequence.DoInsertCallback(s, callback, s.duration);
-        }
-
-        public static Sequence PrependCallback(this Sequence s, TweenCallback callback)
-        {
-            return Sequence.DoInsertCallback(s, callback, 0f);
-        }
-
-        public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback)
-        {
-            return Sequence.DoInsertCallback(s, callback, atPosition);
         }
     }
 }

@@ -71,19 +71,6 @@ namespace I2.Loc
             }
         }
 
-        public static string CurrentLanguageCode
-        {
-            get
-            {
-                foreach (var s in Sources)
-                {
-                    int i = s.GetLanguageIndex(CurrentLanguage);
-                    if (i >= 0) return s.mLanguages[i].Code;
-                }
-                return null;
-            }
-        }
-
         static string GetSupportedLanguage(string language)
         {
             foreach (var s in Sources)

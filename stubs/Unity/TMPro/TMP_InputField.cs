@@ -16,17 +16,10 @@ namespace TMPro
         [SerializeField] protected int m_CharacterLimit;
         [SerializeField] protected OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] protected SubmitEvent m_OnEndEdit = new SubmitEvent();
-        [SerializeField] protected SubmitEvent m_OnSubmit = new SubmitEvent();
 
         public TMP_Text textComponent { get; set; }
         public bool isFocused { get; private set; }
-        public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Mathf.Max(0, value); text = m_Text; } }
-        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-        public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
         public string text { get => m_Text; set => SetText(value, true); }
-
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
 
         void SetText(string input, bool sendCallback)
         {
@@ -48,12 +41,5 @@ namespace TMPro
 
         public override void OnSelect(BaseEventData eventData) => ActivateInputField();
         public override void OnDeselect(BaseEventData eventData) => DeactivateInputField();
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            m_OnSubmit.Invoke(m_Text);
-            DeactivateInputField();
-        }
     }
 }

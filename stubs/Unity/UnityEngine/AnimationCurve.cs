@@ -30,18 +30,6 @@ namespace UnityEngine
             get => m_Curve.ToArray();
             set { m_Curve = new List<Keyframe>(value ?? new Keyframe[0]); m_Curve.Sort((a, b) => a.time.CompareTo(b.time)); }
         }
-        public int length => m_Curve.Count;
-        public Keyframe this[int index] => m_Curve[index];
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            if (m_Curve.Exists(k => k.time == key.time)) return -1;
-            int i = m_Curve.FindIndex(k => k.time > key.time);
-            if (i < 0) i = m_Curve.Count;
-            m_Curve.Insert(i, key);
-            return i;
-        }
 
         public float Evaluate(float time)
         {

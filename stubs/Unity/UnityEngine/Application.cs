@@ -37,10 +37,7 @@ namespace UnityEngine
             }
         }
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isFocused { get; internal set; } = true;
         public static bool isMobilePlatform => false;
-        public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
         public static bool isQuitting { get; private set; }
         public static event Action quitting;

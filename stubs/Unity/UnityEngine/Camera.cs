@@ -16,17 +16,11 @@ namespace UnityEngine
         public bool orthographic { get; set; } // perspective, as a new camera is
         public float orthographicSize { get; set; } = 5f;
         public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public float depth { get; set; }
-        public Color backgroundColor { get; set; } = Color.black;
-        public int cullingMask { get; set; } = -1;
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
         public float aspect { get => aspectOverride > 0f ? aspectOverride : (float)Screen.width / Screen.height; set => aspectOverride = value; }
         float aspectOverride = -1f;
-        public void ResetAspect() => aspectOverride = -1f;
-        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
         float HalfHeightAt(float distance) => orthographic ? orthographicSize : distance * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
@@ -43,7 +37,6 @@ namespace UnityEngine
         }
         public enum MonoOrStereoscopicEye { Left = 0, Right = 1, Mono = 2 }
         public Vector3 WorldToViewportPoint(Vector3 p, MonoOrStereoscopicEye eye) => WorldToViewportPoint(p);
-        public Vector3 ViewportToWorldPoint(Vector3 v, MonoOrStereoscopicEye eye) => ViewportToWorldPoint(v);
         public Vector3 ScreenToWorldPoint(Vector3 s) => ViewportToWorldPoint(ScreenToViewportPoint(s));
         public Vector3 WorldToScreenPoint(Vector3 p) => ViewportToScreenPoint(WorldToViewportPoint(p));
         public Vector3 ScreenToViewportPoint(Vector3 s) => new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z);

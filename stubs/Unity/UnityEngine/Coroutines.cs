@@ -53,33 +53,12 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         bool isDoneField;
         public bool isDone { get => isDoneField; internal set { isDoneField = value; if (value) { var c = completedHandlers; completedHandlers = null; c?.Invoke(this); } } }
-        public float progress => isDone ? 1f : 0f;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         Action<AsyncOperation> completedHandlers;
-        public event Action<AsyncOperation> completed
-        {
-            add { if (isDone) value(this); else completedHandlers += value; }
-            remove { completedHandlers -= value; }
-        }
     }
 
     internal static class Coroutines
@@ -99,10 +78,6 @@ namespace UnityEngine
         }
 
         internal static void Stop(Coroutine c) { c.done = true; running.Remove(c); }
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (var c in running.ToArray()) if (c.owner == (object)owner && c.root == routine) Stop(c);
-        }
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (var c in running.ToArray()) if (ReferenceEquals(c.owner, owner)) Stop(c);

@@ -6,3 +6,4 @@ namespace UnityEngine.Playables { internal static class PlayablesPlaceholder { }
 namespace UnityEngine.UIElements { internal static class UIElementsPlaceholder { } }
 namespace UnityEngine.UIElements.Experimental { internal static class UIElementsExperimentalPlaceholder { } }
 namespace UnityEngine.InputSystem { internal static class InputSystemPlaceholder { } }
+namespace UnityEngine.Experimental.Rendering.Universal { internal static class ExperimentalUniversalPlaceholder { } }

@@ -16,10 +16,8 @@ namespace UnityEngine
         public Mesh() { }
         public Bounds bounds { get; set; }
         public int vertexCount => verts.Length;
-        public bool isReadable => true;
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set => verts = Copy(value); }
         public Vector3[] normals { get => (Vector3[])norms.Clone(); set => norms = Copy(value); }
-        public Vector4[] tangents { get => (Vector4[])tans.Clone(); set => tans = Copy(value); }
         public Vector2[] uv { get => (Vector2[])uv0.Clone(); set => uv0 = Copy(value); }
         public Vector2[] uv2 { get => (Vector2[])uv1.Clone(); set => uv1 = Copy(value); }
         public Color[] colors { get => (Color[])cols.Clone(); set => cols = Copy(value); }
@@ -36,24 +34,12 @@ namespace UnityEngine
         static T[] Copy<T>(T[] a) => a == null ? new T[0] : (T[])a.Clone();
 
         public int[] GetTriangles(int submesh) => (int[])subMeshes[submesh].Clone();
-        public int[] GetIndices(int submesh) => GetTriangles(submesh);
         public void SetTriangles(int[] tris, int submesh, bool calculateBounds = true)
         {
             if (submesh >= subMeshes.Count) subMeshCount = submesh + 1;
             subMeshes[submesh] = Copy(tris);
             if (calculateBounds) RecalculateBounds();
         }
-        public void SetTriangles(List<int> tris, int submesh, bool calculateBounds = true) => SetTriangles(tris.ToArray(), submesh, calculateBounds);
-        public void SetVertices(List<Vector3> v) => verts = v.ToArray();
-        public void SetNormals(List<Vector3> n) => norms = n.ToArray();
-        public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv0 = uvs.ToArray(); else uv1 = uvs.ToArray(); }
-        public void SetColors(List<Color> c) => cols = c.ToArray();
-        public void GetVertices(List<Vector3> v) { v.Clear(); v.AddRange(verts); }
-        public void GetNormals(List<Vector3> n) { n.Clear(); n.AddRange(norms); }
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-        public void Optimize() { }
-        public void RecalculateTangents() { }
 
         public void Clear() => Clear(true);
         public void Clear(bool keepVertexLayout)
@@ -85,12 +71,6 @@ namespace UnityEngine
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             norms = n;
         }
-
-        internal Mesh Duplicate() => new Mesh
-        {
-            name = name + " Instance", verts = verts, norms = norms, tans = tans, uv0 = uv0, uv1 = uv1, cols = cols,
-            subMeshes = new List<int[]>(subMeshes), bounds = bounds
-        };
 
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes = true, bool useMatrices = true)
         {
@@ -131,18 +111,5 @@ namespace UnityEngine
     {
         [SerializeField] Mesh m_Mesh;
         public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
-        /// <summary>Unity gives the filter its own copy of a shared mesh on first access.</summary>
-        public Mesh mesh
-        {
-            get
-            {
-                if (m_Mesh == null) m_Mesh = new Mesh();
-                else if (!ownsMesh) m_Mesh = m_Mesh.Duplicate();
-                ownsMesh = true;
-                return m_Mesh;
-            }
-            set { m_Mesh = value; ownsMesh = true; }
-        }
-        bool ownsMesh;
     }
 }

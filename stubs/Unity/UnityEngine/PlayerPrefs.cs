@@ -29,7 +29,6 @@ namespace UnityEngine
         }
 
         public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Values[key] is JValue v && v.Type == Newtonsoft.Json.Linq.JTokenType.String ? (string)v : defaultValue;
         public static void SetString(string key, string value) { Values[key] = value ?? ""; Save(); }
         public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }

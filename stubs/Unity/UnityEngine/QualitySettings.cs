@@ -13,7 +13,6 @@ namespace UnityEngine
 
         public static string[] names => new[] { "Very Low", "Low", "Medium", "High", "Very High" };
         public static int GetQualityLevel() => level;
-        public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = Mathf.Clamp(index, 0, pipelines.Length - 1);
 
         /// <summary>The current level's pipeline asset.</summary>

@@ -17,16 +17,11 @@ namespace UnityEngine
         bool instanced;
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        [field: SerializeField] public int sortingOrder { get; set; }
-        [field: SerializeField] public string sortingLayerName { get; set; } = "Default";
-        [field: SerializeField] public int sortingLayerID { get; set; }
         [field: SerializeField] public uint renderingLayerMask { get; set; } = 1;
         [field: SerializeField] public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        [field: SerializeField] public bool receiveShadows { get; set; } = true;
         [field: SerializeField] public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
         [field: SerializeField] public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
         [field: SerializeField] public bool allowOcclusionWhenDynamic { get; set; } = true;
-        public bool isVisible => false;
 
         public Material sharedMaterial
         {
@@ -34,15 +29,6 @@ namespace UnityEngine
             set { if (m_Materials.Length == 0) m_Materials = new Material[1]; m_Materials[0] = value; instanced = false; }
         }
         public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set { m_Materials = (Material[])(value ?? new Material[0]).Clone(); instanced = false; } }
-        public Material material { get { Instance(); return sharedMaterial; } set => sharedMaterial = value; }
-        public Material[] materials { get { Instance(); return sharedMaterials; } set => sharedMaterials = value; }
-        void Instance()
-        {
-            if (instanced) return;
-            for (int i = 0; i < m_Materials.Length; i++)
-                if (m_Materials[i] != null) m_Materials[i] = new Material(m_Materials[i]) { name = m_Materials[i].name + " (Instance)" };
-            instanced = true;
-        }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties) => SetPropertyBlock(properties, -1);
         public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
@@ -55,11 +41,9 @@ namespace UnityEngine
         {
             if (blocks.TryGetValue(materialIndex, out var b)) dest.CopyFrom(b); else dest.Clear();
         }
-        public bool HasPropertyBlock() => blocks.Count > 0;
 
         /// <summary>The drawn shape's box in local space (none for a plain renderer).</summary>
         internal virtual Bounds? LocalShape() => null;
-        public Bounds localBounds => LocalShape() ?? new Bounds(Vector3.zero, Vector3.zero);
         public Bounds bounds
         {
             get
@@ -88,10 +72,7 @@ namespace UnityEngine
     {
         [field: SerializeField] public Sprite sprite { get; set; }
         [field: SerializeField] public Color color { get; set; } = Color.white;
-        [field: SerializeField] public bool flipX { get; set; }
-        [field: SerializeField] public bool flipY { get; set; }
         [field: SerializeField] public SpriteDrawMode drawMode { get; set; }
-        [field: SerializeField] public SpriteMaskInteraction maskInteraction { get; set; }
         [SerializeField] Vector2 m_Size = Vector2.one;
         public Vector2 size { get => drawMode == SpriteDrawMode.Simple && sprite != null ? (Vector2)sprite.bounds.size : m_Size; set => m_Size = value; }
         internal override Bounds? LocalShape() => sprite != null ? new Bounds(Vector3.zero, size) : (Bounds?)null;
@@ -99,30 +80,14 @@ namespace UnityEngine
 
     public sealed class TrailRenderer : Renderer
     {
-        [field: SerializeField] public float time { get; set; } = 5f;
         [field: SerializeField] public bool emitting { get; set; } = true;
-        [field: SerializeField] public float widthMultiplier { get; set; } = 1f;
-        [field: SerializeField] public float startWidth { get; set; } = 1f;
-        [field: SerializeField] public float endWidth { get; set; } = 1f;
-        [field: SerializeField] public bool autodestruct { get; set; }
-        public int positionCount => 0;
-        public void Clear() { }
     }
 
     public sealed class MaterialPropertyBlock
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        public bool isEmpty => values.Count == 0;
         public void Clear() => values.Clear();
         internal void CopyFrom(MaterialPropertyBlock other) { values.Clear(); foreach (var kv in other.values) values[kv.Key] = kv.Value; }
-        public bool HasProperty(string name) => values.ContainsKey(name);
         public void SetColor(string name, Color value) => values[name] = value;
-        public Color GetColor(string name) => values.TryGetValue(name, out var v) && v is Color c ? c : default;
-        public void SetFloat(string name, float value) => values[name] = value;
-        public float GetFloat(string name) => values.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public void SetInt(string name, int value) => values[name] = value;
-        public int GetInt(string name) => values.TryGetValue(name, out var v) && v is int i ? i : 0;
-        public void SetVector(string name, Vector4 value) => values[name] = value;
-        public Vector4 GetVector(string name) => values.TryGetValue(name, out var v) && v is Vector4 f ? f : default;
     }
 }

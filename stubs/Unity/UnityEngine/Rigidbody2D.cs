@@ -6,9 +6,6 @@ namespace UnityEngine
 {
     public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
     [Flags] public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4, FreezePosition = 3, FreezeAll = 7 }
-    public enum RigidbodyInterpolation2D { None = 0, Interpolate = 1, Extrapolate = 2 }
-    public enum CollisionDetectionMode2D { Discrete = 0, Continuous = 1 }
-    public enum RigidbodySleepMode2D { NeverSleep = 0, StartAwake = 1, StartAsleep = 2 }
 
     public sealed class Rigidbody2D : Component
     {
@@ -16,19 +13,11 @@ namespace UnityEngine
         [field: SerializeField] public float angularVelocity { get; set; }
         [field: SerializeField] public float mass { get; set; } = 1f;
         [field: SerializeField] public float gravityScale { get; set; } = 1f;
-        [field: SerializeField] public float drag { get; set; }
         [field: SerializeField] public float angularDrag { get; set; } = 0.05f;
-        [field: SerializeField] public float inertia { get; set; } = 1f;
         [field: SerializeField] public RigidbodyType2D bodyType { get; set; }
         [field: SerializeField] public bool simulated { get; set; } = true;
-        [field: SerializeField] public bool useAutoMass { get; set; }
-        [field: SerializeField] public bool useFullKinematicContacts { get; set; }
         [field: SerializeField] public RigidbodyConstraints2D constraints { get; set; }
         [field: SerializeField] public Vector2 centerOfMass { get; set; }
-        [field: SerializeField] public RigidbodyInterpolation2D interpolation { get; set; }
-        [field: SerializeField] public CollisionDetectionMode2D collisionDetectionMode { get; set; }
-        [field: SerializeField] public RigidbodySleepMode2D sleepMode { get; set; } = RigidbodySleepMode2D.StartAwake;
-        [field: SerializeField] public PhysicsMaterial2D sharedMaterial { get; set; }
         /// <summary>The forces and torques added since the last ResetForces (recorded only).</summary>
         public Vector2 totalForce { get; set; }
         public float totalTorque { get; set; }
@@ -50,11 +39,7 @@ namespace UnityEngine
             get => transform.eulerAngles.z;
             set { var e = transform.eulerAngles; transform.eulerAngles = new Vector3(e.x, e.y, value); }
         }
-        public Vector2 worldCenterOfMass => transform.TransformPoint(centerOfMass);
-
-        public void MovePosition(Vector2 p) => position = p;
         public void MoveRotation(float angle) => rotation = angle;
-        public void MoveRotation(Quaternion q) => rotation = q.eulerAngles.z;
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force) { totalForce += force; sleeping = false; }
         public void AddRelativeForce(Vector2 relativeForce, ForceMode2D mode = ForceMode2D.Force) => AddForce(GetRelativeVector(relativeForce), mode);
         public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode = ForceMode2D.Force)
@@ -64,28 +49,10 @@ namespace UnityEngine
             totalTorque += arm.x * force.y - arm.y * force.x;
         }
         public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force) { totalTorque += torque; sleeping = false; }
-        public void ResetForces() { totalForce = Vector2.zero; totalTorque = 0f; }
 
         public Vector2 GetRelativeVector(Vector2 relativeVector) => Quaternion.Euler(0f, 0f, rotation) * relativeVector;
-        public Vector2 GetVector(Vector2 vector) => Quaternion.Euler(0f, 0f, -rotation) * vector;
-        public Vector2 GetRelativePoint(Vector2 relativePoint) => position + GetRelativeVector(relativePoint);
-        public Vector2 GetPoint(Vector2 point) => GetVector(point - position);
-        public Vector2 GetPointVelocity(Vector2 point) => velocity;
-        public Vector2 GetRelativePointVelocity(Vector2 relativePoint) => velocity;
 
         public void Sleep() => sleeping = true;
         public void WakeUp() => sleeping = false;
-        public bool IsSleeping() => sleeping;
-        public bool IsAwake() => !sleeping;
-        public bool IsTouching(Collider2D collider) => false;
-        public bool IsTouchingLayers(int layerMask = -1) => false;
-        public bool OverlapPoint(Vector2 point) => false;
-        public int GetAttachedColliders(Collider2D[] results)
-        {
-            int n = 0;
-            foreach (var c in GetComponentsInChildren<Collider2D>(true))
-                if (c.attachedRigidbody == this && n < results.Length) results[n++] = c;
-            return n;
-        }
     }
 }

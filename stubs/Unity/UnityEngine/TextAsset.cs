@@ -9,7 +9,6 @@ namespace UnityEngine
         public TextAsset() : this("") { }
         public TextAsset(string text) { content = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { content = bytes; }
-        public byte[] bytes => content;
         public string text => Encoding.UTF8.GetString(content);
         public override string ToString() => text;
     }

@@ -5,11 +5,5 @@ namespace DG.Tweening.Core
     internal sealed class SequenceCallback : ABSSequentiable
     {
         internal readonly TweenCallback callback;
-
-        internal SequenceCallback(float position, TweenCallback callback)
-        {
-            sequencedPosition = sequencedEndPosition = position;
-            this.callback = callback;
-        }
     }
 }

@@ -142,16 +142,6 @@ namespace DG.Tweening
             return go.GetComponent<T>();
         }
 
-        public void DOPlay()
-        {
-            if (tween != null) tween.Play();
-        }
-
-        public void DOPause()
-        {
-            if (tween != null) tween.Pause();
-        }
-
         public void DORestart()
         {
             if (tween != null) tween.Restart();
@@ -160,11 +150,6 @@ namespace DG.Tweening
         public void DORewind()
         {
             if (tween != null) tween.Rewind();
-        }
-
-        public void DOComplete()
-        {
-            if (tween != null) tween.Complete();
         }
 
         public void DOKill()

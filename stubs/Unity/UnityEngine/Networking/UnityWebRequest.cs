@@ -19,8 +19,6 @@ namespace UnityEngine.Networking
         readonly Dictionary<string, string> headers = new Dictionary<string, string>();
         CancellationTokenSource cancel;
         UnityWebRequestAsyncOperation operation;
-
-        public UnityWebRequest(string url, string method) : this(url, method, null, null) { }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
             this.url = url; this.method = method; this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler;
@@ -36,20 +34,8 @@ namespace UnityEngine.Networking
         public string error { get; private set; }
         public long responseCode { get; private set; }
         public bool isDone { get; private set; }
-        public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
-
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
         public static UnityWebRequest Post(string uri, WWWForm formData) =>
             new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(formData.data) { contentType = WWWForm.ContentType });
-        public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
-        {
-            var form = new WWWForm();
-            foreach (var kv in formFields) form.AddField(kv.Key, kv.Value);
-            return Post(uri, form);
-        }
-
-        public void SetRequestHeader(string name, string value) => headers[name] = value;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -98,16 +84,10 @@ namespace UnityEngine.Networking
         }
 
         bool aborted;
-        public void Abort()
-        {
-            aborted = true;
-            cancel?.Cancel();
-        }
 
         public void Dispose() => cancel?.Dispose();
 
         public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
-        public static string UnEscapeURL(string s) => WebUtility.UrlDecode(s);
     }
 
     public sealed class UnityWebRequestAsyncOperation : AsyncOperation
@@ -121,9 +101,7 @@ namespace UnityEngine.Networking
         internal const string ContentType = "application/x-www-form-urlencoded";
         readonly List<string> pairs = new List<string>();
         public void AddField(string fieldName, string value) => pairs.Add(WebUtility.UrlEncode(fieldName) + "=" + WebUtility.UrlEncode(value ?? ""));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
         public byte[] data => System.Text.Encoding.UTF8.GetBytes(string.Join("&", pairs));
-        public Dictionary<string, string> headers => new Dictionary<string, string> { { "Content-Type", ContentType } };
     }
 
     public abstract class DownloadHandler : IDisposable

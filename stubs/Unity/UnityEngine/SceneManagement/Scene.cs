@@ -9,17 +9,11 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneRegistry.SceneData data) { this.data = data; }
 
         public string name => data?.name;
-        public string path => data == null ? null : "Assets/Scenes/" + data.name + ".unity";
         public int handle => data?.handle ?? 0;
-        public int buildIndex => data?.buildIndex ?? -1;
         public bool isLoaded => data != null && data.loaded;
         public int rootCount => data?.roots.Count ?? 0;
         public bool IsValid() => data != null;
         public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : data.roots.ToArray();
-        public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); if (data != null) rootGameObjects.AddRange(data.roots); }
-
-        public static bool operator ==(Scene a, Scene b) => a.data == b.data;
-        public static bool operator !=(Scene a, Scene b) => a.data != b.data;
         public override bool Equals(object other) => other is Scene s && s.data == data;
         public override int GetHashCode() => handle;
     }
@@ -31,7 +25,6 @@ namespace UnityEngine.SceneManagement
         {
             internal string name;
             internal int handle;
-            internal int buildIndex = -1;
             internal bool loaded = true;
             internal readonly List<GameObject> roots = new List<GameObject>();
         }

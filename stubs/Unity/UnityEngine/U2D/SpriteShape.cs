@@ -13,9 +13,6 @@ namespace UnityEngine.U2D
     {
         public Vector3 position, leftTangent, rightTangent;
         public ShapeTangentMode mode;
-        public float height = 1f;
-        public int spriteIndex;
-        public bool corner = true;
     }
 
     [Serializable]
@@ -26,35 +23,15 @@ namespace UnityEngine.U2D
 
         public bool isOpenEnded { get => m_IsOpenEnded; set => m_IsOpenEnded = value; }
         public int GetPointCount() => m_ControlPoints.Count;
-        public void Clear() => m_ControlPoints.Clear();
         public void InsertPointAt(int index, Vector3 point) => m_ControlPoints.Insert(index, new SplineControlPoint { position = point });
-        public void RemovePointAt(int index) => m_ControlPoints.RemoveAt(index);
         public Vector3 GetPosition(int index) => m_ControlPoints[index].position;
-        public void SetPosition(int index, Vector3 point) => m_ControlPoints[index].position = point;
         public Vector3 GetLeftTangent(int index) => m_ControlPoints[index].leftTangent;
-        public void SetLeftTangent(int index, Vector3 tangent) => m_ControlPoints[index].leftTangent = tangent;
         public Vector3 GetRightTangent(int index) => m_ControlPoints[index].rightTangent;
-        public void SetRightTangent(int index, Vector3 tangent) => m_ControlPoints[index].rightTangent = tangent;
         public ShapeTangentMode GetTangentMode(int index) => m_ControlPoints[index].mode;
-        public void SetTangentMode(int index, ShapeTangentMode mode) => m_ControlPoints[index].mode = mode;
-        public float GetHeight(int index) => m_ControlPoints[index].height;
-        public void SetHeight(int index, float value) => m_ControlPoints[index].height = value;
-        public int GetSpriteIndex(int index) => m_ControlPoints[index].spriteIndex;
-        public void SetSpriteIndex(int index, int value) => m_ControlPoints[index].spriteIndex = value;
-        public bool GetCorner(int index) => m_ControlPoints[index].corner;
-        public void SetCorner(int index, bool value) => m_ControlPoints[index].corner = value;
-    }
-
-    public class SpriteShape : ScriptableObject
-    {
-        public float fillOffset;
-        public bool useSpriteBorders = true;
-        public List<Sprite> cornerSprites = new List<Sprite>();
     }
 
     public sealed class SpriteShapeRenderer : Renderer
     {
-        [field: SerializeField] public Color color { get; set; } = Color.white;
         [field: SerializeField] public SpriteMaskInteraction maskInteraction { get; set; }
     }
 
@@ -62,26 +39,18 @@ namespace UnityEngine.U2D
     public class SpriteShapeController : MonoBehaviour
     {
         [SerializeField] Spline m_Spline = new Spline();
-        [SerializeField] SpriteShape m_SpriteShape;
         PolygonCollider2D m_PolygonCollider2D; // not serialized: found again with GetComponent
         [SerializeField] int m_ColliderDetail = 16;
-        [SerializeField] int m_SplineDetail = 16;
-        [SerializeField] float m_FillPixelPerUnit = 100f;
         [SerializeField] bool m_UpdateCollider = true;
 
         public Spline spline => m_Spline;
-        public SpriteShape spriteShape { get => m_SpriteShape; set => m_SpriteShape = value; }
         public SpriteShapeRenderer spriteShapeRenderer => GetComponent<SpriteShapeRenderer>();
         public PolygonCollider2D polygonCollider
         {
             get { if (m_PolygonCollider2D == null) m_PolygonCollider2D = GetComponent<PolygonCollider2D>(); return m_PolygonCollider2D; }
         }
         public int colliderDetail { get => m_ColliderDetail; set => m_ColliderDetail = value; }
-        public int splineDetail { get => m_SplineDetail; set => m_SplineDetail = value; }
-        public float fillPixelsPerUnit { get => m_FillPixelPerUnit; set => m_FillPixelPerUnit = value; }
         public bool autoUpdateCollider { get => m_UpdateCollider; set => m_UpdateCollider = value; }
-
-        public void RefreshSpriteShape() { if (m_UpdateCollider) BakeCollider(); }
 
         /// <summary>Writes the sampled spline outline into path 0 of the polygon collider.</summary>
         public void BakeCollider()

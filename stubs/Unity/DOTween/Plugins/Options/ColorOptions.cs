@@ -4,10 +4,5 @@ namespace DG.Tweening.Plugins.Options
     public struct ColorOptions : IPlugOptions
     {
         public bool alphaOnly;
-
-        public void Reset()
-        {
-            alphaOnly = false;
-        }
     }
 }

@@ -5,12 +5,5 @@ namespace DG.Tweening.Plugins.Options
     public struct QuaternionOptions : IPlugOptions
     {
         public RotateMode rotateMode;
-        public AxisConstraint axisConstraint;
-
-        public void Reset()
-        {
-            rotateMode = RotateMode.Fast;
-            axisConstraint = AxisConstraint.None;
-        }
     }
 }

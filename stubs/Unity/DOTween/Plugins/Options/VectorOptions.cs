@@ -6,11 +6,5 @@ namespace DG.Tweening.Plugins.Options
     {
         public AxisConstraint axisConstraint;
         public bool snapping;
-
-        public void Reset()
-        {
-            axisConstraint = AxisConstraint.None;
-            snapping = false;
-        }
     }
 }
