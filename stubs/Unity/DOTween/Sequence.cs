@@ -1,5 +1,5 @@
-// Stand-in for DOTween (Demigiant): Sequence, a tween that drives nested tweens and callbacks
-// placed at time positions (Insert/Append/Join/Prepend and the callback and interval variants).
+// Stand-in for DOTween (Demigiant): Sequence, a tween that drives nested tweens placed at time
+// positions (Insert).
 // Nested tweens lose their own playing and are moved by the sequence; each reads its start value
 // when the sequence first reaches it. The duration is the end of the last element.
 using System.Collections.Generic;
@@ -119,25 +119,16 @@ namespace DG.Tweening
             return duration * EaseManager.Evaluate(easeType, local, duration);
         }
 
-        // Moves the nested elements from local position a to b. Callbacks fire only in update
-        // steps (never when silent or in a jump).
+        // Moves the nested elements from local position a to b (as a jump when silent).
         void Cycle(float a, float b, UpdateMode mode, bool silent)
         {
             UpdateMode childMode = silent ? UpdateMode.Goto : mode;
-            bool fireCallbacks = !silent && mode == UpdateMode.Update;
             List<ABSSequentiable> objs = sequencedObjs;
             if (b >= a)
             {
                 for (int i = 0; i < objs.Count && active; i++)
                 {
                     ABSSequentiable o = objs[i];
-                    if (o is SequenceCallback cb)
-                    {
-                        float pos = cb.sequencedPosition;
-                        bool reached = pos <= b && (pos > a || (pos == a && a == 0f && (b > 0f || duration <= 0f)));
-                        if (fireCallbacks && reached) TweenEngine.Fire(this, cb.callback);
-                        continue;
-                    }
                     if (o.sequencedPosition > b || o.sequencedEndPosition < a) continue;
                     MoveNested((Tween)o, b, childMode);
                 }
@@ -147,12 +138,6 @@ namespace DG.Tweening
                 for (int i = objs.Count - 1; i >= 0 && active; i--)
                 {
                     ABSSequentiable o = objs[i];
-                    if (o is SequenceCallback cb)
-                    {
-                        float pos = cb.sequencedPosition;
-                        if (fireCallbacks && pos < a && pos >= b) TweenEngine.Fire(this, cb.callback);
-                        continue;
-                    }
                     if (o.sequencedPosition > a || o.sequencedEndPosition < b) continue;
                     MoveNested((Tween)o, b, childMode);
                 }

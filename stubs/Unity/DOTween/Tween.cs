@@ -23,7 +23,6 @@ namespace DG.Tweening
         public TweenCallback onComplete;
         public TweenCallback onKill;
 
-        internal TweenCallback onStart;
         internal UpdateType updateType = UpdateType.Normal;
         internal bool isIndependentUpdate;
 
@@ -50,7 +49,6 @@ namespace DG.Tweening
         internal int loops = 1;
         internal LoopType loopType = LoopType.Restart;
         internal Ease easeType = DOTween.defaultEaseType;
-        internal GameObject linkedGameObject;
 
         internal float FullDuration
         {
@@ -71,7 +69,7 @@ namespace DG.Tweening
 
         internal bool HasAnyCallback()
         {
-            return onStart != null || onPlay != null || onPause != null || onRewind != null || onUpdate != null
+            return onPlay != null || onPause != null || onRewind != null || onUpdate != null
                 || onStepComplete != null || onComplete != null || onKill != null;
         }
 

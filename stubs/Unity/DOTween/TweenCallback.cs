@@ -1,4 +1,4 @@
-// Stand-in for DOTween (Demigiant): the TweenCallback delegates used for tween and sequence callbacks.
+// Stand-in for DOTween (Demigiant): the TweenCallback delegate used for tween and sequence callbacks.
 namespace DG.Tweening
 {
     public delegate void TweenCallback();

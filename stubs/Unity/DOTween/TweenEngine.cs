@@ -1,8 +1,8 @@
 // Stand-in for DOTween (Demigiant): the tween manager. The engine loop calls Update every frame
 // after LateUpdate (tweens set to independent update use the unscaled delta) and Reset on a full
 // reset. It keeps the standalone tweens and sequences, handles delays, loops, easing, completion,
-// auto-kill and the callbacks (OnStart, OnPlay, OnUpdate, OnStepComplete, OnComplete, then OnKill),
-// and kills tweens whose target or link is a destroyed UnityEngine.Object.
+// auto-kill and the callbacks (OnPlay, OnUpdate, OnStepComplete, OnComplete, then OnKill),
+// and kills tweens whose target is a destroyed UnityEngine.Object.
 using System;
 using System.Collections.Generic;
 using DG.Tweening.Core.Enums;
@@ -32,7 +32,7 @@ namespace DG.Tweening
             foreach (Tween t in current)
             {
                 if (!t.active || t.isSequenced) continue;
-                if (IsDestroyed(t.target) || (t.linkedGameObject is object && IsDestroyed(t.linkedGameObject)))
+                if (IsDestroyed(t.target))
                 {
                     Kill(t, false);
                     continue;
@@ -76,8 +76,6 @@ namespace DG.Tweening
             if (!t.playedOnce && mode == UpdateMode.Update)
             {
                 t.playedOnce = true;
-                Fire(t, t.onStart);
-                if (!t.active) return false;
                 Fire(t, t.onPlay);
                 if (!t.active) return false;
             }

@@ -1,6 +1,5 @@
 // Stand-in for DOTween (Demigiant): the control and query calls of tweens and sequences (Play,
-// Pause, PlayForward, PlayBackwards, Restart, Rewind, Complete, Goto, Kill, IsActive, IsPlaying,
-// IsComplete, Duration, Elapsed). Like DOTween, control calls on a tween nested in a sequence are
+// Pause, PlayForward, Restart, Rewind, Kill, IsActive, IsPlaying, IsComplete, Duration). Like DOTween, control calls on a tween nested in a sequence are
 // ignored.
 namespace DG.Tweening
 {

@@ -1,7 +1,6 @@
 // Stand-in for DOTween (Demigiant): the chained settings of tweens and sequences (SetEase,
-// SetLoops, SetDelay, SetAutoKill, SetRelative, SetUpdate, SetId, SetTarget, SetRecyclable,
-// SetLink, From, the On* callbacks) and the Sequence building calls (Append, Prepend, Join,
-// Insert, intervals and callbacks).
+// SetLoops, SetDelay, SetAutoKill, SetRelative, SetUpdate, SetId, SetTarget, From, OnComplete,
+// OnKill) and Sequence.Insert.
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using UnityEngine;

@@ -1,5 +1,5 @@
-// Stand-in for TextMesh Pro's dropdown: keeps the option list and the chosen index; setting
-// value raises onValueChanged, SetValueWithoutNotify doesn't.
+// Stand-in for TextMesh Pro's dropdown: keeps the option list and the chosen index
+// (SetValueWithoutNotify raises no event).
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,5 +1,5 @@
-// Stand-in for TextMesh Pro's input field: keeps the text (cut to characterLimit) and focus and
-// raises its events (text typed in sets text; Submit raises onSubmit and ends the edit).
+// Stand-in for TextMesh Pro's input field: keeps the text (cut to its character limit) and focus
+// and raises its events (a new text raises onValueChanged, losing focus onEndEdit).
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

@@ -3,12 +3,10 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        static Camera mainOverride;
         public static Camera main
         {
             get
             {
-                if (mainOverride) return mainOverride;
                 foreach (var c in FindObjectsOfType<Camera>()) if (c.CompareTag("MainCamera")) return c;
                 return null;
             }

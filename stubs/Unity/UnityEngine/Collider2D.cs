@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Collider2D and the 2D collider shapes: plain state, no simulation.
-// Shapes keep what is set (PolygonCollider2D keeps its paths) and give real bounds; queries
-// (OverlapPoint, IsTouching, Cast, ...) find nothing.
+// Shapes keep what is set (PolygonCollider2D keeps its paths) and give real bounds.
 using System.Collections.Generic;
 
 namespace UnityEngine

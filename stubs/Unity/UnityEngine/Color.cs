@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Color and Color32.
+// Stand-in for UnityEngine.Color.
 using System;
 using System.Globalization;
 

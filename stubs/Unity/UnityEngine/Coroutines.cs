@@ -1,5 +1,5 @@
 // Stand-in for Unity's coroutine scheduler and yield instructions: null, WaitForSeconds,
-// WaitForSecondsRealtime, WaitForEndOfFrame, WaitForFixedUpdate, WaitUntil/WaitWhile,
+// WaitForSecondsRealtime, WaitForEndOfFrame, WaitForFixedUpdate,
 // CustomYieldInstruction, AsyncOperation, a started Coroutine and nested IEnumerators.
 using System;
 using System.Collections;

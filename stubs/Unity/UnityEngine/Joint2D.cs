@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's 2D joints: plain state (bodies, anchors, motors, limits as set),
-// no simulation; reaction forces are zero and joints never break.
+// no simulation.
 namespace UnityEngine
 {
     public struct JointMotor2D { public float motorSpeed { get; set; } public float maxMotorTorque { get; set; } }

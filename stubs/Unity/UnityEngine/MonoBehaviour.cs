@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.MonoBehaviour: coroutines and Invoke; the messages themselves
+// Stand-in for UnityEngine.MonoBehaviour: coroutines; the messages themselves
 // (Awake, OnEnable, Start, Update, ...) are sent by the EngineLoop.
 using System.Collections;
 

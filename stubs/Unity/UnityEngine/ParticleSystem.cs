@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.ParticleSystem: plain state, no particles. The modules keep what is
 // set (they write through to the system, as Unity's module handles do) and Play/Pause/Stop/
-// Simulate track isPlaying/isPaused/isStopped/isEmitting, with children unless told otherwise.
+// Simulate track isPlaying/isPaused, with children unless told otherwise.
 using System;
 
 namespace UnityEngine
@@ -55,7 +55,7 @@ namespace UnityEngine
 
         [SerializeField] MainModule m_Main = new MainModule();
         [SerializeField] EmissionModule m_Emission = new EmissionModule();
-        bool playing, paused, emitting;
+        bool playing, paused;
 
         public MainModule main => m_Main;
         public EmissionModule emission => m_Emission;
@@ -70,14 +70,14 @@ namespace UnityEngine
             foreach (var ps in GetComponentsInChildren<ParticleSystem>(true)) action(ps);
         }
         public void Play() => Play(true);
-        public void Play(bool withChildren) => Each(withChildren, ps => { ps.playing = true; ps.paused = false; ps.emitting = true; });
+        public void Play(bool withChildren) => Each(withChildren, ps => { ps.playing = true; ps.paused = false; });
         public void Pause() => Pause(true);
         public void Pause(bool withChildren) => Each(withChildren, ps => { if (ps.playing || ps.time > 0f) { ps.paused = true; ps.playing = false; } });
         public void Stop() => Stop(true);
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) =>
-            Each(withChildren, ps => { ps.playing = ps.paused = ps.emitting = false; ps.time = 0f; });
+            Each(withChildren, ps => { ps.playing = ps.paused = false; ps.time = 0f; });
         /// <summary>Advances the (empty) system by t and leaves it paused, as Unity does.</summary>
         public void Simulate(float t, bool withChildren = true, bool restart = true, bool fixedTimeStep = true) =>
-            Each(withChildren, ps => { ps.time = restart ? t : ps.time + t; ps.playing = false; ps.paused = true; ps.emitting = true; });
+            Each(withChildren, ps => { ps.time = restart ? t : ps.time + t; ps.playing = false; ps.paused = true; });
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Renderer and its kinds (MeshRenderer, SpriteRenderer, TrailRenderer)
 // with MaterialPropertyBlock: plain state, nothing is drawn. Bounds are computed for real from
-// the mesh or sprite; `material` makes an instance copy on first access, as Unity does.
+// the mesh or sprite.
 using System.Collections.Generic;
 using UnityEngine.Rendering;
 
@@ -14,7 +14,6 @@ namespace UnityEngine
         [SerializeField] Material[] m_Materials = new Material[0];
         [SerializeField] bool m_Enabled = true;
         readonly Dictionary<int, MaterialPropertyBlock> blocks = new Dictionary<int, MaterialPropertyBlock>();
-        bool instanced;
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         [field: SerializeField] public uint renderingLayerMask { get; set; } = 1;
@@ -26,9 +25,9 @@ namespace UnityEngine
         public Material sharedMaterial
         {
             get => m_Materials.Length > 0 ? m_Materials[0] : null;
-            set { if (m_Materials.Length == 0) m_Materials = new Material[1]; m_Materials[0] = value; instanced = false; }
+            set { if (m_Materials.Length == 0) m_Materials = new Material[1]; m_Materials[0] = value; }
         }
-        public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set { m_Materials = (Material[])(value ?? new Material[0]).Clone(); instanced = false; } }
+        public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set { m_Materials = (Material[])(value ?? new Material[0]).Clone(); } }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties) => SetPropertyBlock(properties, -1);
         public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Vector3, Vector3Int and Vector4.
+// Stand-in for UnityEngine.Vector3 and Vector4.
 using System;
 using System.Globalization;
 

@@ -72,7 +72,7 @@ namespace UnityEngine.Networking
                     else { result = Result.ProtocolError; error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase; }
                 }
             }
-            catch (OperationCanceledException) { result = Result.ConnectionError; error = aborted ? "Request aborted" : "Request timeout"; }
+            catch (OperationCanceledException) { result = Result.ConnectionError; error = "Request timeout"; }
             catch (Exception e) { result = Result.ConnectionError; error = "Cannot connect to destination host (" + e.Message + ")"; }
             finally { message.Dispose(); }
         }
@@ -82,8 +82,6 @@ namespace UnityEngine.Networking
             isDone = true;
             operation.isDone = true;
         }
-
-        bool aborted;
 
         public void Dispose() => cancel?.Dispose();
 
