@@ -1,5 +1,5 @@
-// Stand-in for DOTween (Demigiant): Sequence, a tween that drives nested tweens and callbacks
-// placed at time positions (Insert/Append/Join/Prepend and the callback and interval variants).
+// Stand-in for DOTween (Demigiant): Sequence, a tween that drives nested tweens placed at time
+// positions (Insert).
 // Nested tweens lose their own playing and are moved by the sequence; each reads its start value
 // when the sequence first reaches it. The duration is the end of the last element.
 using System.Collections.Generic;
@@ -39,34 +39,6 @@ namespace DG.Tweening
             t.sequencedEndPosition = atPosition + t.FullDuration;
             if (t.sequencedEndPosition > s.duration) s.duration = t.sequencedEndPosition;
             s.sequencedObjs.Add(t);
-            return s;
-        }
-
-        internal static Sequence DoPrepend(Sequence s, Tween t)
-        {
-            if (!CanAdd(s, t)) return s;
-            float shift = t.FullDuration + t.delay;
-            DoPrependInterval(s, shift);
-            return DoInsert(s, t, 0f);
-        }
-
-        internal static Sequence DoPrependInterval(Sequence s, float interval)
-        {
-            if (!s.active || s.creationLocked) return s;
-            foreach (ABSSequentiable o in s.sequencedObjs)
-            {
-                o.sequencedPosition += interval;
-                o.sequencedEndPosition += interval;
-            }
-            s.duration += interval;
-            return s;
-        }
-
-        internal static Sequence DoInsertCallback(Sequence s, TweenCallback callback, float atPosition)
-        {
-            if (!s.active || s.creationLocked || callback == null) return s;
-            s.sequencedObjs.Add(new SequenceCallback(atPosition, callback));
-            if (atPosition > s.duration) s.duration = atPosition;
             return s;
         }
 
@@ -147,25 +119,16 @@ namespace DG.Tweening
             return duration * EaseManager.Evaluate(easeType, local, duration);
         }
 
-        // Moves the nested elements from local position a to b. Callbacks fire only in update
-        // steps (never when silent or in a jump).
+        // Moves the nested elements from local position a to b (as a jump when silent).
         void Cycle(float a, float b, UpdateMode mode, bool silent)
         {
             UpdateMode childMode = silent ? UpdateMode.Goto : mode;
-            bool fireCallbacks = !silent && mode == UpdateMode.Update;
             List<ABSSequentiable> objs = sequencedObjs;
             if (b >= a)
             {
                 for (int i = 0; i < objs.Count && active; i++)
                 {
                     ABSSequentiable o = objs[i];
-                    if (o is SequenceCallback cb)
-                    {
-                        float pos = cb.sequencedPosition;
-                        bool reached = pos <= b && (pos > a || (pos == a && a == 0f && (b > 0f || duration <= 0f)));
-                        if (fireCallbacks && reached) TweenEngine.Fire(this, cb.callback);
-                        continue;
-                    }
                     if (o.sequencedPosition > b || o.sequencedEndPosition < a) continue;
                     MoveNested((Tween)o, b, childMode);
                 }
@@ -175,12 +138,6 @@ namespace DG.Tweening
                 for (int i = objs.Count - 1; i >= 0 && active; i--)
                 {
                     ABSSequentiable o = objs[i];
-                    if (o is SequenceCallback cb)
-                    {
-                        float pos = cb.sequencedPosition;
-                        if (fireCallbacks && pos < a && pos >= b) TweenEngine.Fire(this, cb.callback);
-                        continue;
-                    }
                     if (o.sequencedPosition > a || o.sequencedEndPosition < b) continue;
                     MoveNested((Tween)o, b, childMode);
                 }

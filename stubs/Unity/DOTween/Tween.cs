@@ -23,7 +23,6 @@ namespace DG.Tweening
         public TweenCallback onComplete;
         public TweenCallback onKill;
 
-        internal TweenCallback onStart;
         internal UpdateType updateType = UpdateType.Normal;
         internal bool isIndependentUpdate;
 
@@ -50,7 +49,6 @@ namespace DG.Tweening
         internal int loops = 1;
         internal LoopType loopType = LoopType.Restart;
         internal Ease easeType = DOTween.defaultEaseType;
-        internal GameObject linkedGameObject;
 
         internal float FullDuration
         {
@@ -69,20 +67,9 @@ namespace DG.Tweening
             return done > int.MaxValue ? int.MaxValue : (int)done;
         }
 
-        // Position inside the current loop (the end of the last loop once complete).
-        internal float LoopPosition
-        {
-            get
-            {
-                if (duration <= 0f) return 0f;
-                if (loops >= 0 && fullPosition >= FullDuration) return duration;
-                return fullPosition - CompletedLoopsAt(fullPosition) * duration;
-            }
-        }
-
         internal bool HasAnyCallback()
         {
-            return onStart != null || onPlay != null || onPause != null || onRewind != null || onUpdate != null
+            return onPlay != null || onPause != null || onRewind != null || onUpdate != null
                 || onStepComplete != null || onComplete != null || onKill != null;
         }
 

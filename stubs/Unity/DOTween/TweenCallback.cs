@@ -1,7 +1,5 @@
-// Stand-in for DOTween (Demigiant): the TweenCallback delegates used for tween and sequence callbacks.
+// Stand-in for DOTween (Demigiant): the TweenCallback delegate used for tween and sequence callbacks.
 namespace DG.Tweening
 {
     public delegate void TweenCallback();
-
-    public delegate void TweenCallback<in T>(T value);
 }
