@@ -3,8 +3,11 @@ namespace UnityEngine
 {
     public sealed class AudioSource : Behaviour
     {
+        bool playing;
         public float time { get; set; }
+        [field: SerializeField] public bool playOnAwake { get; set; } = true;
+        public bool isPlaying => playing;
 
-        public void Play() => time = 0f;
+        public void Play() { playing = true; time = 0f; }
     }
 }

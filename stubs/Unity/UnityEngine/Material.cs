@@ -11,6 +11,7 @@ namespace UnityEngine
         public void CopyPropertiesFromMaterial(Material mat) { values.Clear(); foreach (var kv in mat.values) values[kv.Key] = kv.Value; }
         public Shader shader { get; set; }
         public void SetFloat(string nameID, float value) => values[nameID] = value;
+        public float GetFloat(string nameID) => values.TryGetValue(nameID, out var v) && v is float f ? f : 0f;
     }
 
     public sealed class Shader : Object

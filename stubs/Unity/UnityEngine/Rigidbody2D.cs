@@ -54,5 +54,7 @@ namespace UnityEngine
 
         public void Sleep() => sleeping = true;
         public void WakeUp() => sleeping = false;
+        public bool IsSleeping() => sleeping;
+        public bool IsAwake() => !sleeping;
     }
 }
