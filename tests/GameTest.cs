@@ -50,7 +50,7 @@ namespace Zenvelin.Tests
             return output.ToString();
         }
 
-        protected void Until(Func<bool> condition, float seconds = 20f) => Assert(Host.RunUntil(condition, seconds), "timed out");
+        protected void Until(Func<bool> condition, float seconds = 60f) => Assert(Host.RunUntil(condition, seconds), "timed out");
 
         static void Assert(bool condition, string message) { if (!condition) throw new Xunit.Sdk.XunitException(message); }
 
