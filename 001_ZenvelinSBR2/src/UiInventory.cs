@@ -147,14 +147,7 @@ namespace Zenvelin.SBR2
             template.SetActive(false);
             if (index >= buttons.Count)
             {
-                // A copy keeps the template's trigger but not the callbacks added at run time,
-                // so it is wired to the event catcher on its own.
-                var copy = Instantiate(template, template.transform.parent);
-                var helper = copy.GetComponent<UiEventCatcherHelper>();
-                if (helper != null)
-                    DestroyImmediate(helper);
-                InputMatrixProvider.InputMatrix.UiEventCatcherProvider.UiEventCatcher.CreateEventTriggersInChildren(copy);
-                buttons.Add(copy);
+                buttons.Add(UtilsGame.InstantiateButton(template, InputMatrixProvider));
             }
             var btn = buttons[index];
             btn.name = name;

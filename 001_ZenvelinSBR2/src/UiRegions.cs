@@ -97,14 +97,7 @@ namespace Zenvelin.SBR2
             {
                 if (i >= regionButtons.Count)
                 {
-                    // A copy keeps the template's trigger but not the callbacks added at run time,
-                    // so it is wired to the event catcher on its own.
-                    var copy = Instantiate(RegionBtnTemplate, RegionBtnTemplate.transform.parent);
-                    var helper = copy.GetComponent<UiEventCatcherHelper>();
-                    if (helper != null)
-                        DestroyImmediate(helper);
-                    InputMatrixProvider.InputMatrix.UiEventCatcherProvider.UiEventCatcher.CreateEventTriggersInChildren(copy);
-                    regionButtons.Add(copy);
+                    regionButtons.Add(UtilsGame.InstantiateButton(RegionBtnTemplate, InputMatrixProvider));
                 }
 
                 var btn = regionButtons[i];

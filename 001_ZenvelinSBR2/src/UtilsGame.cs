@@ -23,6 +23,20 @@ namespace Zenvelin.SBR2
 
 		public static NumberFormatInfo InvariantNumberFormatInfo = (NumberFormatInfo)CultureInfo.InvariantCulture.NumberFormat.Clone();
 
+		/// <summary>
+		/// A copy of a button template beside it. A copy keeps the template's trigger but not the
+		/// callbacks added at run time, so it is wired to the event catcher on its own.
+		/// </summary>
+		public static GameObject InstantiateButton(GameObject template, InputMatrixProvider inputMatrixProvider)
+		{
+			var copy = UnityEngine.Object.Instantiate(template, template.transform.parent);
+			var helper = copy.GetComponent<UiEventCatcherHelper>();
+			if (helper != null)
+				UnityEngine.Object.DestroyImmediate(helper);
+			inputMatrixProvider.InputMatrix.UiEventCatcherProvider.UiEventCatcher.CreateEventTriggersInChildren(copy);
+			return copy;
+		}
+
 		public static string GetLevelSzeneName(int difficulty, int region, int level)
 		{
 			// The three values are joined with no separator. Difficulty 1, region 2 and level 3
