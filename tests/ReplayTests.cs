@@ -98,7 +98,7 @@ namespace Zenvelin.Tests
         {
             BootFirstStart();
             WaitToRace();
-            // A time machine in an action slot (as the game's debug level equips it), taken on by a restart.
+            // A time machine item added to the inventory and put in action slot 2; the bike takes it on when the race restarts from the pause menu.
             var inventory = Game().Inventory;
             var item = new Item(new[] { -1, -1 }, 1, ItemQuality.Common, MechanicCategory.Active, Mechanic.TimeMachine, 1f, null);
             inventory.AddNewItem(item);

@@ -70,12 +70,6 @@ namespace Zenvelin.SBR2
             setActive(mechanic, false);
         }
 
-        public void StopAllMechanics()
-        {
-            foreach (var m in startedMechanics.ToArray())
-                StopMechanic(m);
-        }
-
         // Only enabled mechanics have a visual on the ghost (BikeBase refuses the rest).
         protected void setActive(Mechanic mechanic, bool active)
         {

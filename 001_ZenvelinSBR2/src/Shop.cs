@@ -379,7 +379,7 @@ namespace Zenvelin.SBR2
                 return 0;
             }
 
-            // A return of 0 or less is taken as not enough resources, and no consumable is added.
+            // A negative return means not enough resources, and no consumable is added.
             if(saveGameProvider.SaveGame.RemoveResource(config.Price) < 0)
             {
                 return 0;

@@ -133,7 +133,8 @@ namespace Zenvelin.SBR2.server
 
                 // With no callback, a failure at this stage is silent, and only the returned
                 // request remains.
-                request.Response = failedResponse; request.SetRequestError(RequestError.RequestFailed);
+                request.Response = failedResponse;
+                request.SetRequestError(RequestError.RequestFailed);
                 if (callback != null)
                     callback.Invoke(request, failedResponse);
             }
@@ -172,7 +173,8 @@ namespace Zenvelin.SBR2.server
                 failedResponse.ErrorMessage = "Recording new failed on client (probably json encode or base64 failed).";
                 failedResponse.Data = null;
 
-                request.Response = failedResponse; request.SetRequestError(RequestError.RequestFailed);
+                request.Response = failedResponse;
+                request.SetRequestError(RequestError.RequestFailed);
                 if (callback != null)
                     callback.Invoke(request, failedResponse);
             }

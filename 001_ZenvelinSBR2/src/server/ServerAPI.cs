@@ -71,14 +71,14 @@ namespace Zenvelin.SBR2.server
             }
         }
 
-        /// <summary>
-        /// Every call returns a new Server and overwrites the static OfflineMode and IsOnline
-        /// flags. IsOnline stays false until UpdateIsOnline gets a successful reply.
-        /// </summary>
         /// <summary>Never the fixed address: the setting SBR2_SERVER_URL, else the local stand-in server.</summary>
         public static string SettingUrl =>
             (Environment.GetEnvironmentVariable("SBR2_SERVER_URL") is string url && url.Length > 0 ? url : "http://127.0.0.1:8765").TrimEnd('/') + "/";
 
+        /// <summary>
+        /// Every call returns a new Server and overwrites the static OfflineMode and IsOnline
+        /// flags. IsOnline stays false until UpdateIsOnline gets a successful reply.
+        /// </summary>
         public Server SetupServer()
         {
             Server server = new Server();
