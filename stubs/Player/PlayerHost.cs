@@ -1,6 +1,6 @@
 // Stand-in for the engine's player: builds the boot scene the way the game expects it, starts
 // the game server stand-in unless SBR2_SERVER_URL is set, runs the frame loop and carries out
-// typed commands (key, click, type, wait, screen, quit).
+// typed commands (key, click, type, touch, wait, screen, quit).
 using System;
 using System.IO;
 using System.Linq;
@@ -31,13 +31,15 @@ namespace Zenvelin.Player
                 server = new GameServerStub(Path.Combine(Application.persistentDataPath, "server"));
                 Environment.SetEnvironmentVariable("SBR2_SERVER_URL", server.Start());
             }
-            // The asset values a project holds beyond the deserialized defaults.
+            // The asset values a project holds beyond the deserialized defaults; SBR2_DEBUG=1 is a debug build's config.
+            Config.Debug = Environment.GetEnvironmentVariable("SBR2_DEBUG") == "1";
             SerializedDefaults.SharedAsset<SaveGameProvider>().FileName = "savegame.json";
             SerializedDefaults.Built += SceneContent.Add;
             Add<EventSystem>("EventSystem", "Untagged");
             Add<KeyEventCatcherUpdater>("KeyEventCatcherUpdater", "Untagged");
             Add<ServerAPI>("Server", "server");
             Main = Add<Main>("Main", "main", SceneContent.Add);
+            if (Config.Debug) Add<UiDebugButtons>("UiDebugButtons", "Untagged", SceneContent.Add);
         }
 
         /// <summary>Makes a boot-scene object carrying T, its serialized fields given their deserialized defaults before Awake.</summary>
@@ -103,6 +105,16 @@ namespace Zenvelin.Player
                     else field.text = arg;
                     EngineLoop.Frame(FrameTime);
                     break;
+                case "touch":
+                    // The contact the physics would report: A's trigger entered by B's collider, else the rider's bike's.
+                    var names = arg.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+                    var touched = names.Length > 0 ? FindActive(names[0]) : null;
+                    var other = names.Length > 1 ? FindActive(names[1])?.GetComponent<Collider2D>() : UnityEngine.Object.FindObjectOfType<Bike>()?.GetComponent<Collider2D>();
+                    if (touched == null) output.WriteLine("no active object named '" + arg + "'");
+                    else if (other == null) output.WriteLine("no collider to touch with");
+                    else touched.SendMessage("OnTriggerEnter2D", other);
+                    EngineLoop.Frame(FrameTime);
+                    break;
                 case "wait":
                     Wait(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
                     break;
@@ -114,7 +126,7 @@ namespace Zenvelin.Player
                     Quit = true;
                     break;
                 default:
-                    output.WriteLine("unknown command '" + verb + "' (key, click, type, wait, screen, quit)");
+                    output.WriteLine("unknown command '" + verb + "' (key, click, type, touch, wait, screen, quit)");
                     break;
             }
         }
@@ -145,7 +157,7 @@ namespace Zenvelin.Player
             var sb = new StringBuilder();
             foreach (var text in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>())
             {
-                if (string.IsNullOrWhiteSpace(text.text)) continue;
+                if (string.IsNullOrWhiteSpace(text.text) || !text.enabled || !text.gameObject.activeInHierarchy) continue;
                 sb.Append(PathOf(text.transform)).Append(": ").AppendLine(text.text.Replace("\n", " / "));
             }
             var clickable = ActiveObjects().Where(g => g.GetComponent<EventTrigger>() != null || g.GetComponent<UnityEngine.UI.Button>() != null).Select(g => g.name).Distinct();

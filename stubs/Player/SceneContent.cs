@@ -201,6 +201,29 @@ namespace Zenvelin.Player
                 SceneManager.sceneLoaded += Level;
             }
             {
+                // ---- Debug build (Config.Debug): the main debug menu (closed until opened) with its
+                // other buttons and the server panel it opens, and the game's debug panel in the Game scene ----
+                foreach (var menu in root.GetComponentsInChildren<UiDebugMainCtn>(true))
+                    if (menu.UiDebugServerCtn.MainDebugCtn != menu.gameObject)
+                    {
+                        Buttons(menu, "Btn Main Debug Save", "Btn Main Debug Reward", "Btn Main Debug Reset", "Btn Main Use Gravity Inverted Controls", "Btn Main Quality Render Scale Minus", "Btn Main Quality Render Scale Plus", "Btn Main Toggle PostProcessing", "Btn Main Toggle HUD", "Btn Main Toggle Shadows", "Btn Main Debug Server");
+                        menu.UiDebugServerCtn.MainDebugCtn = menu.gameObject;
+                        Buttons(menu.UiDebugServerCtn, "Btn Server Back");
+                        menu.gameObject.SetActive(false);
+                    }
+                if (Config.Debug && root.GetComponent<Game>() != null && root.GetComponentInChildren<GameDebug>(true) == null)
+                {
+                    var gameDebug = Build<GameDebug>(root.transform, "GameDebug");
+                    gameDebug.gameObject.AddComponent<Canvas>();
+                    gameDebug.gameObject.AddComponent<UiDebugCanvas>();
+                    var buttons = Filled<UiGameDebugButtons>(gameDebug.GameDebugButtonsCtn);
+                    buttons.ToggleSlotsBtn.AddComponent<EventTrigger>();
+                    Buttons(buttons, "Btn ToggleInfo", "Btn GameClose");
+                    gameDebug.GameDebugButtonsCtn.SetActive(false);
+                    gameDebug.gameObject.SetActive(true);
+                }
+            }
+            {
                 // ---- Shop: the confirmation's refresh toggle, which it tells by name, holding its own checkbox ----
                 foreach (var confirm in root.GetComponentsInChildren<DialogShopConfirm>(true))
                     if (confirm.RefreshShopCtn.transform.Find("DoNotAskAgainBtn") == null)
@@ -266,6 +289,16 @@ namespace Zenvelin.Player
             var ray = Child<QualityChanger>(level.transform, "GodRay");
             ray.gameObject.AddComponent<MeshRenderer>();
             ray.gameObject.AddComponent<GodRayInLevel>();
+
+            // A debug build's test-level switch: its test levels in turn, each with its preset abilities.
+            if (Config.Debug)
+            {
+                var test = Child<GameDebugTestLevel>(level.transform, "DebugTestLevel");
+                test.DebugLevels = new[] { "Level Boost", "Level Teleport", "Level Jetpack" }.Select(n => Child<Transform>(test, n).gameObject).ToArray();
+                var switcher = Build<UiGameDebugTestLevelButtons>(level.transform, "DebugTestLevelButtons");
+                Buttons(switcher, "Btn ChangeLevel");
+                switcher.gameObject.SetActive(true);
+            }
             level.SetActive(true);
             SceneManager.SetActiveScene(previous);
         }
