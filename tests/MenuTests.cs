@@ -57,7 +57,8 @@ namespace Zenvelin.Tests
             Do("click TabChallengesBtn");
             Assert.Equal("0 / 3 challenges completed", Text("CompletedChallengesTf"));
             Do("click Challenge Entry 1");
-            Until(() => Loaded("101") && Shown("ChallengeTf") && Text("ChallengeTf") == "Collect all balls in 3:00");
+            Until(() => Loaded("101") && Shown("ChallengeTf") && Text("ChallengeTf") == "Collect all balls in 3:00" && Text("ChallengeTimeTf") == "0.00");
+            Assert.False(Shown("RaceTimeTf"));
             Assert.False(Shown("UiLevelDetailsDialog"));
         }
 

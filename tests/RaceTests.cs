@@ -69,6 +69,19 @@ namespace Zenvelin.Tests
         }
 
         [Fact]
+        public void AWonRaceEndsOnItsTimeWithoutTheFailTexts()
+        {
+            StartRace();
+            Hold(Zenvelin.SBR2.Game.KeySpeedRight);
+            Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
+            Named("GoalTrigger").SendMessage("OnTriggerEnter2D", Bike.GetComponent<Collider2D>());
+            Until(() => Shown<UiGameRaceEnd>());
+            string screen = Do("screen");
+            Assert.DoesNotContain("Fail", screen);
+            Assert.Contains("SuccessTimeTf: Your time:", screen);
+        }
+
+        [Fact]
         public void AHeadOnTheGroundCrashesAndTheOverlayRestartsFromTheCheckpointOrTheStart()
         {
             StartRace();

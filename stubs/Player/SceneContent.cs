@@ -220,6 +220,52 @@ namespace Zenvelin.Player
                 if (rewound != null && rewound.Bike.GetComponent<RewinderForTransform>() == null)
                     rewound.Bike.gameObject.AddComponent<RewinderForTransform>();
             }
+            {
+                // ---- Containers: the texts a shown or hidden container holds sit inside it ----
+                foreach (var end in root.GetComponentsInChildren<UiGameRaceEnd>(true))
+                {
+                    Into(end.SuccessCtn, end.SuccessTimeTf);
+                    Into(end.FailCtn, end.FailRankTf, end.FailTextTf, end.FailTimeTf);
+                }
+                foreach (var hud in root.GetComponentsInChildren<UiGameMenu>(true))
+                {
+                    Into(hud.RaceCtn, hud.RaceTimeTf, hud.RaceRankTf);
+                    Into(hud.ChallengeCtn, hud.ChallengeTimeTf, hud.ChallengeTf, hud.ChallengeProgressTf);
+                    Into(hud.TaskCtn, hud.TaskTextTf);
+                }
+                // A key cap's label sits on the cap it labels.
+                foreach (var key in root.GetComponentsInChildren<UiKey>(true))
+                {
+                    Into(key.KeyText, key.KeyTextTf);
+                    Into(key.KeyWideText, key.KeyWideTextTf);
+                    Into(key.KeyWideCmd, key.KeyWideCmdTf);
+                }
+                foreach (var header in root.GetComponentsInChildren<UiHeader>(true))
+                    Into(header.ResourcesCtn, header.GemsTf, header.CoinsTf, header.KeysTf, header.KeyTimerTf);
+                foreach (var details in root.GetComponentsInChildren<UiLevelDetailsDialog>(true))
+                {
+                    Into(details.ExploreCtn, details.ExploreInfoTf);
+                    Into(details.RaceCtn, details.RaceInfoTf);
+                }
+                foreach (var confirm in root.GetComponentsInChildren<DialogShopConfirm>(true))
+                {
+                    Into(confirm.CoinsCtn, confirm.CoinsTextTf);
+                    Into(confirm.ShardsCtn, confirm.ShardsTextTf);
+                    Into(confirm.KeysCtn, confirm.KeysTextTf);
+                    Into(confirm.AbilityPointsCtn, confirm.AbilityPointsTextTf);
+                    Into(confirm.ItemCtn, confirm.ItemTextTf);
+                    Into(confirm.MapPackCtn, confirm.MapPackTextTf);
+                    Into(confirm.ConsumeableCtn, confirm.ConsumeableAmountTf, confirm.ConsumeableTextTf, confirm.ConsumeableHintTf);
+                    Into(confirm.RefreshShopCtn, confirm.RefreshShopTextTf);
+                }
+                foreach (var summary in root.GetComponentsInChildren<UiRewardsSummary>(true))
+                {
+                    Into(summary.XpCtn, summary.XpTf);
+                    Into(summary.DailyRewardCtn, summary.DailyRewardTf);
+                }
+                foreach (var sync in root.GetComponentsInChildren<UiSyncResult>(true))
+                    Into(sync.ToastCtn, sync.TextTf);
+            }
         }
 
         /// <summary>The layer of a level's ground.</summary>
@@ -324,6 +370,12 @@ namespace Zenvelin.Player
             piece.transform.SetParent(owner.transform, false);
             piece.transform.localPosition = new Vector3(x, 0f, 0f);
             return piece;
+        }
+
+        /// <summary>Puts the parts inside the container that shows and hides them.</summary>
+        static void Into(GameObject container, params Component[] parts)
+        {
+            foreach (var part in parts) part.transform.SetParent(container.transform, false);
         }
     }
 }
