@@ -18,6 +18,7 @@ namespace Zenvelin.Tests
             Directory.CreateDirectory(DataDir);
             Environment.SetEnvironmentVariable("SBR2_DATA_DIR", DataDir);
             Environment.SetEnvironmentVariable("SBR2_SERVER_URL", null);
+            Environment.SetEnvironmentVariable("SBR2_DEBUG", null);
             I2.Loc.LocalizationManager.Reset();
         }
 

@@ -52,12 +52,10 @@ namespace Zenvelin.Tests
             Assert.DoesNotContain(Mechanic.SpeedRight, Active());
             Assert.DoesNotContain(Mechanic.TiltBackward, Active());
 
-            var body = Bike.GetComponent<Collider2D>();
-            Named("Trigger").SendMessage("OnTriggerEnter2D", body);
-            EngineLoop.Frame();
+            Do("touch Trigger");
             Assert.True(Named("Checkpoint").transform.Find("On").gameObject.activeSelf);
 
-            Named("GoalTrigger").SendMessage("OnTriggerEnter2D", body);
+            Do("touch GoalTrigger");
             Until(() => Shown<UiGameRaceEnd>());
             Assert.Equal(Zenvelin.SBR2.Game.GameState.Nothing, State);
             Do("click Btn Menu");
@@ -74,7 +72,7 @@ namespace Zenvelin.Tests
             StartRace();
             Hold(Zenvelin.SBR2.Game.KeySpeedRight);
             Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
-            Named("GoalTrigger").SendMessage("OnTriggerEnter2D", Bike.GetComponent<Collider2D>());
+            Do("touch GoalTrigger");
             Until(() => Shown<UiGameRaceEnd>());
             string screen = Do("screen");
             Assert.DoesNotContain("Fail", screen);
@@ -87,10 +85,10 @@ namespace Zenvelin.Tests
             StartRace();
             Hold(Zenvelin.SBR2.Game.KeySpeedRight);
             Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
-            Named("Trigger").SendMessage("OnTriggerEnter2D", Bike.GetComponent<Collider2D>());
+            Do("touch Trigger");
             Host.Wait(0.5f);
 
-            Named("Head").SendMessage("OnTriggerEnter2D", Named("Ground").GetComponent<Collider2D>());
+            Do("touch Head Ground");
             Until(() => State == Zenvelin.SBR2.Game.GameState.Crashed);
             Assert.Empty(Active());
             Until(() => Shown<UiGameCrashed>());
@@ -122,7 +120,7 @@ namespace Zenvelin.Tests
             Hold(Zenvelin.SBR2.Game.KeySpeedRight);
             Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
             Host.Wait(0.5f);
-            Named("GoalTrigger").SendMessage("OnTriggerEnter2D", Bike.GetComponent<Collider2D>());
+            Do("touch GoalTrigger");
             Until(() => Shown<UiGameRaceEnd>());
             Assert.Null(Dialog<BikeAndCharacterGhost>());
             Do("click Btn RestartFromBeginning");

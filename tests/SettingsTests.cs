@@ -15,13 +15,14 @@ namespace Zenvelin.Tests
         static UiSettings Settings => Dialog<Menu>().UiSettings;
 
         /// <summary>A player past the controls tutorial, booted into the menu, who opens the settings from the meta menu.</summary>
-        protected void OpenSettings()
+        protected void OpenSettings(bool debugBuild = false)
         {
             BootFirstStart();
             Save.SaveGame.CompleteTutorial(SaveGame.Tutorial.Controls);
             var upload = Save.Upload(CancellationToken.None, true, "test");
             Until(() => upload.IsCompleted);
             Host.Dispose();
+            if (debugBuild) System.Environment.SetEnvironmentVariable("SBR2_DEBUG", "1");
             Boot();
             Until(() => Game() != null && Game().GameIsReady && Dialog<UiFooter>() != null);
             Do("click MetaMenuBtn");
@@ -36,6 +37,11 @@ namespace Zenvelin.Tests
         {
             OpenSettings();
             Assert.Equal(UiSettings.TabGeneral, Settings.CurrentTab);
+            // Not a debug build: no debug tab (asking for it opens the general page) and no debug overlay.
+            Assert.False(Settings.TabDebugBtn.activeSelf);
+            Dialog<Menu>().OpenSettings(UiSettings.TabDebug);
+            Assert.Equal(UiSettings.TabGeneral, Settings.CurrentTab);
+            Assert.Null(Dialog<UiDebugButtons>());
             var save = Save.SaveGame;
             Do("click Btn Music Plus");
             Assert.Equal(0.6f, save.MusicVolume, 3);
@@ -53,11 +59,15 @@ namespace Zenvelin.Tests
             Assert.Equal(!sounds, save.ButtonSounds);
 
             Assert.True(Host.Main.UiBuildInfoAlwaysVisible.gameObject.activeSelf);
+            Host.Wait(1f);
+            Assert.Contains("UiFps/FpsTf", Do("screen"));
             Do("click Btn Show Debug Info");
             Assert.False(save.ShowBuildInfo);
             Assert.False(save.ShowFps);
             Assert.False(Host.Main.UiBuildInfoAlwaysVisible.gameObject.activeSelf);
             Assert.False(Host.Main.UiFps.FpsTf.enabled);
+            // The screen lists only the texts drawn.
+            Assert.DoesNotContain("UiFps/FpsTf", Do("screen"));
 
             Do("click Btn Main Change Language");
             Until(() => Dialog<DialogChangeLanguage>() != null);
@@ -192,17 +202,9 @@ namespace Zenvelin.Tests
         }
 
         [Fact]
-        public void DebugTabOnlyInDebugBuildsTunesCameraFpsAndHudsAndTheDebugOverlayFollows()
+        public void ADebugBuildShowsTheDebugTabTheOverlayItsMenuAndTheGameDebugPanel()
         {
-            OpenSettings();
-            Assert.False(Settings.TabDebugBtn.activeSelf);
-            Dialog<Menu>().OpenSettings(UiSettings.TabDebug);
-            Assert.Equal(UiSettings.TabGeneral, Settings.CurrentTab);
-
-            Config.Debug = true;
-            Do("click CloseBtn");
-            Do("click MetaMenuBtn");
-            Do("click SettingsBtn");
+            OpenSettings(debugBuild: true);
             Do("click TabDebugBtn");
             Assert.True(Settings.ContentDebug.gameObject.activeSelf);
             for (int i = 0; i < 20; i++) Do("click Btn Main Cam Plus");
@@ -222,31 +224,39 @@ namespace Zenvelin.Tests
             Assert.True(data.ShowDebugHUDs);
             Do("click CloseBtn");
 
-            // The overlay shows with the debug HUDs; hiding its canvases also hides those made later.
-            var canvas = Object.Instantiate(Resources.Load<GameObject>("UiDebugCanvas")).GetComponent<UiDebugCanvas>();
-            var overlay = Object.Instantiate(Resources.Load<GameObject>("UiDebugButtons")).GetComponent<UiDebugButtons>();
-            var gameDebug = Object.Instantiate(Resources.Load<GameObject>("GameDebug")).GetComponent<GameDebug>();
+            // The boot scene's overlay shows with the debug HUDs; hiding its canvases hides the game
+            // debug panel's and those made later.
+            var overlay = Dialog<UiDebugButtons>();
+            var gameDebug = Object.FindObjectOfType<GameDebug>();
             Host.Wait(0.1f);
             Assert.True(overlay.Canvas.enabled);
-            bool open = overlay.MainDebugCtn.activeSelf;
+            Assert.False(overlay.MainDebugCtn.activeSelf);
             Do("click Btn Main Debug Open Ctn");
-            Assert.Equal(!open, overlay.MainDebugCtn.activeSelf);
+            Assert.True(overlay.MainDebugCtn.activeSelf);
+            Do("click Btn Main Debug Open Ctn");
             Do("click Btn Main Debug Show Buttons");
             var later = Object.Instantiate(Resources.Load<GameObject>("UiDebugCanvas")).GetComponent<UiDebugCanvas>();
-            Assert.False(canvas.Canvas.enabled || later.Canvas.enabled);
+            Assert.False(gameDebug.GetComponent<Canvas>().enabled || later.Canvas.enabled);
             Do("click Btn Main Debug Show Buttons");
-            Assert.True(canvas.Canvas.enabled && later.Canvas.enabled);
+            Assert.True(gameDebug.GetComponent<Canvas>().enabled && later.Canvas.enabled);
 
-            // The main debug menu steps quality and hands over to the game's debug panel.
-            if (!overlay.MainDebugCtn.activeSelf) Do("click Btn Main Debug Open Ctn");
+            // The main debug menu steps quality, opens the server panel and comes back, and hands
+            // over to the game's debug panel.
+            Do("click Btn Main Debug Open Ctn");
             int level = QualitySettings.GetQualityLevel();
             Do("click Btn Main Quality Minus");
             Assert.Equal(System.Math.Max(level - 1, 0), QualitySettings.GetQualityLevel());
+            Do("click Btn Main Debug Server");
+            Assert.False(overlay.MainDebugCtn.activeSelf);
+            Do("click Btn Server Back");
+            Assert.True(overlay.MainDebugCtn.activeSelf);
             Do("click Btn Main Debug Game");
             Assert.False(overlay.MainDebugCtn.activeSelf);
             Assert.True(gameDebug.GameDebugButtonsCtn.activeSelf);
             Assert.True(gameDebug.UiGameDebugInfo.IsActive());
             Assert.Contains("speedRightPressed", gameDebug.UiGameDebugInfo.Text.text);
+            Do("click Btn GameClose");
+            Assert.False(gameDebug.GameDebugButtonsCtn.activeSelf);
         }
 
         public override void Dispose()

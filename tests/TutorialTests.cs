@@ -10,7 +10,7 @@ using Zenvelin.SBR2;
 
 namespace Zenvelin.Tests
 {
-    /// <summary>The tutorial race of a first start with level tutorials, a trailer or the debug test level placed in its scene, as a level scene holds them.</summary>
+    /// <summary>The tutorial race of a first start with level tutorials or a trailer placed in its scene, as a level scene holds them, or a debug build's test level.</summary>
     public class TutorialTests : GameTest
     {
         static Bike Bike => UnityEngine.Object.FindObjectsOfType<Bike>().FirstOrDefault();
@@ -198,24 +198,11 @@ namespace Zenvelin.Tests
         }
 
         [Fact]
-        public void TheDebugTestLevelSwitchesItsLevelsInTurnWithTheirAbilitiesAndRestarts()
+        public void ADebugBuildsTestLevelSwitchesItsLevelsInTurnWithTheirAbilitiesAndRestarts()
         {
-            GameObject[] levels = null;
-            StartRace(level =>
-            {
-                var debug = SerializedDefaults.NewObject("DebugTestLevel");
-                debug.SetActive(false);
-                debug.transform.SetParent(level, false);
-                levels = new[] { "Level Teleport", "Level Jetpack" }.Select(n => Add<Transform>(debug.transform, n).gameObject).ToArray();
-                debug.AddComponent<GameDebugTestLevel>().DebugLevels = levels;
-                debug.SetActive(true);
-                var buttons = SerializedDefaults.NewObject("DebugTestLevelButtons");
-                buttons.SetActive(false);
-                buttons.transform.SetParent(level, false);
-                SerializedDefaults.Fill(buttons.AddComponent<UiGameDebugTestLevelButtons>(), buttons);
-                Add<UnityEngine.EventSystems.EventTrigger>(buttons.transform, "Btn ChangeLevel");
-                buttons.SetActive(true);
-            });
+            Environment.SetEnvironmentVariable("SBR2_DEBUG", "1");
+            StartRace(level => { });
+            var levels = UnityEngine.Object.FindObjectOfType<GameDebugTestLevel>().DebugLevels;
             Input.SimulateKeyDown(Zenvelin.SBR2.Game.KeySpeedRight);
             Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
             Input.SimulateKeyUp(Zenvelin.SBR2.Game.KeySpeedRight);

@@ -340,7 +340,7 @@ namespace Zenvelin.Player
             if (Config.Debug)
             {
                 var test = Child<GameDebugTestLevel>(level.transform, "DebugTestLevel");
-                test.DebugLevels = new[] { "Level Boost", "Level Teleport", "Level Jetpack" }.Select(n => Child<Transform>(test, n).gameObject).ToArray();
+                test.DebugLevels = new[] { "Level Teleport", "Level Jetpack" }.Select(n => Child<Transform>(test, n).gameObject).ToArray();
                 var switcher = Build<UiGameDebugTestLevelButtons>(level.transform, "DebugTestLevelButtons");
                 Buttons(switcher, "Btn ChangeLevel");
                 switcher.gameObject.SetActive(true);
