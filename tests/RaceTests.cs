@@ -58,25 +58,16 @@ namespace Zenvelin.Tests
             Do("touch GoalTrigger");
             Until(() => Shown<UiGameRaceEnd>());
             Assert.Equal(Zenvelin.SBR2.Game.GameState.Nothing, State);
+            // A won race's end screen shows its time and none of the fail texts.
+            string screen = Do("screen");
+            Assert.Contains("SuccessTimeTf: Your time:", screen);
+            Assert.DoesNotContain("Fail", screen);
             Do("click Btn Menu");
             // The level's rewards, screen after screen, then Main takes the result to the menu.
             Until(() => { if (Named("ContinueBtn") != null) Do("click ContinueBtn"); return Dialog<DialogTutorialCompleted>() != null; });
             Assert.True(Game().IsPaused);
             Assert.True(SaveGame.IsLevelFinished(Config.GetLevelConfig(1, 0, 1)));
             Assert.False(SaveGame.NeedsToShowTutorial(SaveGame.Tutorial.Controls));
-        }
-
-        [Fact]
-        public void AWonRaceEndsOnItsTimeWithoutTheFailTexts()
-        {
-            StartRace();
-            Hold(Zenvelin.SBR2.Game.KeySpeedRight);
-            Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
-            Do("touch GoalTrigger");
-            Until(() => Shown<UiGameRaceEnd>());
-            string screen = Do("screen");
-            Assert.DoesNotContain("Fail", screen);
-            Assert.Contains("SuccessTimeTf: Your time:", screen);
         }
 
         [Fact]
