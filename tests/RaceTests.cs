@@ -1,10 +1,13 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using Zenvelin.GameServer;
 using Zenvelin.Player;
 using Zenvelin.SBR2;
 using Zenvelin.Helpers;
+using Zenvelin.SBR2.server;
 
 namespace Zenvelin.Tests
 {
@@ -15,6 +18,7 @@ namespace Zenvelin.Tests
         static GameObject Named(string name) => Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
         static bool Shown<T>() where T : Component => Dialog<T>() != null;
         static Game.GameState State => Game().StateMachine.State;
+        static string Text(string name) => Named(name).GetComponent<TMPro.TMP_Text>().text;
 
         /// <summary>The tutorial race of a first start, up to the wait for the first key.</summary>
         void StartRace()
@@ -117,6 +121,38 @@ namespace Zenvelin.Tests
             var ghost = Dialog<BikeAndCharacterGhost>();
             Assert.NotNull(ghost);
             Assert.Equal(Bike.transform.position, ghost.BikeGhost.transform.position);
+        }
+
+        [Fact]
+        public void AnotherPlayersRecordingOnTheServerIsAnOpponentTheRaceRanksAgainst()
+        {
+            // A second player uploads a 0.5 s run of the tutorial level to the server the game starts on.
+            using (var server = new GameServerStub(Path.Combine(DataDir, "server")))
+            {
+                var rider = Newtonsoft.Json.Linq.JObject.Parse(server.Answer(Endpoints.PlayerNew, new Dictionary<string, string>()));
+                var run = new Recording { Label = Config.GetLevelConfig(1, 0, 1).GetLevelId(), Type = Recording.RecordingType.Time, TimeInSec = 0.5f };
+                server.Answer(Endpoints.PlayerRecordingSet, new Dictionary<string, string> { { "uniqueId", (string)rider["uniqueId"] }, { "playerKey", (string)rider["playerKey"] },
+                    { "label", run.Label }, { "type", "0" }, { "value", run.GetValue().ToString() }, { "data", Request.Base64Encode(JsonUtility.ToJson(run)) } });
+            }
+            StartRace();
+            // The level started again from the menu asks for its opponents' headers, which it reads without a warning.
+            var warnings = new List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Warning) warnings.Add(text); };
+            Game().RequestMenu(UiMainMenuTabBar.TabId.Regions, false, State, null);
+            Until(() => Named("Btn Level 0-1") != null && !Game().IsALevelLoaded);
+            Do("click Btn Level 0-1");
+            Do("click StartRaceBtn");
+            Until(() => Game().IsALevelLoaded && State == Zenvelin.SBR2.Game.GameState.WaitingToRace);
+            Hold(Zenvelin.SBR2.Game.KeySpeedRight);
+            Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
+            Assert.Equal("1st", Text("RaceRankTf"));
+            Until(() => Text("RaceRankTf") == "2nd");
+            Assert.Empty(warnings);
+
+            Named("GoalTrigger").SendMessage("OnTriggerEnter2D", Bike.GetComponent<Collider2D>());
+            Until(() => Shown<UiGameRaceEnd>());
+            Assert.Equal("You finished in place 2.", Text("FailRankTf"));
+            Assert.Matches(@"^Your time: 0\.\d\d <color=#\w+>\+0\.\d\d</color>$", Text("FailTimeTf"));
         }
     }
 }

@@ -213,9 +213,10 @@ namespace Zenvelin.SBR2.server
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
         }
 
+        /// <summary>A null or empty text (a field the answer left out) gives "".</summary>
         public static string Base64Decode(string base64)
         {
-            return Encoding.UTF8.GetString(Convert.FromBase64String(base64));
+            return string.IsNullOrEmpty(base64) ? "" : Encoding.UTF8.GetString(Convert.FromBase64String(base64));
         }
     }
 }
