@@ -73,6 +73,25 @@ namespace Zenvelin.Tests
         }
 
         [Fact]
+        public void TheAction1KeyOfAnEmptySlotJumpsOnceTheBikeMayJump()
+        {
+            StartRace();
+            Assert.Null(SaveGame.Inventory.GetItemInSlot(SlotCategory.Action1));
+            Hold(Zenvelin.SBR2.Game.KeySpeedRight);
+            Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
+            Release(Zenvelin.SBR2.Game.KeySpeedRight);
+            var body = Bike.BikeBody;
+            Hold(Zenvelin.SBR2.Game.KeyAction1, 1);
+            Release(Zenvelin.SBR2.Game.KeyAction1);
+            Assert.Equal(Vector2.zero, body.totalForce);
+
+            // Allowed (as the level's jump unlock does), the key's jump lifts the body.
+            Bike.ItemJumpEnabled = true;
+            Hold(Zenvelin.SBR2.Game.KeyAction1, 1);
+            Assert.True(body.totalForce.y > 0f);
+        }
+
+        [Fact]
         public void AHeadOnTheGroundCrashesAndTheOverlayRestartsFromTheCheckpointOrTheStart()
         {
             StartRace();

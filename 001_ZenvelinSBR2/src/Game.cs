@@ -798,7 +798,9 @@ namespace Zenvelin.SBR2
             var actionKeys = new KeyCode[] { KeyAction0, KeyAction1, KeyAction2 };
             for (int i = 0; i < actionKeys.Length; i++)
             {
-                var mechanic = inventory != null ? inventory.GetMechanicInSlot((SlotCategory)((int)SlotCategory.Action0 + i)) : null;
+                // An empty slot acts as its default mechanic.
+                var slot = (SlotCategory)((int)SlotCategory.Action0 + i);
+                var mechanic = Config.GetDefaultMechanic(inventory != null ? inventory.GetMechanicInSlot(slot) : null, slot);
                 bool held = key(actionKeys[i]);
                 if (mechanic.HasValue)
                 {
