@@ -1227,7 +1227,7 @@ namespace Zenvelin.SBR2
             if (rewards != null && raceType != RaceType.Explore
                 && Config.GetReward(levelConfig.Difficulty, levelConfig.Region, levelConfig.Level) != null)
             {
-                rewards.ShowLevelReward(Rewards.CalcRewardForLevel(result), true, Rewards.PresentAs.Chest);
+                rewards.ShowLevelReward(Rewards.CalcRewardForLevel(result), true, Rewards.PresentAs.Chest, allowRewardDoublingWithAds: true);
                 while (!rewards.Finished)
                     yield return null;
             }
