@@ -62,6 +62,23 @@ namespace Zenvelin.Tests
         }
 
         [Fact]
+        public void AWonChallengeShowsItsOwnNumberOfBallsAsDone()
+        {
+            BootToMenu();
+            Do("click Btn Level 0-1");
+            Until(() => Shown("UiLevelDetailsDialog"));
+            Do("click TabChallengesBtn");
+            Do("click Challenge Entry 1");
+            Until(() => Loaded("101") && Game().StateMachine.IsState(SBR2.Game.GameState.WaitingToRace));
+            Assert.Equal("0 / 2", Text("ChallengeProgressTf"));
+            Input.SimulateKeyDown(SBR2.Game.KeySpeedRight);
+            Until(() => Game().IsRacing);
+            GameObject.Find("GoalTrigger").SendMessage("OnTriggerEnter2D", Object.FindObjectOfType<Bike>().GetComponent<Collider2D>());
+            Until(() => Dialog<UiGameRaceEnd>() != null);
+            Assert.Equal("2 / 2", Text("ChallengeProgressTf"));
+        }
+
+        [Fact]
         public void WithoutKeysALevelThatDropsItemsWarnsFirst()
         {
             BootToMenu();

@@ -1204,8 +1204,9 @@ namespace Zenvelin.SBR2
                 storeRun(time);
                 uploadRecording(time);
             }
+            // A won challenge shows all of its balls (Balls1-3 are worth 1-3).
             if (raceType == RaceType.Challenge)
-                UiGameMenu.SetChallengeData(true, challengeConfig, success ? Config.GetChallengeCount(challengeConfig) : 0f);
+                UiGameMenu.SetChallengeData(true, challengeConfig, success ? (int)challengeConfig.ChallengeType : 0f);
 
             if (raceType != RaceType.Explore && UiGameRaceEnd != null)
             {
