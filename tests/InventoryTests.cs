@@ -72,6 +72,17 @@ namespace Zenvelin.Tests
         }
 
         [Fact]
+        public void AnEmptySlotClearsThePreviousItemsPrices()
+        {
+            BootToInventory();
+            Do("click Btn Item 0");
+            Assert.NotEqual("", Label("SellPriceTf"));
+            Assert.NotEqual("", Label("UpgradePriceTf"));
+            Do("click Btn Slot Bike0");
+            Assert.Equal(("", ""), (Label("SellPriceTf"), Label("UpgradePriceTf")));
+        }
+
+        [Fact]
         public void TheShowroomBikeRollsOnlyWhileTheInventoryTabIsOpen()
         {
             BootToInventory();

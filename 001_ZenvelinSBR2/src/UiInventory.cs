@@ -122,6 +122,8 @@ namespace Zenvelin.SBR2
             if (!hasItem)
             {
                 SelectedItemTf.text = "";
+                SellPriceTf.text = "";
+                UpgradePriceTf.text = "";
                 return;
             }
 
