@@ -798,7 +798,9 @@ namespace Zenvelin.SBR2
             var actionKeys = new KeyCode[] { KeyAction0, KeyAction1, KeyAction2 };
             for (int i = 0; i < actionKeys.Length; i++)
             {
-                var mechanic = inventory != null ? inventory.GetMechanicInSlot((SlotCategory)((int)SlotCategory.Action0 + i)) : null;
+                // An empty slot acts as its default mechanic.
+                var slot = (SlotCategory)((int)SlotCategory.Action0 + i);
+                var mechanic = Config.GetDefaultMechanic(inventory != null ? inventory.GetMechanicInSlot(slot) : null, slot);
                 bool held = key(actionKeys[i]);
                 if (mechanic.HasValue)
                 {
@@ -1202,8 +1204,9 @@ namespace Zenvelin.SBR2
                 storeRun(time);
                 uploadRecording(time);
             }
+            // A won challenge shows all of its balls (Balls1-3 are worth 1-3).
             if (raceType == RaceType.Challenge)
-                UiGameMenu.SetChallengeData(true, challengeConfig, success ? Config.GetChallengeCount(challengeConfig) : 0f);
+                UiGameMenu.SetChallengeData(true, challengeConfig, success ? (int)challengeConfig.ChallengeType : 0f);
 
             if (raceType != RaceType.Explore && UiGameRaceEnd != null)
             {
@@ -1225,7 +1228,7 @@ namespace Zenvelin.SBR2
             if (rewards != null && raceType != RaceType.Explore
                 && Config.GetReward(levelConfig.Difficulty, levelConfig.Region, levelConfig.Level) != null)
             {
-                rewards.ShowLevelReward(Rewards.CalcRewardForLevel(result), true, Rewards.PresentAs.Chest);
+                rewards.ShowLevelReward(Rewards.CalcRewardForLevel(result), true, Rewards.PresentAs.Chest, allowRewardDoublingWithAds: true);
                 while (!rewards.Finished)
                     yield return null;
             }
