@@ -60,21 +60,13 @@ namespace Zenvelin.Tests
             Until(() => Loaded("101") && Shown("ChallengeTf") && Text("ChallengeTf") == "Collect all balls in 3:00" && Text("ChallengeTimeTf") == "0.00");
             Assert.False(Shown("RaceTimeTf"));
             Assert.False(Shown("UiLevelDetailsDialog"));
-        }
 
-        [Fact]
-        public void AWonChallengeShowsItsOwnNumberOfBallsAsDone()
-        {
-            BootToMenu();
-            Do("click Btn Level 0-1");
-            Until(() => Shown("UiLevelDetailsDialog"));
-            Do("click TabChallengesBtn");
-            Do("click Challenge Entry 1");
-            Until(() => Loaded("101") && Game().StateMachine.IsState(SBR2.Game.GameState.WaitingToRace));
+            // Won, the challenge shows all of its own balls as done.
+            Until(() => Game().StateMachine.IsState(SBR2.Game.GameState.WaitingToRace));
             Assert.Equal("0 / 2", Text("ChallengeProgressTf"));
             Input.SimulateKeyDown(SBR2.Game.KeySpeedRight);
             Until(() => Game().IsRacing);
-            GameObject.Find("GoalTrigger").SendMessage("OnTriggerEnter2D", Object.FindObjectOfType<Bike>().GetComponent<Collider2D>());
+            Do("touch GoalTrigger");
             Until(() => Dialog<UiGameRaceEnd>() != null);
             Assert.Equal("2 / 2", Text("ChallengeProgressTf"));
         }

@@ -67,8 +67,15 @@ namespace Zenvelin.Tests
             Assert.Contains("SuccessTimeTf: Your time:", screen);
             Assert.DoesNotContain("Fail", screen);
             Do("click Btn Menu");
-            // The level's rewards, screen after screen, then Main takes the result to the menu.
-            Until(() => { if (Named("ContinueBtn") != null) Do("click ContinueBtn"); return Dialog<DialogTutorialCompleted>() != null; });
+            // The level's rewards, screen after screen (the summary offering the ad double), then Main takes the result to the menu.
+            bool doubleOffered = false;
+            Until(() =>
+            {
+                doubleOffered |= Dialog<UiRewardsSummary>()?.DoubleBtn.gameObject.activeInHierarchy == true;
+                if (Named("ContinueBtn") != null) Do("click ContinueBtn");
+                return Dialog<DialogTutorialCompleted>() != null;
+            });
+            Assert.True(doubleOffered);
             Assert.True(Game().IsPaused);
             Assert.True(SaveGame.IsLevelFinished(Config.GetLevelConfig(1, 0, 1)));
             Assert.False(SaveGame.NeedsToShowTutorial(SaveGame.Tutorial.Controls));
@@ -170,7 +177,7 @@ namespace Zenvelin.Tests
             Until(() => Text("RaceRankTf") == "2nd");
             Assert.Empty(warnings);
 
-            Named("GoalTrigger").SendMessage("OnTriggerEnter2D", Bike.GetComponent<Collider2D>());
+            Do("touch GoalTrigger");
             Until(() => Shown<UiGameRaceEnd>());
             Assert.Equal("You finished in place 2.", Text("FailRankTf"));
             Assert.Matches(@"^Your time: 0\.\d\d <color=#\w+>\+0\.\d\d</color>$", Text("FailTimeTf"));

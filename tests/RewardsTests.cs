@@ -64,20 +64,6 @@ namespace Zenvelin.Tests
         }
 
         [Fact]
-        public void AWonRaceOffersTheAdDoubleInItsRewardSummary()
-        {
-            BootFirstStart();
-            Until(() => Game().IsALevelLoaded && Game().StateMachine.IsState(Zenvelin.SBR2.Game.GameState.WaitingToRace));
-            Input.SimulateKeyDown(Zenvelin.SBR2.Game.KeySpeedRight);
-            Until(() => Game().IsRacing);
-            GameObject.Find("GoalTrigger").SendMessage("OnTriggerEnter2D", Object.FindObjectOfType<Bike>().GetComponent<Collider2D>());
-            Until(() => Dialog<UiGameRaceEnd>() != null);
-            Do("click Btn Menu");
-            Until(() => { if (GameObject.Find("ContinueBtn") != null && Dialog<UiRewardsSummary>() == null) Do("click ContinueBtn"); return Dialog<UiRewardsSummary>() != null; });
-            Assert.True(Dialog<UiRewardsSummary>().DoubleBtn.gameObject.activeInHierarchy);
-        }
-
-        [Fact]
         public void LevelRewardsSplitTheConfiguredAmountsAndConsumingPaysKeysOrShrinksTheChest()
         {
             var saveGame = ScriptableObject.CreateInstance<SaveGame>();
