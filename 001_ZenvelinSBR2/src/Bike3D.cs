@@ -25,9 +25,7 @@ namespace Zenvelin.SBR2
             {
                 if (r == null)
                     continue;
-                r.GetPropertyBlock(propertyBlock);
-                propertyBlock.SetColor("_BaseColor", color);
-                r.SetPropertyBlock(propertyBlock);
+                UtilsGame.SetMeshColorViaPropertyBlock(r, propertyBlock, 0, color);
             }
         }
     }

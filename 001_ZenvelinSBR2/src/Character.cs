@@ -456,9 +456,7 @@ namespace Zenvelin.SBR2
             {
                 if (r == null)
                     continue;
-                r.GetPropertyBlock(propertyBlock);
-                propertyBlock.SetColor("_BaseColor", newColor);
-                r.SetPropertyBlock(propertyBlock);
+                UtilsGame.SetMeshColorViaPropertyBlock(r, propertyBlock, 0, newColor);
             }
         }
 

@@ -122,9 +122,7 @@ namespace Zenvelin.SBR2
             {
                 if (r is TrailRenderer)
                     continue;
-                r.GetPropertyBlock(propertyBlock);
-                propertyBlock.SetColor("_BaseColor", color);
-                r.SetPropertyBlock(propertyBlock);
+                UtilsGame.SetMeshColorViaPropertyBlock(r, propertyBlock, 0, color);
             }
         }
 
