@@ -151,13 +151,13 @@ namespace Zenvelin.Player
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerExitHandler);
         }
 
-        /// <summary>The path and text of each active object with a text component, then the objects a click reaches.</summary>
+        /// <summary>The path and text of each text drawn (its object active, the component enabled), then the objects a click reaches.</summary>
         public static string Screen()
         {
             var sb = new StringBuilder();
             foreach (var text in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>())
             {
-                if (string.IsNullOrWhiteSpace(text.text) || !text.enabled || !text.gameObject.activeInHierarchy) continue;
+                if (string.IsNullOrWhiteSpace(text.text) || !text.enabled) continue;
                 sb.Append(PathOf(text.transform)).Append(": ").AppendLine(text.text.Replace("\n", " / "));
             }
             var clickable = ActiveObjects().Where(g => g.GetComponent<EventTrigger>() != null || g.GetComponent<UnityEngine.UI.Button>() != null).Select(g => g.name).Distinct();

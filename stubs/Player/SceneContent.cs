@@ -98,14 +98,19 @@ namespace Zenvelin.Player
                 var game = root.GetComponent<Game>();
                 if (game != null && game.Camera != null) game.Camera.tag = "MainCamera";
 
-                // The debug overlay's buttons; its container holds the main debug menu and that menu's buttons.
+                // The debug overlay's buttons; its container holds the main debug menu (closed until
+                // opened) with that menu's buttons, and the server panel the menu opens goes back to it.
                 foreach (var overlay in root.GetComponentsInChildren<UiDebugButtons>(true))
                 {
                     Buttons(overlay, "Btn Main Debug Open Ctn", "Btn Main Debug Show Buttons");
                     if (overlay.MainDebugCtn.GetComponent<UiDebugMainCtn>() != null) continue;
                     var menu = overlay.MainDebugCtn.AddComponent<UiDebugMainCtn>();
                     SerializedDefaults.Fill(menu, overlay.MainDebugCtn);
-                    Buttons(menu, "Btn Main Quality Minus", "Btn Main Quality Plus", "Btn Main Toggle Fps", "Btn Main Cam Plus", "Btn Main Cam Minus", "Btn Main Debug Game");
+                    Buttons(menu, "Btn Main Quality Minus", "Btn Main Quality Plus", "Btn Main Toggle Fps", "Btn Main Cam Plus", "Btn Main Cam Minus", "Btn Main Debug Game",
+                        "Btn Main Debug Save", "Btn Main Debug Reward", "Btn Main Debug Reset", "Btn Main Use Gravity Inverted Controls", "Btn Main Quality Render Scale Minus", "Btn Main Quality Render Scale Plus", "Btn Main Toggle PostProcessing", "Btn Main Toggle HUD", "Btn Main Toggle Shadows", "Btn Main Debug Server");
+                    menu.UiDebugServerCtn.MainDebugCtn = menu.gameObject;
+                    Buttons(menu.UiDebugServerCtn, "Btn Server Back");
+                    overlay.MainDebugCtn.SetActive(false);
                 }
 
                 // The level map holds one button for each grid position a level of a region uses.
@@ -201,16 +206,7 @@ namespace Zenvelin.Player
                 SceneManager.sceneLoaded += Level;
             }
             {
-                // ---- Debug build (Config.Debug): the main debug menu (closed until opened) with its
-                // other buttons and the server panel it opens, and the game's debug panel in the Game scene ----
-                foreach (var menu in root.GetComponentsInChildren<UiDebugMainCtn>(true))
-                    if (menu.UiDebugServerCtn.MainDebugCtn != menu.gameObject)
-                    {
-                        Buttons(menu, "Btn Main Debug Save", "Btn Main Debug Reward", "Btn Main Debug Reset", "Btn Main Use Gravity Inverted Controls", "Btn Main Quality Render Scale Minus", "Btn Main Quality Render Scale Plus", "Btn Main Toggle PostProcessing", "Btn Main Toggle HUD", "Btn Main Toggle Shadows", "Btn Main Debug Server");
-                        menu.UiDebugServerCtn.MainDebugCtn = menu.gameObject;
-                        Buttons(menu.UiDebugServerCtn, "Btn Server Back");
-                        menu.gameObject.SetActive(false);
-                    }
+                // ---- Debug build (Config.Debug): the game's debug panel in the Game scene ----
                 if (Config.Debug && root.GetComponent<Game>() != null && root.GetComponentInChildren<GameDebug>(true) == null)
                 {
                     var gameDebug = Build<GameDebug>(root.transform, "GameDebug");
