@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Xunit;
 using Zenvelin.Helpers;
@@ -28,10 +27,8 @@ namespace Zenvelin.Tests
         void StartRace(Action<Transform> content)
         {
             Boot();
-            UnityAction<Scene, LoadSceneMode> hook = null;
-            hook = (scene, mode) => { if (scene.name.StartsWith("Level-")) content(scene.GetRootGameObjects()[0].transform); };
-            // Kept after the scene content's own level hook, which each built root registers anew.
-            SerializedDefaults.Built += root => { SceneManager.sceneLoaded -= hook; SceneManager.sceneLoaded += hook; };
+            // After the scene content's own level hook, which the boot registers first.
+            SceneManager.sceneLoaded += (scene, mode) => { if (scene.name.StartsWith("Level-")) content(scene.GetRootGameObjects()[0].transform); };
             Until(() => Dialog<DialogTermsOfService>() != null);
             Do("click ButtonYes");
             Until(() => Dialog<DialogChooseName>() != null);

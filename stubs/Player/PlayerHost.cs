@@ -35,6 +35,7 @@ namespace Zenvelin.Player
             Config.Debug = Environment.GetEnvironmentVariable("SBR2_DEBUG") == "1";
             SerializedDefaults.SharedAsset<SaveGameProvider>().FileName = "savegame.json";
             SerializedDefaults.Built += SceneContent.Add;
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += SceneContent.Level;
             Add<EventSystem>("EventSystem", "Untagged");
             Add<KeyEventCatcherUpdater>("KeyEventCatcherUpdater", "Untagged");
             Add<ServerAPI>("Server", "server");
@@ -131,8 +132,7 @@ namespace Zenvelin.Player
             }
         }
 
-        static System.Collections.Generic.IEnumerable<GameObject> ActiveObjects() =>
-            UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject);
+        static GameObject[] ActiveObjects() => UnityEngine.Object.FindObjectsOfType<GameObject>();
 
         static GameObject FindActive(string name) => ActiveObjects().FirstOrDefault(g => g.name == name);
 

@@ -37,47 +37,48 @@ namespace Zenvelin.Player
                 if (main != null && main.LoadingScreen != null)
                     main.LoadingScreen.gameObject.SetActive(true);
 
-                // The terms dialog's consent buttons, which it tells apart by name, each with its own checkbox.
+                // The terms dialog's consent buttons, which it tells apart by name, each with its own
+                // checkbox, and one paragraph widget for each legal paragraph.
                 foreach (var terms in root.GetComponentsInChildren<DialogTermsOfService>(true))
                 {
                     terms.PersonalizedAdsBtn.name = "ToggleAds";
                     terms.AnalyticsBtn.name = "ToggleAnalytics";
                     terms.PersonalizedAdsCbx = Filled<UiCheckbox>(terms.PersonalizedAdsBtn.gameObject);
                     terms.AnalyticsCbx = Filled<UiCheckbox>(terms.AnalyticsBtn.gameObject);
-                }
-
-                // The terms dialog shows one paragraph widget for each legal paragraph.
-                foreach (var terms in root.GetComponentsInChildren<DialogTermsOfService>(true))
                     if (terms.GetComponentInChildren<UiLegalTextParagraph>(true) == null)
                         for (int i = 0; i < Config.LegalParagraphs.Length; i++) Build<UiLegalTextParagraph>(terms, "Paragraph " + i).gameObject.SetActive(true);
+                }
 
                 // The crash overlay's buttons, matched by name.
                 foreach (var crashed in root.GetComponentsInChildren<UiGameCrashed>(true))
                     if (crashed.Buttons.Length == 0)
                         crashed.Buttons = new[] { "Btn RestartFromBeginning", "Btn RestartFromCheckpoint", "Btn Menu" }.Select(n => Clickable(crashed, n)).ToArray();
 
-                // Settings pages and their overlays: the buttons each matches by name.
+                // Settings pages and their overlays: the buttons each matches by name; each key cap,
+                // draggable control and icon of the controls pages is an object of its own.
                 foreach (var page in root.GetComponentsInChildren<UiSettingsContentGeneral>(true))
                     Buttons(page, "Btn Music Minus", "Btn Music Plus", "Btn Sound Effect Minus", "Btn Sound Effect Plus", "Btn Button Sounds", "Btn Enable Audio", "Btn Show Debug Info", "Btn Main Change Language");
                 foreach (var page in root.GetComponentsInChildren<UiSettingsContentGraphics>(true))
                     Buttons(page, "Btn Main Quality Minus", "Btn Main Quality Plus", "Btn Main Render Scale Minus", "Btn Main Render Scale Plus", "Btn Main Toggle PostProcessing", "Btn Main Toggle Shadows", "Btn Main Toggle Fullscreen");
-                foreach (var page in root.GetComponentsInChildren<UiSettingsContentControlsKeyboard>(true))
-                    Buttons(page, "Btn Main Use Gravity Inverted Controls", "Btn Main Use Tilt Inverted Controls", "Btn Key SpeedLeft", "Btn Key SpeedRight", "Btn Key TiltLeft", "Btn Key TiltRight", "Btn Key Action0", "Btn Key Action1", "Btn Key Action2", "Btn Key ResetToDefault");
                 foreach (var page in root.GetComponentsInChildren<UiSettingsContentControlsTouch>(true))
                     Buttons(page, "Btn Main Use Gravity Inverted Controls", "Btn Main Use Tilt Inverted Controls", "Btn Main Touch Left Hand Controls", "Btn Main Touch Right Hand Controls", "Btn Main Touch Custom Controls");
                 foreach (var page in root.GetComponentsInChildren<UiSettingsContentDebug>(true))
                     Buttons(page, "Btn Main Cam Minus", "Btn Main Cam Plus", "Btn Main Toggle Fps", "Btn Main Toggle HUD", "Btn Main Toggle Debug HUD", "Btn Show Recordings", "Btn Main Debug Reset Completely");
-                // Each key cap, draggable control and icon of the controls pages is an object of its own.
                 foreach (var page in root.GetComponentsInChildren<UiSettingsContentControlsKeyboard>(true))
                 {
+                    Buttons(page, "Btn Main Use Gravity Inverted Controls", "Btn Main Use Tilt Inverted Controls", "Btn Key SpeedLeft", "Btn Key SpeedRight", "Btn Key TiltLeft", "Btn Key TiltRight", "Btn Key Action0", "Btn Key Action1", "Btn Key Action2", "Btn Key ResetToDefault");
                     page.SpeedLeft = Own(page, page.SpeedLeft, "SpeedLeft"); page.SpeedRight = Own(page, page.SpeedRight, "SpeedRight");
                     page.TiltLeft = Own(page, page.TiltLeft, "TiltLeft"); page.TiltRight = Own(page, page.TiltRight, "TiltRight");
                     page.Action0 = Own(page, page.Action0, "Action0"); page.Action1 = Own(page, page.Action1, "Action1"); page.Action2 = Own(page, page.Action2, "Action2");
                 }
                 foreach (var overlay in root.GetComponentsInChildren<UiSettingsAssignNewKeyOverlay>(true))
+                {
                     overlay.Key = Own(overlay, overlay.Key, "Key");
+                    Buttons(overlay, "Btn Cancel");
+                }
                 foreach (var editor in root.GetComponentsInChildren<UiSettingsAssignCustomTouch>(true))
                 {
+                    Buttons(editor, "Btn Confirm", "Btn Reset");
                     editor.SpeedLeft = Own(editor, editor.SpeedLeft, "SpeedLeft"); editor.SpeedRight = Own(editor, editor.SpeedRight, "SpeedRight");
                     editor.TiltLeft = Own(editor, editor.TiltLeft, "TiltLeft"); editor.TiltRight = Own(editor, editor.TiltRight, "TiltRight");
                     editor.Action0 = Own(editor, editor.Action0, "Action0"); editor.Action1 = Own(editor, editor.Action1, "Action1"); editor.Action2 = Own(editor, editor.Action2, "Action2");
@@ -89,10 +90,6 @@ namespace Zenvelin.Player
                     preview.Action0 = Own(preview, preview.Action0, "Action0"); preview.Action1 = Own(preview, preview.Action1, "Action1"); preview.Action2 = Own(preview, preview.Action2, "Action2");
                     preview.Action0Icon = Own(preview, preview.Action0Icon, "Action0Icon"); preview.Action1Icon = Own(preview, preview.Action1Icon, "Action1Icon"); preview.Action2Icon = Own(preview, preview.Action2Icon, "Action2Icon");
                 }
-                foreach (var overlay in root.GetComponentsInChildren<UiSettingsAssignNewKeyOverlay>(true))
-                    Buttons(overlay, "Btn Cancel");
-                foreach (var overlay in root.GetComponentsInChildren<UiSettingsAssignCustomTouch>(true))
-                    Buttons(overlay, "Btn Confirm", "Btn Reset");
 
                 // The game's camera is the main camera (the debug menu reads its render settings there).
                 var game = root.GetComponent<Game>();
@@ -202,8 +199,6 @@ namespace Zenvelin.Player
                 foreach (var end in root.GetComponentsInChildren<UiGameRaceEnd>(true))
                     if (end.transform.Find("Btn Menu") == null)
                         foreach (var n in new[] { "Btn Menu", "Btn RestartFromBeginning", "Btn RestartFromCheckpoint" }) Clickable(end, n);
-                SceneManager.sceneLoaded -= Level;
-                SceneManager.sceneLoaded += Level;
             }
             {
                 // ---- Debug build (Config.Debug): the game's debug panel in the Game scene ----
@@ -291,7 +286,7 @@ namespace Zenvelin.Player
         public const int GroundLayer = 8;
 
         /// <summary>A level scene (Level-DRL): ground, the spawn point at the start, a checkpoint at x 50, the goal at x 100.</summary>
-        static void Level(Scene scene, LoadSceneMode mode)
+        public static void Level(Scene scene, LoadSceneMode mode)
         {
             if (!scene.name.StartsWith("Level-") || scene.rootCount > 0) return;
             var previous = SceneManager.GetActiveScene();
