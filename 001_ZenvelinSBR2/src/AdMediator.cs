@@ -22,8 +22,6 @@ namespace Zenvelin.SBR2
         public event Action<Resource, int, int> OnRewardedAdFinishedSuccessfully;
 
         protected IVideoAdHelper videoAdHelper;
-        /// <summary>Same helper when it also does banners; the game shows none yet.</summary>
-        protected IBannerAdHelper bannerAdHelper;
         protected SynchronizationContext mainThread;
         protected int lastAdId;
 
@@ -44,7 +42,6 @@ namespace Zenvelin.SBR2
                 return;
             }
             videoAdHelper = (IVideoAdHelper)Activator.CreateInstance(type);
-            bannerAdHelper = videoAdHelper as IBannerAdHelper;
         }
 
         public bool IsRewardedAdAvailable()

@@ -1,13 +1,11 @@
-using System.Collections.Generic;
 using Zenvelin.Helpers;
 using UnityEngine;
 
 namespace Zenvelin.SBR2
 {
     /// <summary>
-    /// Root of a replayed rider. The replay moves it (SetPose) and reports the recorded mechanics
-    /// (EnableMechanic, StartMechanic/StopMechanic); BikeGhost reads them back and fades by the
-    /// distance to the player's bike in Game.
+    /// Root of a replayed rider. The replay moves it (SetPose); BikeGhost fades by the distance to
+    /// the player's bike in Game.
     /// </summary>
     public class BikeAndCharacterGhost : MonoBehaviour
     {
@@ -15,7 +13,6 @@ namespace Zenvelin.SBR2
         public BikeGhost BikeGhost;
 
         protected Game game;
-        protected List<Mechanic> startedMechanics = new List<Mechanic>();
 
         public Game Game
         {
@@ -30,13 +27,11 @@ namespace Zenvelin.SBR2
 
         public bool IsPlayerRacing => Game != null && Game.IsRacing;
 
-        public List<Mechanic> StartedMechanics => startedMechanics;
-
+        /// <summary>
+        /// A replay carries the pose only (Game records no mechanics), so none is ever started.
+        /// </summary>
         public bool IsAnyMechanicStarted(params Mechanic[] mechanics)
         {
-            foreach (var m in mechanics)
-                if (startedMechanics.Contains(m))
-                    return true;
             return false;
         }
 
@@ -51,35 +46,6 @@ namespace Zenvelin.SBR2
             var s = t.localScale;
             s.x = Mathf.Abs(s.x) * (turned ? -1f : 1f);
             t.localScale = s;
-        }
-
-        public void EnableMechanic(Mechanic mechanic)
-        {
-            BikeGhost.SetMechanicEnabled(this, mechanic, true);
-        }
-
-        public void StartMechanic(Mechanic mechanic)
-        {
-            startedMechanics.AddIfNotContained(mechanic);
-            setActive(mechanic, true);
-        }
-
-        public void StopMechanic(Mechanic mechanic)
-        {
-            startedMechanics.Remove(mechanic);
-            setActive(mechanic, false);
-        }
-
-        // Only enabled mechanics have a visual on the ghost (BikeBase refuses the rest).
-        protected void setActive(Mechanic mechanic, bool active)
-        {
-            if (BikeGhost.GetEnabledMechanics().Contains(mechanic))
-                BikeGhost.SetMechanicActive(this, mechanic, active);
-        }
-
-        public void SetIsHighlighted(bool highlighted)
-        {
-            BikeGhost.SetIsHighlighted(highlighted);
         }
     }
 }

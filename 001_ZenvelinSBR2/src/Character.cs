@@ -80,7 +80,6 @@ namespace Zenvelin.SBR2
 
         public bool IsConnectedToBike => isConnectedToBike;
         public bool GameOverTriggered => gameOverTriggered;
-        public float JetpackFuel => jetpackFuel;
         public bool JetpackIsActive => ItemJetpackEnabled && jetpackIsActive;
         public bool JetpackIsBoosting => JetpackIsActive && jetpackInput && jetpackFuel > 0f && !jetpackGoalReached;
 

@@ -35,12 +35,7 @@ namespace Zenvelin.SBR2
             offer = null;
             try
             {
-                var config = Config.GetPurchaseConfigToCoverMissingAmount(Resource.Gem, missingGems);
-                foreach (var kvp in Config.InAppPurchases)
-                {
-                    if (kvp.Value.Equals(config))
-                        offer = kvp.Key;
-                }
+                offer = Config.GetPurchaseConfigToCoverMissingAmount(Resource.Gem, missingGems).InAppPurchase;
             }
             catch (Exception e)
             {

@@ -678,51 +678,37 @@ namespace Zenvelin.SBR2
         /// </summary>
         protected void applyMechanics(Bike bike)
         {
-            var mechanics = new HashSet<Mechanic>();
             var inventory = Inventory;
-            if (inventory != null)
-            {
-                foreach (var item in inventory.GetItemsInSlots())
-                {
-                    if (item == null)
-                        continue;
-                    mechanics.Add(item.Mechanic);
-                    if (item.Bonuses != null)
-                    {
-                        foreach (var bonus in item.Bonuses)
-                            mechanics.Add(bonus.Mechanic);
-                    }
-                }
-            }
+            bool has(Mechanic m) => inventory != null && inventory.IsMechanicInSlots(m);
 
-            bike.ItemBoosterEnabled = mechanics.Contains(Mechanic.Boost);
-            bike.ItemBoosterFullAtStart = mechanics.Contains(Mechanic.BoosterFullAtStart);
-            bike.ItemRocketLauncherEnabled = mechanics.Contains(Mechanic.Rocket);
-            bike.ItemRocketsFullAtStart = mechanics.Contains(Mechanic.RocketsFullAtStart);
-            bike.ItemForceFieldEnabled = mechanics.Contains(Mechanic.ForceField);
-            bike.ItemJumpEnabled = mechanics.Contains(Mechanic.Jump);
-            bike.ItemJumpInAirEnabled = mechanics.Contains(Mechanic.JumpInAir);
-            bike.ItemSizeEnabled = mechanics.Contains(Mechanic.Size);
-            bike.ItemGliderEnabled = mechanics.Contains(Mechanic.Glider);
-            bike.ItemBrakeEnabled = mechanics.Contains(Mechanic.Brake);
-            bike.ItemDashEnabled = mechanics.Contains(Mechanic.Dash);
-            bike.ItemTeleportEnabled = mechanics.Contains(Mechanic.Teleport);
-            bike.ItemTeleportFullAtStart = mechanics.Contains(Mechanic.TeleportFullAtStart);
-            bike.ItemStopEnabled = mechanics.Contains(Mechanic.Stop);
-            bike.ItemBounceEnabled = mechanics.Contains(Mechanic.Bounce);
-            bike.ItemEjectorEnabled = mechanics.Contains(Mechanic.Eject);
-            bike.ItemMagnetEnabled = mechanics.Contains(Mechanic.Magnet);
-            bike.ItemGravityEnabled = mechanics.Contains(Mechanic.Gravity);
-            bike.ItemGravityImmunityEnabled = mechanics.Contains(Mechanic.GravityImmunity);
-            bike.ItemTimeMachineEnabled = mechanics.Contains(Mechanic.TimeMachine);
-            bike.ItemFreezeImmunityEnabled = mechanics.Contains(Mechanic.FreezeImmunity);
+            bike.ItemBoosterEnabled = has(Mechanic.Boost);
+            bike.ItemBoosterFullAtStart = has(Mechanic.BoosterFullAtStart);
+            bike.ItemRocketLauncherEnabled = has(Mechanic.Rocket);
+            bike.ItemRocketsFullAtStart = has(Mechanic.RocketsFullAtStart);
+            bike.ItemForceFieldEnabled = has(Mechanic.ForceField);
+            bike.ItemJumpEnabled = has(Mechanic.Jump);
+            bike.ItemJumpInAirEnabled = has(Mechanic.JumpInAir);
+            bike.ItemSizeEnabled = has(Mechanic.Size);
+            bike.ItemGliderEnabled = has(Mechanic.Glider);
+            bike.ItemBrakeEnabled = has(Mechanic.Brake);
+            bike.ItemDashEnabled = has(Mechanic.Dash);
+            bike.ItemTeleportEnabled = has(Mechanic.Teleport);
+            bike.ItemTeleportFullAtStart = has(Mechanic.TeleportFullAtStart);
+            bike.ItemStopEnabled = has(Mechanic.Stop);
+            bike.ItemBounceEnabled = has(Mechanic.Bounce);
+            bike.ItemEjectorEnabled = has(Mechanic.Eject);
+            bike.ItemMagnetEnabled = has(Mechanic.Magnet);
+            bike.ItemGravityEnabled = has(Mechanic.Gravity);
+            bike.ItemGravityImmunityEnabled = has(Mechanic.GravityImmunity);
+            bike.ItemTimeMachineEnabled = has(Mechanic.TimeMachine);
+            bike.ItemFreezeImmunityEnabled = has(Mechanic.FreezeImmunity);
             // Turning needs both speed directions on the controls.
-            bike.ItemTurnEnabled = mechanics.Contains(Mechanic.SpeedLeft) && mechanics.Contains(Mechanic.SpeedRight);
+            bike.ItemTurnEnabled = has(Mechanic.SpeedLeft) && has(Mechanic.SpeedRight);
             if (bike.Character != null)
             {
-                bike.Character.ItemJetpackEnabled = mechanics.Contains(Mechanic.Jetpack);
-                bike.Character.ItemJetpackFullAtStart = mechanics.Contains(Mechanic.JetpackFullAtStart);
-                bike.Character.ItemNoCrashHelmet = mechanics.Contains(Mechanic.NoCrashHelmet);
+                bike.Character.ItemJetpackEnabled = has(Mechanic.Jetpack);
+                bike.Character.ItemJetpackFullAtStart = has(Mechanic.JetpackFullAtStart);
+                bike.Character.ItemNoCrashHelmet = has(Mechanic.NoCrashHelmet);
             }
         }
 

@@ -57,7 +57,7 @@ namespace Zenvelin.SBR2
 
             SetActiveAndInput(true);
 
-            string regionName = levelConfig.Region == 0 ? Localize.Term("Tutorial") : Localize.Term("Region " + Config.GetTotalRegionNr(levelConfig.Difficulty, levelConfig.Region));
+            string regionName = UiLevels.GetRegionName(Config.GetTotalRegionNr(levelConfig.Difficulty, levelConfig.Region));
             TitleTf.SetTextAndLocalizeFont(regionName + " - " + levelConfig.Level, Localize.Font.FontHeader, Localize.Preset.Shadow);
 
             bool unlocked = isUnlocked();

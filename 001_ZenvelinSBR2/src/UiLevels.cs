@@ -82,7 +82,7 @@ namespace Zenvelin.SBR2
 
             int regionNr = Config.GetTotalRegionNr(difficulty, region);
             RuntimeDataProvider.Data.ShowLevelsInRegionsAutomatically = true;
-            Localize.SetTextAndLocalizeFont(RegionNameLbl, Config.TextArrowLeft+" "+getRegionName(regionNr), Localize.Font.FontHeader);
+            Localize.SetTextAndLocalizeFont(RegionNameLbl, Config.TextArrowLeft+" "+GetRegionName(regionNr), Localize.Font.FontHeader);
 
             var configsInRegion = Config.GetLevelConfigsForRegion(this.difficulty, this.region);
             foreach (var levelConfig in configsInRegion)
@@ -350,7 +350,7 @@ namespace Zenvelin.SBR2
             }
         }
 
-        private string getRegionName(int region)
+        public static string GetRegionName(int region)
         {
             if(region == 0)
             {

@@ -115,7 +115,7 @@ namespace Zenvelin.SBR2
                 {
                     var levels = Config.GetLevelConfigsForRegion(difficulty, region);
                     int finished = levels.Count(l => saveGame.IsLevelFinished(l));
-                    string name = region == 0 ? Localize.Term("Tutorial") : Localize.Term("Region " + Config.GetTotalRegionNr(difficulty, region));
+                    string name = UiLevels.GetRegionName(Config.GetTotalRegionNr(difficulty, region));
                     label.SetTextAndLocalizeFont(name + "\n" + finished + "/" + levels.Count, Localize.Font.FontHeader);
                 }
             }
