@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using Zenvelin.Player;
 using Zenvelin.SBR2;
@@ -40,6 +41,25 @@ namespace Zenvelin.Tests
             Do("click ButtonConfirm");
             Until(() => Game() != null && Game().GameIsReady && Dialog<DialogChooseName>() == null);
         }
+
+        /// <summary>A first start up to the tutorial race's wait for the first key.</summary>
+        protected void BootToRace()
+        {
+            BootFirstStart();
+            Until(() => Game().IsALevelLoaded && Game().StateMachine.State == SBR2.Game.GameState.WaitingToRace);
+        }
+
+        /// <summary>A first start, then the menu request a race screen sends: the menu opens on the tutorial region's levels.</summary>
+        protected void BootToMenu()
+        {
+            BootFirstStart();
+            Until(() => Game().IsALevelLoaded);
+            Game().RequestMenu(UiMainMenuTabBar.TabId.Regions, false, SBR2.Game.GameState.Racing, null);
+            Until(() => !Game().IsALevelLoaded && GameObject.Find("Btn Level 0-1") != null);
+        }
+
+        protected T Await<T>(Task<T> task) { Until(() => task.IsCompleted); return task.Result; }
+        protected T Await<T>(T request) where T : SBR2.server.Request { Until(() => request.Finished); return request; }
 
         protected static T Dialog<T>() where T : Component => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault();
         protected static Game Game() => UnityEngine.Object.FindObjectOfType<Game>();

@@ -12,10 +12,7 @@ namespace Zenvelin.Tests
 
         void BootToInventory()
         {
-            BootFirstStart();
-            Until(() => Game().IsALevelLoaded);
-            Game().RequestMenu(UiMainMenuTabBar.TabId.Regions, false, SBR2.Game.GameState.Racing, null);
-            Until(() => !Game().IsALevelLoaded);
+            BootToMenu();
             Do("click InventoryTabBtn");
             Until(() => GameObject.Find("Btn Slot Action0") != null);
         }

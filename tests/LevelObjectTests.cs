@@ -15,8 +15,7 @@ namespace Zenvelin.Tests
 
         void Race()
         {
-            BootFirstStart();
-            Until(() => Game().IsALevelLoaded && Game().StateMachine.IsState(Zenvelin.SBR2.Game.GameState.WaitingToRace));
+            BootToRace();
             Input.SimulateKeyDown(Zenvelin.SBR2.Game.KeySpeedRight);
             Until(() => Game().IsRacing);
         }

@@ -13,15 +13,6 @@ namespace Zenvelin.Tests
         static bool Shown(string name) => GameObject.Find(name) != null;
         static string Text(string name) => GameObject.Find(name).GetComponentInChildren<TMPro.TMP_Text>().text;
 
-        /// <summary>A first start, then the menu request a race screen sends: the menu opens on the tutorial region's levels.</summary>
-        void BootToMenu()
-        {
-            BootFirstStart();
-            Until(() => Game().IsALevelLoaded);
-            Game().RequestMenu(UiMainMenuTabBar.TabId.Regions, false, SBR2.Game.GameState.Racing, null);
-            Until(() => Shown("Btn Level 0-1") && !Game().IsALevelLoaded);
-        }
-
         [Fact]
         public void RegionsLeadToLevelsWhoseDetailsStartARaceOrAChallenge()
         {

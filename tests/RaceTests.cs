@@ -20,13 +20,6 @@ namespace Zenvelin.Tests
         static Game.GameState State => Game().StateMachine.State;
         static string Text(string name) => Named(name).GetComponent<TMPro.TMP_Text>().text;
 
-        /// <summary>The tutorial race of a first start, up to the wait for the first key.</summary>
-        void StartRace()
-        {
-            BootFirstStart();
-            Until(() => Game().IsALevelLoaded && State == Zenvelin.SBR2.Game.GameState.WaitingToRace);
-        }
-
         List<Mechanic> Active()
         {
             var list = new List<Mechanic>();
@@ -41,7 +34,7 @@ namespace Zenvelin.Tests
         [Fact]
         public void FirstStartRacesTheTutorialFromTheFirstKeyThroughTheCheckpointToTheGoalAndTheMenu()
         {
-            StartRace();
+            BootToRace();
             Assert.Equal("0.00", Named("RaceTimeTf").GetComponent<TMPro.TMP_Text>().text);
             Assert.Equal(new Vector3(0f, 1f, 0f), Bike.transform.position);
 
@@ -84,7 +77,7 @@ namespace Zenvelin.Tests
         [Fact]
         public void TheAction1KeyOfAnEmptySlotJumpsOnceTheBikeMayJump()
         {
-            StartRace();
+            BootToRace();
             Assert.Null(SaveGame.Inventory.GetItemInSlot(SlotCategory.Action1));
             Hold(Zenvelin.SBR2.Game.KeySpeedRight);
             Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
@@ -103,7 +96,7 @@ namespace Zenvelin.Tests
         [Fact]
         public void AHeadOnTheGroundCrashesAndTheOverlayRestartsFromTheCheckpointOrTheStart()
         {
-            StartRace();
+            BootToRace();
             Hold(Zenvelin.SBR2.Game.KeySpeedRight);
             Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
             Do("touch Trigger");
@@ -135,23 +128,6 @@ namespace Zenvelin.Tests
         }
 
         [Fact]
-        public void AFinishedRunRacesAgainAsAGhostAfterARestartFromTheResult()
-        {
-            StartRace();
-            Hold(Zenvelin.SBR2.Game.KeySpeedRight);
-            Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
-            Host.Wait(0.5f);
-            Do("touch GoalTrigger");
-            Until(() => Shown<UiGameRaceEnd>());
-            Assert.Null(Dialog<BikeAndCharacterGhost>());
-            Do("click Btn RestartFromBeginning");
-            Until(() => State == Zenvelin.SBR2.Game.GameState.WaitingToRace);
-            var ghost = Dialog<BikeAndCharacterGhost>();
-            Assert.NotNull(ghost);
-            Assert.Equal(Bike.transform.position, ghost.BikeGhost.transform.position);
-        }
-
-        [Fact]
         public void AnotherPlayersRecordingOnTheServerIsAnOpponentTheRaceRanksAgainst()
         {
             // A second player uploads a 0.5 s run of the tutorial level to the server the game starts on.
@@ -162,7 +138,7 @@ namespace Zenvelin.Tests
                 server.Answer(Endpoints.PlayerRecordingSet, new Dictionary<string, string> { { "uniqueId", (string)rider["uniqueId"] }, { "playerKey", (string)rider["playerKey"] },
                     { "label", run.Label }, { "type", "0" }, { "value", run.GetValue().ToString() }, { "data", Request.Base64Encode(JsonUtility.ToJson(run)) } });
             }
-            StartRace();
+            BootToRace();
             // The level started again from the menu asks for its opponents' headers, which it reads without a warning.
             var warnings = new List<string>();
             Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Warning) warnings.Add(text); };

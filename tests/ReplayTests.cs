@@ -29,8 +29,7 @@ namespace Zenvelin.Tests
         /// <summary>A first start's tutorial race ridden to the goal in half a second, riding 10 m.</summary>
         void FinishARun()
         {
-            BootFirstStart();
-            WaitToRace();
+            BootToRace();
             Race();
             Host.Wait(0.25f);
             Bike.transform.position = new Vector3(10f, 1f, 0f);
@@ -43,9 +42,11 @@ namespace Zenvelin.Tests
         public void TheGhostFadesAsThePlayerRidesOnItAndShowsFullyWhileWaiting()
         {
             FinishARun();
+            Assert.Null(Dialog<BikeAndCharacterGhost>());
             Do("click Btn RestartFromBeginning");
             WaitToRace();
             var ghost = Dialog<BikeAndCharacterGhost>().BikeGhost;
+            Assert.Equal(Bike.transform.position, ghost.transform.position);
             EngineLoop.Frame();
             Assert.Equal(1f, ghost.Visibility);
             Race();
@@ -96,8 +97,7 @@ namespace Zenvelin.Tests
         [Fact]
         public void TheTimeMachineRecordsTheRaceAndRewindsBikeAndLevelObjectsWhileItsKeyIsHeld()
         {
-            BootFirstStart();
-            WaitToRace();
+            BootToRace();
             // A time machine item added to the inventory and put in action slot 2; the bike takes it on when the race restarts from the pause menu.
             var inventory = Game().Inventory;
             var item = new Item(new[] { -1, -1 }, 1, ItemQuality.Common, MechanicCategory.Active, Mechanic.TimeMachine, 1f, null);

@@ -14,14 +14,6 @@ namespace Zenvelin.Tests
         static SaveGame SaveGame => Provider.SaveGame;
         static Shop Shop => SerializedDefaults.SharedAsset<RuntimeDataProvider>().Data.Shop;
 
-        void BootToMenu()
-        {
-            BootFirstStart();
-            Until(() => Game().IsALevelLoaded);
-            Game().RequestMenu(UiMainMenuTabBar.TabId.Regions, false, SBR2.Game.GameState.Racing, null);
-            Until(() => !Game().IsALevelLoaded);
-        }
-
         [Fact]
         public void WithTooFewGemsASlotOffersAGemPackThatTheStoreLeavesUnpaid()
         {
@@ -66,7 +58,6 @@ namespace Zenvelin.Tests
             Assert.DoesNotContain(offer, shop.Items);
         }
 
-        T Await<T>(Task<T> task) { Until(() => task.IsCompleted); return task.Result; }
 
         [Fact]
         public void StarterPacksShowInTheStartPeriodAndStayUnpaidAndGemsBuyPaintAndAbilityPoints()

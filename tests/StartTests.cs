@@ -41,8 +41,6 @@ namespace Zenvelin.Tests
         void UntilReady() => Until(() => Game() != null && Game().GameIsReady);
         bool Shown<T>() where T : Component => Dialog<T>() != null && Dialog<T>().gameObject.activeInHierarchy;
 
-        T Await<T>(Task<T> task) { Until(() => task.IsCompleted); return task.Result; }
-        T Await<T>(T request) where T : Request { Until(() => request.Finished); return request; }
 
         [Fact]
         public void OfflineModeSendsNothingAndAFaultInInitEndsOnTheLoadingScreensErrorText()

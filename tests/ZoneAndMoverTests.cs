@@ -17,12 +17,6 @@ namespace Zenvelin.Tests
         static GameObject Named(string name) => UnityEngine.Object.FindObjectsOfType<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
         static Game.GameState State => Game().StateMachine.State;
 
-        void Waiting()
-        {
-            BootFirstStart();
-            Until(() => Game().IsALevelLoaded && State == Zenvelin.SBR2.Game.GameState.WaitingToRace);
-        }
-
         void Racing()
         {
             Input.SimulateKeyDown(Zenvelin.SBR2.Game.KeySpeedRight);
@@ -75,7 +69,7 @@ namespace Zenvelin.Tests
         [Fact]
         public void ForceZonesPushTheBikeAndBallsAndGravityZonesRunFromAlertToRelease()
         {
-            Waiting();
+            BootToRace();
             Racing();
             var zone = Place<ForceInLevel>("ForceZone", f => { f.Force = 10f; f.ForceAngle = 90f; f.Impulse = 5f; f.RotationForce = 1f; f.RotationImpulse = 2f; f.ForceTrigger = Trig(f, "ForceTrigger"); });
             var body = Bike.BikeBody;
@@ -140,7 +134,7 @@ namespace Zenvelin.Tests
         [Fact]
         public void MoversFollowTheRaceClockAndRestartFromTheCheckpointOrTheStart()
         {
-            Waiting();
+            BootToRace();
             var platform = new GameObject("Platform").transform;
             var path = Place<MovementOnPathInLevel>("Path", m =>
             {
@@ -196,7 +190,7 @@ namespace Zenvelin.Tests
         [Fact]
         public void ExplosionsLeafPilesAndPropsGoOffOnceAndComeBackOnRestart()
         {
-            Waiting();
+            BootToRace();
             var explosion = Place<ExplosionInLevel>("Mine", e => { e.Explosion = Child<SingleExplosion>(e, "Explosion"); e.ExplosionForBike = Child<SingleExplosion>(e, "ExplosionForBike"); });
             var fuse = Trig(explosion, "Fuse");
             var leaves = Place<LeafPileInLevel>("LeafPile", l => { l.ExplodeTrigger = Trig(l, "ExplodeTrigger"); l.ProximityTrigger = Trig(l, "ProximityTrigger"); });
@@ -261,7 +255,7 @@ namespace Zenvelin.Tests
         [Fact]
         public void CloudsSnowWhileTheBikeIsNearAndLightningFlashesOverTheNearestCloud()
         {
-            Waiting();
+            BootToRace();
             Racing();
             // Entering the cloud area makes its clouds (one per 50 square units) snowing; leaving takes them away.
             var area = Place<CloudAreaInLevel>("CloudArea", c => { c.Width = 20f; c.Height = 10f; });
@@ -311,7 +305,7 @@ namespace Zenvelin.Tests
         [Fact]
         public void QualityLevelsSwapTerrainAndPropMaterialsAndThinTheFoliage()
         {
-            Waiting();
+            BootToRace();
             var quality = new QualityMaterial { Low = new Material(Shader.Find("Low")), High = new Material(Shader.Find("High")) };
             var terrain = Place<TerrainGenerator>("Terrain", t =>
             {
