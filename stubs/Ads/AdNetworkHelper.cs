@@ -4,8 +4,6 @@ namespace Zenvelin.SBR2.Ads
 {
     public class AdNetworkHelper : IVideoAdHelper, IBannerAdHelper
     {
-        public bool BannerVisible;
-
         public void ShowVideo()
         {
         }
@@ -27,12 +25,10 @@ namespace Zenvelin.SBR2.Ads
 
         public void BannerShow()
         {
-            BannerVisible = true;
         }
 
         public void BannerHide()
         {
-            BannerVisible = false;
         }
     }
 }

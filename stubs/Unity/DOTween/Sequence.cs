@@ -12,7 +12,6 @@ namespace DG.Tweening
     public sealed class Sequence : Tween
     {
         internal List<ABSSequentiable> sequencedObjs = new List<ABSSequentiable>();
-        internal float lastTweenInsertTime;
 
         internal Sequence()
         {
@@ -29,7 +28,6 @@ namespace DG.Tweening
             if (!CanAdd(s, t)) return s;
             TweenEngine.RemoveFromUpdates(t);
             atPosition += t.delay;
-            s.lastTweenInsertTime = atPosition;
             t.isSequenced = t.creationLocked = true;
             if (t.loops < 0) t.loops = 1;
             t.autoKill = false;

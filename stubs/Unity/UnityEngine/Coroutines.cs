@@ -12,7 +12,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitingFor;
         internal float resumeTime;
@@ -55,10 +54,8 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        bool isDoneField;
-        public bool isDone { get => isDoneField; internal set { isDoneField = value; if (value) { var c = completedHandlers; completedHandlers = null; c?.Invoke(this); } } }
+        public bool isDone { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        Action<AsyncOperation> completedHandlers;
     }
 
     internal static class Coroutines
@@ -70,7 +67,7 @@ namespace UnityEngine
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var c = new Coroutine { owner = owner, root = routine };
+            var c = new Coroutine { owner = owner };
             c.stack.Push(routine);
             running.Add(c);
             Step(c);

@@ -17,9 +17,6 @@ namespace UnityEngine
         static MainThreadContext context;
         static float fixedAccumulator;
 
-        /// <summary>Runs at the start of each frame, after time and input were updated (hosts read commands here).</summary>
-        public static event Action BeforeUpdate;
-
         /// <summary>The main-thread context; <see cref="Reset"/> installs it on the calling thread.</summary>
         public static System.Threading.SynchronizationContext SyncContext => context;
 
@@ -41,7 +38,6 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Application.ResetLogHandlers();
-            BeforeUpdate = null;
             fixedAccumulator = 0f;
             context = new MainThreadContext();
             System.Threading.SynchronizationContext.SetSynchronizationContext(context);
@@ -60,7 +56,6 @@ namespace UnityEngine
             EnsureContext();
             Time.Advance(deltaTime);
             Input.BeginFrame();
-            BeforeUpdate?.Invoke();
 
             fixedAccumulator += deltaTime * Time.timeScale;
             while (fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0f)

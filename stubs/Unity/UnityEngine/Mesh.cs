@@ -7,7 +7,6 @@ namespace UnityEngine
     public sealed class Mesh : Object
     {
         Vector3[] verts = new Vector3[0], norms = new Vector3[0];
-        Vector4[] tans = new Vector4[0];
         Vector2[] uv0 = new Vector2[0], uv1 = new Vector2[0];
         Color[] cols = new Color[0];
         List<int[]> subMeshes = new List<int[]> { new int[0] };
@@ -44,7 +43,7 @@ namespace UnityEngine
         public void Clear() => Clear(true);
         public void Clear(bool keepVertexLayout)
         {
-            verts = new Vector3[0]; norms = new Vector3[0]; tans = new Vector4[0];
+            verts = new Vector3[0]; norms = new Vector3[0];
             uv0 = new Vector2[0]; uv1 = new Vector2[0]; cols = new Color[0];
             subMeshes = new List<int[]> { new int[0] }; bounds = default;
         }

@@ -3,8 +3,7 @@ namespace UnityEngine
 {
     public struct Ray
     {
-        Vector3 m_Direction;
-        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; m_Direction = direction.normalized; }
+        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; }
         public Vector3 origin { get; set; }
     }
 

@@ -14,7 +14,7 @@ namespace UnityEngine
         static readonly Dictionary<(string, Type), Object> loaded = new Dictionary<(string, Type), Object>();
         static string folder;
 
-        /// <summary>The folder text assets come from: set by a host, else 001_ZenvelinSBR2/Resources found above the program or the working folder.</summary>
+        /// <summary>The folder text assets come from: 001_ZenvelinSBR2/Resources found above the program or the working folder.</summary>
         public static string Folder
         {
             get
@@ -28,7 +28,6 @@ namespace UnityEngine
                     }
                 return null;
             }
-            set => folder = value;
         }
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
