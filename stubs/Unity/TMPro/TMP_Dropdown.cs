@@ -26,15 +26,12 @@ namespace TMPro
         public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
-        public void SetValueWithoutNotify(int input) => Set(input, false);
-
-        void Set(int input, bool sendCallback)
+        public void SetValueWithoutNotify(int input)
         {
             input = Mathf.Clamp(input, 0, Mathf.Max(0, m_Options.Count - 1));
             if (input == m_Value) return;
             m_Value = input;
             RefreshShownValue();
-            if (sendCallback) m_OnValueChanged.Invoke(m_Value);
         }
 
         public void RefreshShownValue()

@@ -19,16 +19,16 @@ namespace TMPro
 
         public TMP_Text textComponent { get; set; }
         public bool isFocused { get; private set; }
-        public string text { get => m_Text; set => SetText(value, true); }
+        public string text { get => m_Text; set => SetText(value); }
 
-        void SetText(string input, bool sendCallback)
+        void SetText(string input)
         {
             input = input ?? "";
             if (m_CharacterLimit > 0 && input.Length > m_CharacterLimit) input = input.Substring(0, m_CharacterLimit);
             if (input == m_Text) return;
             m_Text = input;
             if (textComponent != null) textComponent.text = input;
-            if (sendCallback) m_OnValueChanged.Invoke(input);
+            m_OnValueChanged.Invoke(input);
         }
 
         public void ActivateInputField() { if (IsInteractable()) isFocused = true; }

@@ -143,7 +143,7 @@ namespace UnityEngine
         }
         public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
         public static GameObject[] FindGameObjectsWithTag(string tag) =>
-            SceneRegistry.AllRootObjects().SelectMany(r => r.GetComponentsInChildren<Transform>(false)).Select(t => t.gameObject).Where(g => g.tag == tag).ToArray();
+            FindObjectsOfType<GameObject>().Where(g => g.tag == tag).ToArray();
 
         internal override void DestroyNow()
         {
