@@ -304,7 +304,7 @@ namespace Zenvelin.GameServer
             string data = ReqBase64(p, "data");
             if (cohort.Length > 0 && !state.Participations.Any(x => x.PlayerUniqueId == id && x.CohortUniqueId == cohort))
                 throw new ApiError("invalidEventCohort", "The player is not in event cohort '" + cohort + "'.");
-            var r = state.Recordings.FirstOrDefault(x => x.PlayerUniqueId == id && x.Label == label && x.Type == type && x.EventCohortUniqueId == cohort);
+            var r = FindRecording(id, label, type, cohort);
             if (r == null)
                 state.Recordings.Add(r = new ServerState.RecordingEntry { PlayerUniqueId = id, Label = label, Type = type, EventCohortUniqueId = cohort });
             r.Value = value;
@@ -318,10 +318,15 @@ namespace Zenvelin.GameServer
         {
             string id = Req(p, "uniqueId"), label = Req(p, "label"), cohort = Opt(p, "eventCohortUniqueId") ?? "";
             int type = ReqInt(p, "type");
-            var r = state.Recordings.FirstOrDefault(x => x.PlayerUniqueId == id && x.Label == label && x.Type == type && x.EventCohortUniqueId == cohort);
+            var r = FindRecording(id, label, type, cohort);
             if (r == null)
                 throw new ApiError("recordingNotFound", "No recording '" + label + "' of type " + type + " for this player.");
             return Entry(r, false);
+        }
+
+        ServerState.RecordingEntry FindRecording(string id, string label, int type, string cohort)
+        {
+            return state.Recordings.FirstOrDefault(x => x.PlayerUniqueId == id && x.Label == label && x.Type == type && x.EventCohortUniqueId == cohort);
         }
 
         /// <summary>All of a player's recordings outside events (or of one cohort when sent), optionally filtered.</summary>
@@ -350,7 +355,8 @@ namespace Zenvelin.GameServer
             else if (Opt(p, "difficulty") != null)
             {
                 double d = Math.Min(1, Math.Max(0, ReqDouble(p, "difficulty")));
-                target = pool.Count == 0 ? 0 : pool.Min(x => x.Value) + d * (pool.Max(x => x.Value) - pool.Min(x => x.Value));
+                int min = pool.Count == 0 ? 0 : pool.Min(x => x.Value);
+                target = pool.Count == 0 ? 0 : min + d * (pool.Max(x => x.Value) - min);
             }
             else
                 throw new ApiError("invalidParameters", "Either 'difficulty' or 'value' is required.");
@@ -361,12 +367,10 @@ namespace Zenvelin.GameServer
 
         object Header(ServerState.RecordingEntry r)
         {
-            ServerState.PlayerEntry pl;
-            state.Players.TryGetValue(r.PlayerUniqueId, out pl);
             return new
             {
                 playerUniqueId = r.PlayerUniqueId,
-                playerName = pl == null ? "" : pl.Name,
+                playerName = PlayerName(r.PlayerUniqueId),
                 recordingLabel = r.Label,
                 recordingType = r.Type,
                 recordingValue = r.Value,
@@ -430,7 +434,7 @@ namespace Zenvelin.GameServer
                     startsAt = e.StartsAt,
                     endsAt = e.EndsAt,
                     cohortSize = e.CohortSize,
-                    active = (e.StartsAt == 0 || e.StartsAt <= now) && (e.EndsAt == 0 || now < e.EndsAt),
+                    active = IsRunning(e, now),
                     players = state.Participations.Count(x => x.EventUniqueId == e.UniqueId),
                 }).ToList(),
             };
@@ -446,7 +450,7 @@ namespace Zenvelin.GameServer
             if (part == null)
             {
                 long now = Now();
-                if ((ev.StartsAt != 0 && now < ev.StartsAt) || (ev.EndsAt != 0 && now >= ev.EndsAt))
+                if (!IsRunning(ev, now))
                     throw new ApiError("eventNotActive", "Event '" + ev.UniqueId + "' is not running.");
                 int joined = state.Participations.Count(x => x.EventUniqueId == ev.UniqueId);
                 string cohort = ev.UniqueId + "-c" + (joined / ev.CohortSize + 1).ToString("D4", CultureInfo.InvariantCulture);
@@ -479,7 +483,7 @@ namespace Zenvelin.GameServer
                 players = members.Select(x => new
                 {
                     uniqueId = x.PlayerUniqueId,
-                    name = state.Players.ContainsKey(x.PlayerUniqueId) ? state.Players[x.PlayerUniqueId].Name : "",
+                    name = PlayerName(x.PlayerUniqueId),
                     value = x.Value,
                     dataType = x.DataType,
                 }).ToList(),
@@ -518,6 +522,12 @@ namespace Zenvelin.GameServer
             return ev;
         }
 
+        /// <summary>Whether the event runs at "now" (a start or end of 0 is open).</summary>
+        static bool IsRunning(ServerState.EventEntry e, long now)
+        {
+            return (e.StartsAt == 0 || e.StartsAt <= now) && (e.EndsAt == 0 || now < e.EndsAt);
+        }
+
         ServerState.ParticipationEntry FindPart(string eventUniqueId, string playerUniqueId, bool required)
         {
             var part = state.Participations.FirstOrDefault(x => x.EventUniqueId == eventUniqueId && x.PlayerUniqueId == playerUniqueId);
@@ -527,6 +537,14 @@ namespace Zenvelin.GameServer
         }
 
         // ---- helpers --------------------------------------------------------------------------
+
+        /// <summary>The player's name; "" for an unknown player.</summary>
+        string PlayerName(string uniqueId)
+        {
+            ServerState.PlayerEntry pl;
+            state.Players.TryGetValue(uniqueId, out pl);
+            return pl == null ? "" : pl.Name;
+        }
 
         ServerState.PlayerEntry CheckKey(string uniqueId, string playerKey)
         {
