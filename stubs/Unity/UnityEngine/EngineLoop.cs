@@ -13,7 +13,7 @@ namespace UnityEngine
     {
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<(Object obj, float time)> pendingDestroy = new List<(Object, float)>();
-        static readonly Dictionary<(Type, string), MethodInfo> methodCache = new Dictionary<(Type, string), MethodInfo>();
+        static readonly Dictionary<(Type, string), (MethodInfo, bool)> methodCache = new Dictionary<(Type, string), (MethodInfo, bool)>();
         static MainThreadContext context;
         static float fixedAccumulator;
 
@@ -122,7 +122,8 @@ namespace UnityEngine
                 if ((!startedOnly || b.started) && b.isActiveAndEnabled) Invoke(b, message, null);
         }
 
-        internal static MethodInfo FindMethod(Type type, string name)
+        /// <summary>The message method by name (null if none) and whether it takes one argument.</summary>
+        internal static (MethodInfo method, bool takesArgument) FindMethod(Type type, string name)
         {
             lock (methodCache)
             {
@@ -133,19 +134,18 @@ namespace UnityEngine
                     foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         if (m.Name == name && m.GetParameters().Length <= 1 && !m.IsAbstract && !m.ContainsGenericParameters) { found = m; break; }
                 }
-                methodCache[(type, name)] = found;
-                return found;
+                return methodCache[(type, name)] = (found, found != null && found.GetParameters().Length == 1);
             }
         }
 
         /// <summary>Calls a message by name the way Unity does: private or public, no or one argument; exceptions are logged.</summary>
         public static object Invoke(object target, string name, object argument)
         {
-            var m = FindMethod(target.GetType(), name);
+            var (m, takesArgument) = FindMethod(target.GetType(), name);
             if (m == null) return null;
             try
             {
-                return m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { argument });
+                return m.Invoke(target, takesArgument ? new[] { argument } : null);
             }
             catch (TargetInvocationException e)
             {

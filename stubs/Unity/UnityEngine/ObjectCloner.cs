@@ -75,13 +75,17 @@ namespace UnityEngine
         /// <summary>Copies public and [SerializeField] fields, as Unity's serializer does.</summary>
         internal static void CopySerialized(object src, object dst, Dictionary<object, object> map)
         {
-            for (var t = src.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (!IsSerialized(f)) continue;
-                    f.SetValue(dst, CopyValue(f.GetValue(src), map));
-                }
+            foreach (var f in SerializedFields(src.GetType()))
+                f.SetValue(dst, CopyValue(f.GetValue(src), map));
             if (src is Behaviour sb && dst is Behaviour db) db.SetEnabledSilently(sb.enabled);
+        }
+
+        /// <summary>The serialized fields of the type and its bases below Object, the type's own first.</summary>
+        internal static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            for (var t = type; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (IsSerialized(f)) yield return f;
         }
 
         internal static bool IsSerialized(FieldInfo f) =>

@@ -45,15 +45,13 @@ namespace UnityEngine
         static void Fill(object target, GameObject owner, int depth)
         {
             if (depth > 8) return;
-            for (var t = target.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (!ObjectCloner.IsSerialized(f)) continue;
-                    var current = f.GetValue(target);
-                    if (current is Object o ? o : current != null) continue;
-                    var value = DefaultFor(f.FieldType, f.Name, owner, depth);
-                    if (value != null) f.SetValue(target, value);
-                }
+            foreach (var f in ObjectCloner.SerializedFields(target.GetType()))
+            {
+                var current = f.GetValue(target);
+                if (current is Object o ? o : current != null) continue;
+                var value = DefaultFor(f.FieldType, f.Name, owner, depth);
+                if (value != null) f.SetValue(target, value);
+            }
         }
 
         static object DefaultFor(Type type, string fieldName, GameObject owner, int depth)
