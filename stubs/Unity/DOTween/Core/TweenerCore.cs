@@ -64,7 +64,7 @@ namespace DG.Tweening.Core
         internal override bool ApplyValues(float from, float to, UpdateMode mode)
         {
             // A nested tween whose target is gone is left alone (its sequence may still run).
-            if (target is UnityEngine.Object o && o == null) return true;
+            if (TweenEngine.IsDestroyed(target)) return true;
 
             float factor;
             int loopIndex = 0;

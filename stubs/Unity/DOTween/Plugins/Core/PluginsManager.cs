@@ -21,9 +21,9 @@ namespace DG.Tweening.Plugins.Core
         internal static readonly TweenPlugin<Vector2, Vector2, VectorOptions> Vector2Plugin = new TweenPlugin<Vector2, Vector2, VectorOptions>
         {
             toTweenValue = v => v,
-            add = (a, b) => new Vector2(a.x + b.x, a.y + b.y),
-            subtract = (a, b) => new Vector2(a.x - b.x, a.y - b.y),
-            lerp = (s, c, f) => new Vector2(s.x + c.x * f, s.y + c.y * f),
+            add = (a, b) => a + b,
+            subtract = (a, b) => a - b,
+            lerp = (s, c, f) => s + c * f,
             toTargetValue = (t, v) =>
             {
                 if (t.plugOptions.snapping) v = new Vector2(Snap(v.x), Snap(v.y));
@@ -39,9 +39,9 @@ namespace DG.Tweening.Plugins.Core
         internal static readonly TweenPlugin<Vector3, Vector3, VectorOptions> Vector3Plugin = new TweenPlugin<Vector3, Vector3, VectorOptions>
         {
             toTweenValue = v => v,
-            add = AddV3,
-            subtract = SubtractV3,
-            lerp = LerpV3,
+            add = (a, b) => a + b,
+            subtract = (a, b) => a - b,
+            lerp = (s, c, f) => s + c * f,
             toTargetValue = (t, v) =>
             {
                 if (t.plugOptions.snapping) v = new Vector3(Snap(v.x), Snap(v.y), Snap(v.z));
@@ -73,20 +73,20 @@ namespace DG.Tweening.Plugins.Core
         internal static readonly TweenPlugin<Quaternion, Vector3, QuaternionOptions> QuaternionPlugin = new TweenPlugin<Quaternion, Vector3, QuaternionOptions>
         {
             toTweenValue = q => q.eulerAngles,
-            add = AddV3,
-            subtract = SubtractV3,
-            lerp = LerpV3,
+            add = (a, b) => a + b,
+            subtract = (a, b) => a - b,
+            lerp = (s, c, f) => s + c * f,
             toTargetValue = (t, v) => Quaternion.Euler(v),
             changeValue = t =>
             {
-                if (t.plugOptions.rotateMode != RotateMode.Fast || t.isRelative) return SubtractV3(t.endValue, t.startValue);
+                if (t.plugOptions.rotateMode != RotateMode.Fast || t.isRelative) return t.endValue - t.startValue;
                 // Fast: end angles brought into 0..360 and each axis turned the shortest way.
                 Vector3 end = t.endValue;
                 Vector3 change = new Vector3(
                     end.x > 360f ? end.x % 360f : end.x,
                     end.y > 360f ? end.y % 360f : end.y,
                     end.z > 360f ? end.z % 360f : end.z);
-                change = SubtractV3(change, t.startValue);
+                change -= t.startValue;
                 return new Vector3(Shortest(change.x), Shortest(change.y), Shortest(change.z));
             }
         };
@@ -101,21 +101,6 @@ namespace DG.Tweening.Plugins.Core
             float abs = Math.Abs(angle);
             if (abs > 180f) return angle > 0f ? -(360f - abs) : 360f - abs;
             return angle;
-        }
-
-        static Vector3 AddV3(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
-        }
-
-        static Vector3 SubtractV3(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        }
-
-        static Vector3 LerpV3(Vector3 s, Vector3 c, float f)
-        {
-            return new Vector3(s.x + c.x * f, s.y + c.y * f, s.z + c.z * f);
         }
     }
 }
