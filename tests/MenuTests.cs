@@ -20,8 +20,11 @@ namespace Zenvelin.Tests
             Assert.Contains("Tutorial", Text("RegionNameLbl"));
             Assert.False(Shown("Btn Level 0-2"));
 
-            // Back to the regions: one button per region with its finished levels; a locked region stays closed.
-            Do("click Btn Levels Back To Region");
+            // A key the level list doesn't handle changes nothing; back goes to the regions: one button
+            // per region with its finished levels; a locked region stays closed.
+            Do("key Return");
+            Assert.True(Shown("Btn Level 0-1"));
+            Do("key Escape");
             Until(() => Shown("Btn Region 0"));
             Assert.Equal("Tutorial\n0/6", Text("Btn Region 0"));
             Do("click Btn Region 1");

@@ -86,11 +86,16 @@ namespace Zenvelin.Tests
             Do("key " + Zenvelin.SBR2.Game.KeyRestartFromCheckpoint);
             Until(() => State == GameState.WaitingToRace && Shown<UiGameRecordingViewWait>());
 
-            // The view ends after the run's time; confirm goes to the menu.
+            // The view ends after the run's time; its restart button waits again, and after the next
+            // end its menu button goes to the menu.
             Do("key Return");
             Until(() => Shown<UiGameRecordingViewEnd>());
             Assert.Equal(GameState.Nothing, State);
-            Do("key Return");
+            Do("click Btn Restart");
+            Until(() => State == GameState.WaitingToRace && Shown<UiGameRecordingViewWait>());
+            Do("click Btn Resume");
+            Until(() => Shown<UiGameRecordingViewEnd>());
+            Do("click Btn Menu");
             Until(() => !Game().IsALevelLoaded && GameObject.Find("Btn Level 0-1") != null);
         }
 

@@ -9,6 +9,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Zenvelin.Helpers;
 using Zenvelin.Helpers.ColorVolume;
+using Zenvelin.Helpers.SelectionHelper;
 using Zenvelin.SBR2;
 
 namespace Zenvelin.Player
@@ -130,6 +131,8 @@ namespace Zenvelin.Player
                 // Menu: the levels' back button, the region, slot and item button templates with their
                 // labels, and the three challenge entries of the level details.
                 if (levels != null) levels.BackBtn.name = "Btn Levels Back To Region";
+                // The level map's selection helper tells it whether a back press is its own.
+                if (levels != null && levels.GetComponent<UiSelectionHelper>() == null) levels.gameObject.AddComponent<UiSelectionHelper>();
                 var regions = root.GetComponentInChildren<UiRegions>(true);
                 if (regions != null && regions.RegionBtnTemplate.GetComponent<Button>() == null)
                 {
@@ -196,6 +199,15 @@ namespace Zenvelin.Player
                 foreach (var pause in root.GetComponentsInChildren<UiGamePause>(true))
                     if (pause.transform.childCount <= 2)
                         foreach (var n in new[] { "Btn ResumeRace", "Btn StartFromBeginning", "Btn StartFromCheckpoint", "Btn OpenSettings" }) Clickable(pause, n);
+                // The recording view's screens, matched by name.
+                foreach (var wait in root.GetComponentsInChildren<UiGameRecordingViewWait>(true))
+                    Buttons(wait, "Btn Resume");
+                foreach (var play in root.GetComponentsInChildren<UiGameRecordingViewPlay>(true))
+                    Buttons(play, "Btn Pause", "Btn Restart");
+                foreach (var pause in root.GetComponentsInChildren<UiGameRecordingViewPause>(true))
+                    Buttons(pause, "Btn Resume", "Btn Restart", "Btn Menu");
+                foreach (var end in root.GetComponentsInChildren<UiGameRecordingViewEnd>(true))
+                    Buttons(end, "Btn Restart", "Btn Menu");
                 foreach (var end in root.GetComponentsInChildren<UiGameRaceEnd>(true))
                     if (end.transform.Find("Btn Menu") == null)
                         foreach (var n in new[] { "Btn Menu", "Btn RestartFromBeginning", "Btn RestartFromCheckpoint" }) Clickable(end, n);
