@@ -197,8 +197,7 @@ namespace Zenvelin.Player
                     ghostRoot.BikeGhost.gameObject.AddComponent<ColorVolumeReceiver>();
                 }
                 foreach (var pause in root.GetComponentsInChildren<UiGamePause>(true))
-                    if (pause.transform.childCount <= 2)
-                        foreach (var n in new[] { "Btn ResumeRace", "Btn StartFromBeginning", "Btn StartFromCheckpoint", "Btn OpenSettings" }) Clickable(pause, n);
+                    Buttons(pause, "Btn ResumeRace", "Btn StartFromBeginning", "Btn StartFromCheckpoint", "Btn OpenSettings");
                 // The recording view's screens, matched by name.
                 foreach (var wait in root.GetComponentsInChildren<UiGameRecordingViewWait>(true))
                     Buttons(wait, "Btn Resume");
@@ -209,8 +208,7 @@ namespace Zenvelin.Player
                 foreach (var end in root.GetComponentsInChildren<UiGameRecordingViewEnd>(true))
                     Buttons(end, "Btn Restart", "Btn Menu");
                 foreach (var end in root.GetComponentsInChildren<UiGameRaceEnd>(true))
-                    if (end.transform.Find("Btn Menu") == null)
-                        foreach (var n in new[] { "Btn Menu", "Btn RestartFromBeginning", "Btn RestartFromCheckpoint" }) Clickable(end, n);
+                    Buttons(end, "Btn Menu", "Btn RestartFromBeginning", "Btn RestartFromCheckpoint");
             }
             {
                 // ---- Debug build (Config.Debug): the game's debug panel in the Game scene ----
