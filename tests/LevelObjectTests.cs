@@ -70,6 +70,19 @@ namespace Zenvelin.Tests
             Host.Wait(0.1f);
             Assert.True(Bike.ItemJumpEnabled);
 
+            // Rocket and teleport pickups count while the bike carries neither item.
+            foreach (var key in new[] { TriggerInLevel.TriggerKey.Rocket, TriggerInLevel.TriggerKey.Teleport })
+            {
+                var pickups = Trigger<TriggerInLevel>(key.ToString());
+                pickups.Key = key;
+                pickups.FloatValue = 1f;
+                pickups.Trigger2D.SendMessage("OnTriggerEnter2D", BikeBody);
+            }
+            Host.Wait(0.1f);
+            Assert.Equal(1, Bike.Rockets);
+            Assert.Equal(1, Bike.Teleports);
+            Assert.False(Host.Main.LoadingScreen.IsShowingError);
+
             // A slow-motion area slows the race while the bike is inside.
             var area = Trigger<TriggerAreaInLevel>("SlowMotion");
             area.Key = TriggerAreaInLevel.TriggerKey.SlowMotion;

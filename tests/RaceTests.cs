@@ -94,6 +94,27 @@ namespace Zenvelin.Tests
         }
 
         [Fact]
+        public void ADashNeedsItsChargeAndWaitsForItsCooldown()
+        {
+            BootToRace();
+            Hold(Zenvelin.SBR2.Game.KeySpeedRight);
+            Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
+            Release(Zenvelin.SBR2.Game.KeySpeedRight);
+            var body = Bike.BikeBody;
+            Bike.ItemDashEnabled = true;
+            Bike.Dash();                                   // a release without a charge does nothing
+            Bike.StartChargingDash();
+            Host.Wait(1.2f);
+            Bike.Dash();
+            var dashed = body.totalForce;
+            Assert.True(dashed.magnitude > 0f);
+            Bike.StartChargingDash();                      // pressed again in the cooldown: no charge, no dash
+            EngineLoop.Frame();
+            Bike.Dash();
+            Assert.Equal(dashed, body.totalForce);
+        }
+
+        [Fact]
         public void AHeadOnTheGroundCrashesAndTheOverlayRestartsFromTheCheckpointOrTheStart()
         {
             BootToRace();

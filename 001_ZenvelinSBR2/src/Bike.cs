@@ -925,9 +925,10 @@ namespace Zenvelin.SBR2
                     onMechanicChargeChanged(Mechanic.Dash, dashChargeASR.Value);
                 }
 
-                if (!dashObj.IsAlive)
+                if (dashObj != null && !dashObj.IsAlive)
                 {
                     Destroy(dashObj.gameObject);
+                    dashObj = null;
                 }
             }
         }
@@ -1172,7 +1173,7 @@ namespace Zenvelin.SBR2
             if (timeSinceLastImpactEvent > 1f)
             {
                 var opp = GetLastVelocityChangeEvent(eventTimeframeInSec: 0.001f, velocityChangeThreshold: 8f, searchTimeframeInSec: 0.1f);
-                if (opp != null && FlightDuration < 0.4f && timeSinceLastJump > 0.5f && (opp.Value.VelocityBefore.magnitude - opp.Value.VelocityAfter.magnitude) > 6f)
+                if (opp != null && FlightDuration < 0.4f && (!ItemJumpEnabled || timeSinceLastJump > 0.5f) && (opp.Value.VelocityBefore.magnitude - opp.Value.VelocityAfter.magnitude) > 6f)
                 {
                     timeSinceLastImpactEvent = 0;
                     onVelocityChangeEvent(new VelocityChangeEvent(VelocityChangeEventType.Impact, opp.Value));
@@ -2154,7 +2155,7 @@ namespace Zenvelin.SBR2
 
         public void Dash()
         {
-            if (ReactToInput())
+            if (ReactToInput() && dashIsCharging)
             {
                 dash();
             }
@@ -3040,13 +3041,16 @@ namespace Zenvelin.SBR2
         }
 
         /// <summary>
-        /// Capped at MaxNumberOfRockets. The canvas must exist, so this needs awakeRocketLauncher
-        /// to have run.
+        /// Capped at MaxNumberOfRockets. The canvas is only updated once awakeRocketLauncher has
+        /// created it.
         /// </summary>
         public void AddRockets(int rockets)
         {
             this.rockets = Mathf.Min(this.rockets + rockets, ConfigProvider.Config.MaxNumberOfRockets);
-            rocketCanvas.SetNumOfRockets(this.rockets);
+            if (rocketCanvas != null)
+            {
+                rocketCanvas.SetNumOfRockets(this.rockets);
+            }
         }
 
         protected void onDestroyRocketLauncher()
@@ -3451,7 +3455,10 @@ namespace Zenvelin.SBR2
             bool wasEmpty = this.teleports <= 0;
 
             this.teleports = Mathf.Min(this.teleports + teleports, ConfigProvider.Config.MaxNumberOfTeleports);
-            teleportCanvas.SetNumOfTeleports(this.teleports);
+            if (teleportCanvas != null)
+            {
+                teleportCanvas.SetNumOfTeleports(this.teleports);
+            }
 
             if (TeleportSelectionStartRequested && wasEmpty && teleports > 0)
             {
