@@ -161,7 +161,7 @@ namespace Zenvelin.SBR2
             // are kept.
             renderer.GetPropertyBlock(materialPropertyBlock, materialIndex);
             materialPropertyBlock.SetColor("_BaseColor", Helpers.UtilsColor.GetDarkestColor(baseColor, modColor));
-            renderer.SetPropertyBlock(materialPropertyBlock);
+            renderer.SetPropertyBlock(materialPropertyBlock, materialIndex);
         }
 
         /// <summary>
@@ -203,11 +203,17 @@ namespace Zenvelin.SBR2
         public void SetIsHighlighted(bool highlighted)
         {
             isHighlighted = highlighted;
+            if (highlighted && (velocities == null || forwardVectors == null))
+            {
+                int maxCount = Mathf.RoundToInt((Mathf.Max(this.CharacterGhost.CameramanConfig.PositionVelocityAvgSec, this.CharacterGhost.CameramanConfig.FocusVelocityAvgSec) / 0.02f));
+                velocities = new Helpers.Vector2AverageQueue(maxCount);
+                forwardVectors = new Helpers.Vector2AverageQueue(maxCount);
+            }
             this.CharacterGhost.SetIsHighlighted(highlighted);
         }
 
         /// <summary>
-        /// The averaging queues are created only if the ghost is already highlighted at Awake.
+        /// The averaging queues are created at Awake if the ghost is already highlighted, or later when it becomes highlighted.
         /// Their size is the longer averaging window divided by 0.02 s; for example, 1 s gives 50.
         /// </summary>
         public void Awake()
