@@ -802,11 +802,9 @@ namespace Zenvelin.SBR2 {
 			{
 				float closest = 999f;
 				float currentPower;
-				// This is 1/Length minus 1, which is negative or zero, not the power step of one
-				// value. With 4 values it is -0.75, so the targets are 0, -0.75, -1.5 and -2.25.
-				// For any power at or above 0, the first non-negative value therefore lies
-				// closest.
-				float oneItemDiff = (1f / (mechanicConfig.Values.Length)) - 1f;
+				// This is the power step of one value, so the targets spread evenly over 0-1.
+				// With 4 values it is 1/3, so the targets are 0, 1/3, 2/3 and 1.
+				float oneItemDiff = 1f / Mathf.Max(1f, mechanicConfig.Values.Length - 1f);
 				float result = -1;
 				for (int i = 0; i < mechanicConfig.Values.Length; i++)
 				{
