@@ -449,9 +449,9 @@ namespace Zenvelin.SBR2
             var maxLevels = Config.Rewards.Count();
             for (int i = 0; i < maxLevels; i++)
             {
-                if (Config.CompareLevel(difficulty, region, level, Config.Rewards[i].Difficulty, Config.Rewards[i].Region, Config.Rewards[i].Level) > 0)
+                if (Config.CompareLevel(difficulty, region, level, Config.Rewards[i].Difficulty, Config.Rewards[i].Region, Config.Rewards[i].Level) <= 0)
                 {
-                    return (i + 1) / (float)maxLevels;
+                    return i / (float)maxLevels;
                 }
             }
             return 1f;
