@@ -323,11 +323,10 @@ namespace Zenvelin.SBR2
             AbilityConfig abilityConfig = GetAbilityConfig(mechanic);
             if (abilityConfig != null)
             {
-                // The level can be as high as the tier count, so it indexes UgradeValues directly.
-                // That array needs one more entry than there are tiers (or a leading 0) to stay in
-                // range.
+                // The level can be as high as the tier count, so it indexes UgradeValues directly,
+                // capped at the last entry of that array.
                 int abilityLevel = GetPossibleAbilityLevelForPoints(mechanic, pointsTotal);
-                return abilityConfig.UgradeValues[abilityLevel];
+                return abilityConfig.UgradeValues[Mathf.Min(abilityLevel, abilityConfig.UgradeValues.Length - 1)];
             }
             return -1f;
         }
@@ -1059,11 +1058,10 @@ namespace Zenvelin.SBR2
             int min = Mathf.Min(regularLevelIndex, maxLevelsToSearch);
             for (int i = 0; i <= min; i++)
             {
-                // Every field but the type has to equal the requested level, so this finds only an
-                // entry with the same coordinates and the requested LevelType.
+                // Difficulty and region have to equal the requested level, so this finds the
+                // nearest earlier entry in the same region with the requested LevelType.
                 if (difficulty == Levels[regularLevelIndex - i].Difficulty 
                     && region == Levels[regularLevelIndex - i].Region 
-                    && level == Levels[regularLevelIndex - i].Level
                     && levelType == Levels[regularLevelIndex - i].LevelType)
                 {
                     return Levels[regularLevelIndex - i];
