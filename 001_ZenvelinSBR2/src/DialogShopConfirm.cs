@@ -197,8 +197,8 @@ namespace Zenvelin.SBR2
 				Localize.SetTextAndLocalizeFont(TitleTf, Config.MechanicToLocalizedString(consumeable.Value), Localize.Font.FontHeader, Localize.Preset.Shadow);
 				var config = Config.GetShopConsumeableConfig(consumeable.Value);
 				UiConsumeable.SetData(consumeable.Value, config.Amount);
-				Localize.SetTermAndLocalizeFont(ConsumeableAmountTf, Config.MechanicAndAmountToStringWithName(consumeable.Value, config.Amount), Localize.Font.FontHeader, Localize.Preset.Shadow);
-                Localize.SetTermAndLocalizeFont(ConsumeableTextTf, Config.MechanicToLocalizedDescription(consumeable.Value), Localize.Font.FontText, Localize.Preset.Default);
+				Localize.SetTextAndLocalizeFont(ConsumeableAmountTf, Config.MechanicAndAmountToStringWithName(consumeable.Value, config.Amount), Localize.Font.FontHeader, Localize.Preset.Shadow);
+                Localize.SetTextAndLocalizeFont(ConsumeableTextTf, Config.MechanicToLocalizedDescription(consumeable.Value), Localize.Font.FontText, Localize.Preset.Default);
             }
         }
 
