@@ -282,6 +282,8 @@ namespace Zenvelin.Tests
         {
             Boot();
             Until(Shown<DialogTermsOfService>);
+            Do("key Escape");                                // back with nothing selected is taken and changes nothing
+            Assert.False(Host.Main.LoadingScreen.IsShowingError);
             Do("click ToggleAds");
             Do("click ToggleAnalytics");
             Do("click ToggleAnalytics");

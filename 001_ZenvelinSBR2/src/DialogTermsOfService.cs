@@ -79,7 +79,7 @@ namespace Zenvelin.SBR2
             if (UtilsInput.BackPressed())
             {
 				// Hack to have gamepad back button not select the ads toggle.
-				if(UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.GetComponent<Scrollbar>() != null)
+				if(UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject != null && UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.GetComponent<Scrollbar>() != null)
 				{
 					UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(ButtonNo.gameObject);
 				}
