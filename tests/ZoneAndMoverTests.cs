@@ -78,17 +78,27 @@ namespace Zenvelin.Tests
             Enter(zone.ForceTrigger, BikeBody);
             Assert.Equal(new Vector2(5f, 0f), body.totalForce - force);
             Assert.Equal(2f, body.totalTorque - torque);
+            // The bike's colliders each stay in the same physics step; the force is applied once a step.
+            zone.ForceTrigger.SendMessage("OnTriggerStay2D", BikeBody);
             zone.ForceTrigger.SendMessage("OnTriggerStay2D", BikeBody);
             Assert.Equal(10f, body.totalForce.y - force.y, 3);
             Assert.Equal(3f, body.totalTorque - torque);
 
-            // A ball gets the entry impulse and then the steady force; a restart forgets it.
+            // A ball gets the entry impulse and then the steady force, and the bike inside keeps its own;
+            // a ball that left gets none; a restart forgets it.
             var ball = new GameObject("BallInLevel").AddComponent<Rigidbody2D>();
             var ballCollider = ball.gameObject.AddComponent<CircleCollider2D>();
             Enter(zone.ForceTrigger, ballCollider);
+            EngineLoop.Frame(Time.fixedDeltaTime);
             zone.ForceTrigger.SendMessage("OnTriggerStay2D", ballCollider);
             Assert.Equal(5f, ball.totalForce.x, 3);
             Assert.Equal(10f, ball.totalForce.y, 3);
+            Assert.Equal(20f, body.totalForce.y - force.y, 3);
+            Exit(zone.ForceTrigger, ballCollider);
+            EngineLoop.Frame(Time.fixedDeltaTime);
+            zone.ForceTrigger.SendMessage("OnTriggerStay2D", BikeBody);
+            Assert.Equal(10f, ball.totalForce.y, 3);
+            Enter(zone.ForceTrigger, ballCollider);
             Restart("Btn StartFromBeginning");
             zone.ForceTrigger.SendMessage("OnTriggerStay2D", ballCollider);
             Assert.Equal(10f, ball.totalForce.y, 3);

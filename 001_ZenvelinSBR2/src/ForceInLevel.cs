@@ -29,23 +29,28 @@ namespace Zenvelin.SBR2
 
 		protected Bike bike;
 		protected List<Rigidbody2D> bodies = new List<Rigidbody2D>();
+		private int bikeColliders;
+		private float lastStayTime = -1f;
 		protected Game game;
 
 		public void OnCustomTriggerEnter2D(Trigger2D trigger, Collider2D other)
 		{
 			if (trigger == ForceTrigger)
 			{
-				// Each entry overwrites bike, so only the last body to enter is held as the bike,
-				// and a non-bike entry clears it.
+				// Only a bike entry sets bike; other entries leave it as it is.
+				Bike enteringBike = null;
 				if (other.GetComponentInParent<BikeAndCharacter>() != null)
-					bike = other.GetComponentInParent<BikeAndCharacter>().Bike;
-				else
-					bike = null;
+					enteringBike = other.GetComponentInParent<BikeAndCharacter>().Bike;
+				if (enteringBike != null)
+				{
+					bike = enteringBike;
+					bikeColliders++;
+				}
 
 				game = Zenvelin.Helpers.Utils.FindObjectWithTag<Game>("game");
 
 				Rigidbody2D otherBody = null;
-				if(bike == null)
+				if(enteringBike == null)
 				{
 					otherBody = other.GetComponent<Rigidbody2D>();
 					// Only rigidbodies whose name contains "BallInLevel" are kept for the
@@ -67,7 +72,7 @@ namespace Zenvelin.SBR2
 					// Values within 0.01 of zero count as switched off.
 					if (Mathf.Abs(Impulse) > 0.01f)
 					{
-						if (bike != null && glidingOk)
+						if (enteringBike != null && glidingOk)
 							bike.BikeBody.AddForce(VectorFromAngle(ImpulseAngle, Impulse) * 1f, ForceMode2D.Impulse);
 						if (otherBody != null)
 							otherBody.AddForce(VectorFromAngle(ImpulseAngle, Impulse) * 1f, ForceMode2D.Impulse);
@@ -75,7 +80,7 @@ namespace Zenvelin.SBR2
 
 					if (Mathf.Abs(RotationImpulse) > 0.01f)
 					{
-						if (bike != null && glidingOk)
+						if (enteringBike != null && glidingOk)
 							bike.BikeBody.AddTorque(RotationImpulse, ForceMode2D.Impulse);
 						if (otherBody != null)
 							otherBody.AddTorque(RotationImpulse, ForceMode2D.Impulse);
@@ -88,8 +93,9 @@ namespace Zenvelin.SBR2
 		{
 			// game is set only on the first entry, so nothing is pushed before something has
 			// entered.
-			if (trigger == ForceTrigger && game != null && !game.IsPaused)
+			if (trigger == ForceTrigger && game != null && !game.IsPaused && Time.fixedTime != lastStayTime)
 			{
+				lastStayTime = Time.fixedTime;
 				bool glidingOk = !BikeOnlyIfGliding || (bike != null && bike.IsGliding);
 
 				if (Mathf.Abs(Force) > 0.01f)
@@ -120,9 +126,9 @@ namespace Zenvelin.SBR2
 
         public void ResetState(bool restartFromBeginning)
         {
-			// Bodies stay in the list after they leave the trigger, because exit does nothing, so
-			// they are cleared only here.
+			// Tracked bodies and the bike are also cleared here.
 			bike = null;
+			bikeColliders = 0;
 			bodies.Clear();
         }
 
@@ -138,6 +144,23 @@ namespace Zenvelin.SBR2
 
         public void OnCustomTriggerExit2D(Trigger2D trigger, Collider2D other)
         {
+			if (trigger == ForceTrigger)
+			{
+				if (other.GetComponentInParent<BikeAndCharacter>() != null)
+				{
+					if (--bikeColliders <= 0)
+					{
+						bikeColliders = 0;
+						bike = null;
+					}
+				}
+				else
+				{
+					var otherBody = other.GetComponent<Rigidbody2D>();
+					if (otherBody != null)
+						bodies.Remove(otherBody);
+				}
+			}
         }
     }
 }

@@ -61,6 +61,7 @@ namespace UnityEngine
             while (fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0f)
             {
                 fixedAccumulator -= Time.fixedDeltaTime;
+                Time.fixedTime += Time.fixedDeltaTime;
                 Time.inFixedTimeStep = true;
                 Send("FixedUpdate", startedOnly: true);
                 Time.inFixedTimeStep = false;
