@@ -516,13 +516,15 @@ namespace Zenvelin.SBR2
 
             if (item == null)
             {
+                bool wasOccupied = itemSlots[(int)category].Item != null;
+                itemSlots[(int)category].SetItem(null);
+
                 // Send on-slot-changed-event.
-                if (itemSlots[(int)category].Item != null && OnSlotItemsChanged != null)
+                if (wasOccupied && OnSlotItemsChanged != null)
                 {
                     OnSlotItemsChanged.Invoke(this);
                 }
 
-                itemSlots[(int)category].SetItem(null);
                 return true;
             }
             else
