@@ -52,8 +52,8 @@ namespace Zenvelin.SBR2
             // Index 1 is the piece the bike must pass next before the piece behind it gets moved
             // ahead.
             index = 1;
-            // Terrains[0] and Terrains[1] must be laid out side by side along x; their spacing is
-            // the step each piece jumps when it is recycled.
+            // Terrains[0] and Terrains[1] must be laid out side by side along x; twice their spacing
+            // is the step each piece jumps when it is recycled.
             distance = Terrains[1].transform.position.x - Terrains[0].transform.position.x;
         }
 
@@ -72,18 +72,18 @@ namespace Zenvelin.SBR2
                 FrontWheel.transform.Rotate(Vector3.forward, Mathf.Rad2Deg * angle);
                 BackWheel.transform.Rotate(Vector3.forward, Mathf.Rad2Deg * angle);
 
-                // Once the bike passes the origin of the piece ahead, the other piece is moved one
-                // spacing forward, so two pieces loop forever. The check runs once per frame, so a
+                // Once the bike passes the origin of the piece ahead, the other piece is moved two
+                // spacings forward, so two pieces loop forever. The check runs once per frame, so a
                 // frame moving more than one spacing would leave the bike beyond both pieces.
                 if (BikeAndCharacter.transform.position.x > Terrains[index].transform.position.x)
                 {
                     if (index == 1)
                     {
-                        Terrains[0].transform.Translate(new Vector3(distance, 0, 0));
+                        Terrains[0].transform.Translate(new Vector3(2 * distance, 0, 0));
                         index = 0;
                     } else
                     {
-                        Terrains[1].transform.Translate(new Vector3(distance, 0, 0));
+                        Terrains[1].transform.Translate(new Vector3(2 * distance, 0, 0));
                         index = 1;
                     }
                 }
