@@ -112,6 +112,12 @@ namespace Zenvelin.SBR2
                 case MechanicCategory.Paint:
                     return SlotCategory.Paint;
 
+                case MechanicCategory.Map:
+                    return SlotCategory.Map;
+
+                case MechanicCategory.Decoration:
+                    return SlotCategory.Decoration;
+
                 case MechanicCategory.Bike:
 
                 // These category cannot be mapped directly. We need the index for that.
