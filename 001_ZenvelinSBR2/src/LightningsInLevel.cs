@@ -120,7 +120,7 @@ namespace Zenvelin.SBR2
                     {
                         lightAnimationProgress = progress;
                         CloudsMaterial.Material.SetFloat("_EdgeBrightness", lightAnimationProgress * 60f);
-                        RenderSettings.ambientLight = Color.LerpUnclamped(defaultLightColor, defaultLightColor * 2f, lightAnimationProgress);
+                        RenderSettings.ambientLight = Color.LerpUnclamped(defaultAmbientColor, defaultAmbientColor * 2f, lightAnimationProgress);
                     },
                     0f,
                     1f
@@ -145,6 +145,11 @@ namespace Zenvelin.SBR2
             RenderSettings.ambientLight = defaultAmbientColor;
             Light.color = defaultLightColor;
             CloudsMaterial.Restore();
+            lightningAnimation.Pause();
+        }
+
+        public void OnDestroy()
+        {
             lightningAnimation.Kill(false);
             lightningAnimation = null;
         }
