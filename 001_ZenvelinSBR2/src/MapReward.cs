@@ -53,15 +53,15 @@ namespace Zenvelin.SBR2
         }
 
         /// <summary>
-        /// Hands over the list itself and sets Maps to null; the AddMap and Has checks handle null
-        /// afterwards, but Count, Copy and Clear do not.
+        /// Hands over the list itself and gives Maps a fresh empty list, so the reward stays usable
+        /// afterwards.
         /// </summary>
         public List<Item> ConsumeAllMaps()
         {
             if (HasMaps())
             {
                 var maps = Maps;
-                Maps = null;
+                Maps = new List<Item>();
                 return maps;
             }
 
