@@ -6,20 +6,19 @@ namespace Zenvelin.SBR2
     public class MechanicVisuals
     {
         /// <summary>
-        /// One cache is shared by items, consumeables, abilities and resources, keyed only by the
-        /// name string. A mechanic that is already cached under one kind returns that same sprite
-        /// when asked for as another kind.
+        /// One cache is shared by items, consumeables, abilities and resources. Mechanic icons are
+        /// keyed by their load path, so each kind of a mechanic caches its own sprite.
         /// </summary>
         private static Dictionary<string, Sprite> spriteCache = new Dictionary<string, Sprite>();
 
         public static Sprite GetItemIcon(Mechanic itemMechanic)
         {
-            string mech = Config.MechanicToString(itemMechanic);
+            string mech = "Items/Item" + Config.MechanicToString(itemMechanic);
             if (!spriteCache.ContainsKey(mech))
             {
                 // A failed load stores null under the key, so later calls return the cached null
                 // and never retry the load.
-                spriteCache.Add(mech, Resources.Load<Sprite>("Items/Item" + mech));
+                spriteCache.Add(mech, Resources.Load<Sprite>(mech));
             }
 
             return spriteCache[mech];
@@ -27,12 +26,12 @@ namespace Zenvelin.SBR2
 
         public static Sprite GetConsumeableIcon(Mechanic mechanic)
         {
-            string mech = Config.MechanicToString(mechanic);
+            string mech = "Consumeables/Consumeable" + Config.MechanicToString(mechanic);
             if (!spriteCache.ContainsKey(mech))
             {
-                // Shares the key with GetItemIcon and GetAbilityIcon. Whichever of these runs
-                // first for a mechanic decides which sprite is cached.
-                spriteCache.Add(mech, Resources.Load<Sprite>("Consumeables/Consumeable" + mech));
+                // Keyed by the load path, so GetItemIcon and GetAbilityIcon for the same
+                // mechanic cache their own sprites.
+                spriteCache.Add(mech, Resources.Load<Sprite>(mech));
             }
 
             return spriteCache[mech];
@@ -40,10 +39,10 @@ namespace Zenvelin.SBR2
 
         public static Sprite GetAbilityIcon(Mechanic abilityMechanic)
         {
-            string mech = Config.MechanicToString(abilityMechanic);
+            string mech = "Abilities/Ability" + Config.MechanicToString(abilityMechanic);
             if (!spriteCache.ContainsKey(mech))
             {
-                spriteCache.Add(mech, Resources.Load<Sprite>("Abilities/Ability" + mech));
+                spriteCache.Add(mech, Resources.Load<Sprite>(mech));
             }
 
             return spriteCache[mech];
