@@ -30,7 +30,7 @@ namespace Zenvelin.SBR2
         {
             QualityLevel = newQualityLevel;
 
-            if (MeshRenderers != null && MeshRenderers.Count > 0)
+            if (UpdateMeshRenderers && MeshRenderers != null && MeshRenderers.Count > 0)
             {
                 foreach (var meshRenderer in MeshRenderers)
                 {
