@@ -529,6 +529,7 @@ namespace Zenvelin.SBR2
             {
                 // build an altered version of the mapPack with a new price
                 ResourceAmount price = ItemFactory.GetItemBuyingPrice(this.MapPacks[index].MapPackConfig.ItemQuality, saveGame.GetMaxDifficulty(), saveGame.GetMaxRegion(), saveGame.GetMaxLevel());
+                price.Amount = Mathf.CeilToInt(price.Amount * this.MapPacks[index].MapPackConfig.Maps * 0.95f);
                 var newMapPack = new RefreshingShopMapPack(this.MapPacks[index].MapPackConfig, price);
                 this.MapPacks[index] = newMapPack;
 
