@@ -56,11 +56,12 @@ namespace Zenvelin.SBR2
         }
 
         /// <summary>
-        /// Zero amounts are skipped, so with no non-zero amounts Resources stays null and Count,
-        /// Multiply, Copy and Clear would throw.
+        /// Zero amounts are skipped; Resources is created empty first, so it is never null after
+        /// this constructor.
         /// </summary>
         public ResourceBundle(params ResourceAmount[] res)
         {
+            Resources = new Dictionary<Resource, int>();
             foreach (var r in res)
             {
                 if(r.Amount != 0)
