@@ -49,10 +49,10 @@ namespace Zenvelin.Tests
             var shown = PlayThrough(rewards);
 
             Assert.Equal(new[] { "LevelImmediate", "Chest", "Item", "Maps", "Consumeable", "Resource", "Summary", "LevelUp", "AbilityPoints",
-                "Chest", "Resource", "Resource", "Resource", "Summary",   // the ad's double as a gift: gems, XP and coins again
-                "Chest" }, shown.Take(15));                               // the daily chest: one epic item, unless a map was drawn (dropped)
-            int dailyItems = shown.Count - 15;
-            Assert.Equal(new[] { "Item" }.Take(dailyItems), shown.Skip(15));
+                "Chest", "Consumeable", "Resource", "Resource", "Resource", "Summary",   // the ad's double as a gift: consumables, gems, XP and coins again
+                "Chest" }, shown.Take(16));                               // the daily chest: one epic item, unless a map was drawn (dropped)
+            int dailyItems = shown.Count - 16;
+            Assert.Equal(new[] { "Item" }.Take(dailyItems), shown.Skip(16));
             Assert.Equal(keys - 2, SaveGame.GetResource(Resource.Key));        // the double is a copy of the chest, key price and all
             Assert.Equal(coins + 20 + 2 * 300, SaveGame.GetResource(Resource.Coin));
             Assert.Equal(5 + 2 * 120, SaveGame.GetResource(Resource.XP));

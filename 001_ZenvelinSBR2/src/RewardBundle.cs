@@ -173,9 +173,9 @@ namespace Zenvelin.SBR2
 
         public RewardBundle Copy()
         {
-            // Parts with nothing in them are passed as null and rebuilt empty, and maps and
-            // consumables are not copied.
-            return new RewardBundle(HasItems() ? items.Copy() : null, HasAbilities() ? abilities.Copy() : null, HasResources() ? resources.Copy() : null, RequiredKeys);
+            // Parts with nothing in them are passed as null and rebuilt empty; maps and
+            // consumables are copied as well.
+            return new RewardBundle(HasItems() ? items.Copy() : null, HasAbilities() ? abilities.Copy() : null, HasResources() ? resources.Copy() : null, HasMaps() ? maps.Copy() : null, HasConsumeables() ? consumeables.Copy() : null, RequiredKeys);
         }
     }
 }
