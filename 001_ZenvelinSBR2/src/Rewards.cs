@@ -1051,7 +1051,7 @@ namespace Zenvelin.SBR2
         public void ConsumeLevelRewardsWithoutShowing(LevelReward levelReward)
         {
             Rewards.ConsumeImmediateReward(levelReward, SaveGameProvider.SaveGame);
-            Rewards.ConsumeReward(levelReward.Chest, true, SaveGameProvider.SaveGame, RuntimeDataProvider.Data.Inventory, RuntimeDataProvider.Data.DailyReward);
+            Rewards.ConsumeReward(levelReward.Chest, levelReward.LevelSuccess, SaveGameProvider.SaveGame, RuntimeDataProvider.Data.Inventory, RuntimeDataProvider.Data.DailyReward);
 
             SaveGameProvider.Persist();
             SaveGameProvider.Upload("Consume Level Reward without showing.");
