@@ -99,7 +99,7 @@ namespace Zenvelin.SBR2
         {
             if (LoadFromDisk)
             {
-                var deleted = _loadedSaveGame.DeleteFromDisk(FileName);
+                var deleted = (_loadedSaveGame ?? ScriptableObject.CreateInstance<SaveGame>()).DeleteFromDisk(FileName);
                 _loadedSaveGame = null;
                 return deleted;
             }
