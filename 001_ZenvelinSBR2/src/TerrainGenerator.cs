@@ -737,8 +737,19 @@ namespace Zenvelin.SBR2
                 return;
             }
 
-            // Object.Destroy is deferred to the end of the frame, and it is used here in the
-            // editor as well.
+            // In the editor objects are destroyed at once. At runtime Object.Destroy is deferred
+            // to the end of the frame, so game objects are detached first to keep Find from
+            // returning them.
+            if (!Application.isPlaying)
+            {
+                DestroyImmediate(obj);
+                return;
+            }
+
+            if (obj is GameObject go)
+            {
+                go.transform.SetParent(null);
+            }
             Destroy(obj);
         }
     }
