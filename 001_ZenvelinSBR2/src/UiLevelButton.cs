@@ -144,7 +144,7 @@ namespace Zenvelin.SBR2
 			}
 			else if (
 				levelType == LevelType.Item && reward.Items > 0 && potentialItemDrop != null && potentialItemDrop.IsRatio100Percent
-				|| levelType == LevelType.Default && reward.Items > 0 && potentialItemDrop != null && potentialItemDrop.IsRatio100Percent && !levelData.Finished
+				|| levelType == LevelType.Default && reward.Items > 0 && potentialItemDrop != null && potentialItemDrop.IsRatio100Percent && !IsFinished()
 				)
 			{
 				UiTooltip.gameObject.SetActive(true);
