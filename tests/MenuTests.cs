@@ -66,6 +66,26 @@ namespace Zenvelin.Tests
         }
 
         [Fact]
+        public void AfterACoinLevelsDetailsARaceLevelsDetailsListItsChallengesAgain()
+        {
+            BootToMenu();
+            SaveGame.FinishLevel(1, 0, 6);
+            SaveGame.UnlockLevel(1, 1, 1);
+            SaveGame.UnlockLevel(1, 1, -3);
+            Do("click Btn Levels Back To Region");
+            Until(() => Shown("Btn Region 1"));
+            Do("click Btn Region 1");
+            Until(() => Shown("Btn Level 1-0"));
+            Do("click Btn Level 1-0");
+            Until(() => Shown("UiLevelDetailsDialog"));
+            Do("click CloseBtn");
+            Do("click Btn Level 0-1");
+            Until(() => Shown("UiLevelDetailsDialog"));
+            Do("click TabChallengesBtn");
+            Assert.True(Shown("Challenge Entry 1"));
+        }
+
+        [Fact]
         public void WithoutKeysALevelThatDropsItemsWarnsFirst()
         {
             BootToMenu();

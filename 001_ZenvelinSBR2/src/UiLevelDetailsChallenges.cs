@@ -122,6 +122,8 @@ namespace Zenvelin.SBR2
                         hasNewMedal = true;
                     }
 
+                    entries[i].gameObject.SetActive(true);
+
                     // Completion is looked up by challenge type only, so two configs with the same
                     // type share one completion state.
                     entries[i].SetData(levelData.HasCompletetedChallenge(challengeConfigs[i].ChallengeType),
@@ -131,8 +133,7 @@ namespace Zenvelin.SBR2
                 }
                 else
                 {
-                    // Surplus entries are hidden but never re-activated here. If a later call
-                    // needs more entries than one before it, those entries stay hidden.
+                    // Surplus entries are hidden. A later call that needs them activates them again.
                     entries[i].gameObject.SetActive(false);
                 }
             }
