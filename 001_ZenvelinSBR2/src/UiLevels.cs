@@ -407,7 +407,7 @@ namespace Zenvelin.SBR2
             {
                 if (scrollImmediate)
                 {
-                    LevelsScrollRect.ScrollToCenter(btn.transform as RectTransform, RectTransform.Axis.Vertical);
+                    LevelsScrollRect.ScrollToCenter(btn.transform as RectTransform, RectTransform.Axis.Horizontal);
                 } else
                 {
                     // The animated path scrolls horizontally to centre the button over 0.5s; each
