@@ -111,6 +111,7 @@ namespace Zenvelin.SBR2
 			// Listener notification is switched off while the tutorial is open so that only the
 			// hooked targets react to input.
 			InputMatrixProvider.InputMatrix.SetNotifyListeners(false);
+			frameInUpdate = 0;
 			// Listeners are removed before they are added again, so enabling twice does not
 			// register each callback twice.
 			clearEventTriggers();
@@ -182,7 +183,9 @@ namespace Zenvelin.SBR2
 					{
 						if (go != null)
 						{
-							var trigger = go.gameObject.AddComponent<EventTrigger>();
+							var trigger = go.gameObject.GetComponent<EventTrigger>();
+							if (trigger == null)
+								trigger = go.gameObject.AddComponent<EventTrigger>();
 							addEventTrigger(trigger, EventTriggerType.PointerClick, onTriggerPointerClick);
 							addEventTrigger(trigger, EventTriggerType.Submit, onTriggerSubmit);
 						}
