@@ -322,7 +322,7 @@ namespace Zenvelin.SBR2
 			{
 				if (scoreDifference < 0)
 				{
-					str = $"<color=#00ff00>-{FormatRaceScore(scoreDifference)}</color>";
+					str = $"<color=#00ff00>-{FormatRaceScore(Math.Abs(scoreDifference))}</color>";
 				}
 
 				if (scoreDifference > 0)
@@ -334,7 +334,7 @@ namespace Zenvelin.SBR2
 			{
 				if (scoreDifference < 0)
 				{
-					str = $"<color=#ffb500>+{FormatRaceScore(scoreDifference)}</color>";
+					str = $"<color=#ffb500>+{FormatRaceScore(Math.Abs(scoreDifference))}</color>";
 				}
 
 				if (scoreDifference > 0)
@@ -728,7 +728,7 @@ namespace Zenvelin.SBR2
 			// This expects the shader to have a "_BaseColor" property. If it does not, the color
 			// has no visible effect.
 			PropertyBlock.SetColor("_BaseColor", newColor);
-			renderer.SetPropertyBlock(PropertyBlock);
+			renderer.SetPropertyBlock(PropertyBlock, materialIndex);
 		}
 
 		public static IEnumerator TweenGroupOutAndDisable(UiTweenGroup tweenGroup, UiBaseForMatrix<UiStack> ui)
