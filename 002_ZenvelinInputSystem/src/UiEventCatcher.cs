@@ -36,7 +36,7 @@ namespace Zenvelin.InputSystem
         [System.NonSerialized]
 		public bool NotifyListeners = true;
 		[System.NonSerialized]
-		protected List<IUiEventReceiver> listenerList;
+		protected List<IUiEventReceiver> listenerList = new List<IUiEventReceiver>();
 		[System.NonSerialized]
 		protected List<IUiEventReceiver> newListenerList;
 		/// <summary>
