@@ -381,7 +381,7 @@ namespace Zenvelin.SBR2
                 ResourceAmount price = ItemFactory.GetItemBuyingPrice(finalConfig.ItemQuality, maxDifficulty, maxRegion, maxLevel);
                 // Base price times map count with a 5% discount, rounded up. For example, a base
                 // of 100 with 3 maps gives 285.
-                price.Amount = Mathf.CeilToInt(price.Amount * finalConfig.Maps * 0.95f);
+                price.Amount = Mathf.CeilToInt(price.Amount * finalConfig.Maps * Config.RefreshingShopMapPackPriceMultiplier);
                 pack = new RefreshingShopMapPack(finalConfig, price);
 
                 MapPacks.Add(pack);
@@ -529,7 +529,7 @@ namespace Zenvelin.SBR2
             {
                 // build an altered version of the mapPack with a new price
                 ResourceAmount price = ItemFactory.GetItemBuyingPrice(this.MapPacks[index].MapPackConfig.ItemQuality, saveGame.GetMaxDifficulty(), saveGame.GetMaxRegion(), saveGame.GetMaxLevel());
-                price.Amount = Mathf.CeilToInt(price.Amount * this.MapPacks[index].MapPackConfig.Maps * 0.95f);
+                price.Amount = Mathf.CeilToInt(price.Amount * this.MapPacks[index].MapPackConfig.Maps * Config.RefreshingShopMapPackPriceMultiplier);
                 var newMapPack = new RefreshingShopMapPack(this.MapPacks[index].MapPackConfig, price);
                 this.MapPacks[index] = newMapPack;
 
