@@ -205,7 +205,7 @@ namespace Zenvelin.SBR2
             isHighlighted = highlighted;
             if (highlighted && (velocities == null || forwardVectors == null))
             {
-                int maxCount = Mathf.RoundToInt((Mathf.Max(this.CharacterGhost.CameramanConfig.PositionVelocityAvgSec, this.CharacterGhost.CameramanConfig.FocusVelocityAvgSec) / 0.02f));
+                int maxCount = Mathf.RoundToInt((Mathf.Max(this.CharacterGhost.CameramanConfig.PositionVelocityAvgSec, this.CharacterGhost.CameramanConfig.FocusVelocityAvgSec) / Bike.AVERAGE_DELTA_TIME));
                 velocities = new Helpers.Vector2AverageQueue(maxCount);
                 forwardVectors = new Helpers.Vector2AverageQueue(maxCount);
             }
@@ -220,7 +220,7 @@ namespace Zenvelin.SBR2
         {
             if (isHighlighted)
             {
-                int maxCount = Mathf.RoundToInt((Mathf.Max(this.CharacterGhost.CameramanConfig.PositionVelocityAvgSec, this.CharacterGhost.CameramanConfig.FocusVelocityAvgSec) / 0.02f)); ;
+                int maxCount = Mathf.RoundToInt((Mathf.Max(this.CharacterGhost.CameramanConfig.PositionVelocityAvgSec, this.CharacterGhost.CameramanConfig.FocusVelocityAvgSec) / Bike.AVERAGE_DELTA_TIME));
                 velocities = new Helpers.Vector2AverageQueue(maxCount);
                 forwardVectors = new Helpers.Vector2AverageQueue(maxCount);
             }
@@ -254,15 +254,15 @@ namespace Zenvelin.SBR2
                 // 6 s of history.
                 if (tmpAverageDeltaCountdown <= 0)
                 {
-                    tmpAverageDeltaCountdown = 0.02f;
+                    tmpAverageDeltaCountdown = Bike.AVERAGE_DELTA_TIME;
 
-                    if (velocities.Count >= 300)
+                    if (velocities.Count >= Bike.AVERAGE_QUEUE_MAX)
                     {
                         velocities.Dequeue();
                     }
                     velocities.Enqueue(VelocityVector, skipAveragePrecalculation: false);
 
-                    if (forwardVectors.Count >= 300)
+                    if (forwardVectors.Count >= Bike.AVERAGE_QUEUE_MAX)
                     {
                         forwardVectors.Dequeue();
                     }
@@ -275,7 +275,7 @@ namespace Zenvelin.SBR2
         {
             // The default 0.5 s gives 25 samples. One sample or fewer, or no queue, falls back to
             // the instantaneous value.
-            int frameCount = Mathf.RoundToInt(timeframeInSec / 0.02f);
+            int frameCount = Mathf.RoundToInt(timeframeInSec / Bike.AVERAGE_DELTA_TIME);
             if (frameCount > 1 && velocities != null && velocities.Count > 0)
             {
                 velocities.UpdateAverage(frameCount);
@@ -289,7 +289,7 @@ namespace Zenvelin.SBR2
 
         public Vector2 GetForwardVectorAverage(float timeframeInSec = 0.5f)
         {
-            int frameCount = Mathf.RoundToInt(timeframeInSec / 0.02f);
+            int frameCount = Mathf.RoundToInt(timeframeInSec / Bike.AVERAGE_DELTA_TIME);
             if (frameCount > 1 && forwardVectors != null && forwardVectors.Count > 0)
             {
                 forwardVectors.UpdateAverage(frameCount);
