@@ -13,39 +13,39 @@ namespace Zenvelin.SBR2
 
         public static Sprite GetItemIcon(Mechanic itemMechanic)
         {
-            string mech = "Items/Item" + Config.MechanicToString(itemMechanic);
-            if (!spriteCache.ContainsKey(mech))
+            string path = "Items/Item" + Config.MechanicToString(itemMechanic);
+            if (!spriteCache.ContainsKey(path))
             {
                 // A failed load stores null under the key, so later calls return the cached null
                 // and never retry the load.
-                spriteCache.Add(mech, Resources.Load<Sprite>(mech));
+                spriteCache.Add(path, Resources.Load<Sprite>(path));
             }
 
-            return spriteCache[mech];
+            return spriteCache[path];
         }
 
         public static Sprite GetConsumeableIcon(Mechanic mechanic)
         {
-            string mech = "Consumeables/Consumeable" + Config.MechanicToString(mechanic);
-            if (!spriteCache.ContainsKey(mech))
+            string path = "Consumeables/Consumeable" + Config.MechanicToString(mechanic);
+            if (!spriteCache.ContainsKey(path))
             {
                 // Keyed by the load path, so GetItemIcon and GetAbilityIcon for the same
                 // mechanic cache their own sprites.
-                spriteCache.Add(mech, Resources.Load<Sprite>(mech));
+                spriteCache.Add(path, Resources.Load<Sprite>(path));
             }
 
-            return spriteCache[mech];
+            return spriteCache[path];
         }
 
         public static Sprite GetAbilityIcon(Mechanic abilityMechanic)
         {
-            string mech = "Abilities/Ability" + Config.MechanicToString(abilityMechanic);
-            if (!spriteCache.ContainsKey(mech))
+            string path = "Abilities/Ability" + Config.MechanicToString(abilityMechanic);
+            if (!spriteCache.ContainsKey(path))
             {
-                spriteCache.Add(mech, Resources.Load<Sprite>(mech));
+                spriteCache.Add(path, Resources.Load<Sprite>(path));
             }
 
-            return spriteCache[mech];
+            return spriteCache[path];
         }
 
         /// <summary>
