@@ -313,8 +313,7 @@ namespace Zenvelin.SBR2
         /// </summary>
         public static void ConsumeReward(RewardBundle reward, bool increaseDailyReward, SaveGame saveGame, Inventory inventory, RepeatingReward dailyReward)
         {
-            bool b; int i, j;
-            ConsumeReward(reward, increaseDailyReward, saveGame, inventory, dailyReward, out b, out b, out i, out j);
+            ConsumeReward(reward, increaseDailyReward, saveGame, inventory, dailyReward, out _, out _, out _, out _);
         }
 
         /// <summary>
