@@ -203,11 +203,9 @@ namespace Zenvelin.SBR2
         public void SetIsHighlighted(bool highlighted)
         {
             isHighlighted = highlighted;
-            if (highlighted && (velocities == null || forwardVectors == null))
+            if (highlighted && velocities == null)
             {
-                int maxCount = Mathf.RoundToInt((Mathf.Max(this.CharacterGhost.CameramanConfig.PositionVelocityAvgSec, this.CharacterGhost.CameramanConfig.FocusVelocityAvgSec) / Bike.AVERAGE_DELTA_TIME));
-                velocities = new Helpers.Vector2AverageQueue(maxCount);
-                forwardVectors = new Helpers.Vector2AverageQueue(maxCount);
+                createAverageQueues();
             }
             this.CharacterGhost.SetIsHighlighted(highlighted);
         }
@@ -220,11 +218,16 @@ namespace Zenvelin.SBR2
         {
             if (isHighlighted)
             {
-                int maxCount = Mathf.RoundToInt((Mathf.Max(this.CharacterGhost.CameramanConfig.PositionVelocityAvgSec, this.CharacterGhost.CameramanConfig.FocusVelocityAvgSec) / Bike.AVERAGE_DELTA_TIME));
-                velocities = new Helpers.Vector2AverageQueue(maxCount);
-                forwardVectors = new Helpers.Vector2AverageQueue(maxCount);
+                createAverageQueues();
             }
             awakeGraphics();
+        }
+
+        protected void createAverageQueues()
+        {
+            int maxCount = Mathf.RoundToInt((Mathf.Max(this.CharacterGhost.CameramanConfig.PositionVelocityAvgSec, this.CharacterGhost.CameramanConfig.FocusVelocityAvgSec) / Bike.AVERAGE_DELTA_TIME));
+            velocities = new Helpers.Vector2AverageQueue(maxCount);
+            forwardVectors = new Helpers.Vector2AverageQueue(maxCount);
         }
 
         private void OnDestroy()
