@@ -72,11 +72,11 @@ namespace Zenvelin.Tests
                 Pieces(l).Select(p => p.localPosition));
         }
 
-        static TerrainGenerator Terrain(out Material material)
+        static TerrainGenerator Terrain(out Material material, params Vector3[] outline)
         {
             var t = TerrainGenerator.CreateNewTerrain(new GameObject("Level").transform);
             var spline = t.SpriteShapeController.spline;
-            var outline = new[] { new Vector3(0, 0), new Vector3(20, 0), new Vector3(20, 5), new Vector3(10, 8), new Vector3(0, 5) };
+            if (outline.Length == 0) outline = new[] { new Vector3(0, 0), new Vector3(20, 0), new Vector3(20, 5), new Vector3(10, 8), new Vector3(0, 5) };
             for (int i = 0; i < outline.Length; i++) spline.InsertPointAt(i, outline[i]);
             t.MetaPoints.SyncWithSpline();
             material = new Material(Shader.Find("Standard"));
@@ -84,15 +84,21 @@ namespace Zenvelin.Tests
             return t;
         }
 
+        static SpriteShapeController Hole(TerrainGenerator t, params Vector3[] outline)
+        {
+            var hole = new GameObject("Hole", typeof(SpriteShapeController), typeof(SpriteShapeMetaPoints)).GetComponent<SpriteShapeController>();
+            hole.transform.SetParent(t.transform);
+            hole.transform.localPosition = new Vector3(5, 2, 0);
+            foreach (var p in outline) hole.spline.InsertPointAt(hole.spline.GetPointCount(), p);
+            hole.GetComponent<SpriteShapeMetaPoints>().SyncWithSpline();
+            return hole;
+        }
+
         [Fact]
         public void GenerateGeometryBuildsGroundFrontsAndColliderFromTheSpline()
         {
             var t = Terrain(out var material);
-            var hole = new GameObject("Hole", typeof(SpriteShapeController), typeof(SpriteShapeMetaPoints)).GetComponent<SpriteShapeController>();
-            hole.transform.SetParent(t.transform);
-            hole.transform.localPosition = new Vector3(5, 2, 0);
-            foreach (var p in new[] { new Vector3(0, 0), new Vector3(0, 1), new Vector3(2, 1), new Vector3(2, 0) }) hole.spline.InsertPointAt(hole.spline.GetPointCount(), p);
-            hole.GetComponent<SpriteShapeMetaPoints>().SyncWithSpline();
+            var hole = Hole(t, new Vector3(0, 0), new Vector3(0, 1), new Vector3(2, 1), new Vector3(2, 0));
             t.CombineMeshes = false;
             t.GenerateGeometry();
 
@@ -128,6 +134,25 @@ namespace Zenvelin.Tests
             Assert.Same(t.CombinedTerrain.transform, combined);
             Assert.Equal(parts, combined.GetComponent<MeshFilter>().sharedMesh.vertexCount);
             Assert.Same(material, combined.GetComponent<MeshRenderer>().sharedMaterial);
+        }
+
+        [Fact]
+        public void GroundIsRaisedByEachOutlinesSlopeBelowTheAngleLimit()
+        {
+            // An open outline starting up an 84 degree wall; a closed hole whose start slopes 63 degrees
+            // (from its last point to its second) and its last point 27 (from its third to its first).
+            var t = Terrain(out _, new Vector3(0, 0), new Vector3(0.5f, 5), new Vector3(20, 5), new Vector3(20, 0));
+            t.SpriteShapeController.spline.isOpenEnded = true;
+            Hole(t, new Vector3(0, 0), new Vector3(0, 2), new Vector3(4, 2), new Vector3(1, 0));
+            t.OffsetTop = 2f;
+            t.CombineMeshes = false;
+            t.GenerateGeometry();
+
+            // Vertex 4i of a ground strip is point i raised by its offset; at or above the 50 degree limit none.
+            float Raised(int segment, int point) => t.GroundSegments[segment].MeshFilter.sharedMesh.vertices[4 * point].y;
+            Assert.Equal(0f, Raised(0, 0), 4);
+            Assert.Equal(2f, Raised(1, 0), 4);
+            Assert.Equal(2f + 2f * (1f - Mathf.Atan2(2, 4) * Mathf.Rad2Deg / 90f), Raised(1, 3), 4);
         }
 
         [Fact]

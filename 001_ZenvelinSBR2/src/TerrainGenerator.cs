@@ -275,21 +275,21 @@ namespace Zenvelin.SBR2
             float offsetTop = 0;
 
             // Calc u for p2
-            if (spriteShapeController.spline.isOpenEnded)
+            if (controller.spline.isOpenEnded)
             {
                 // On an open spline the first point has no predecessor, so its slope is taken from
                 // the first two points. On a closed spline the last point stands in as the
                 // predecessor.
                 slopeAngle = Utils.AngleX(colliderPoints[0], colliderPoints[1]);
                 // The offset shrinks linearly with slope. Example: OffsetTop 2 at 45 degrees gives
-                // 2 * (1 - 45/90) = 1, and at 90 degrees it gives 0. The start point is not
-                // checked against OffsetTopAngleLimit, unlike the points below.
-                offsetTop = OffsetTop * (1f - slopeAngle / 90f);
+                // 2 * (1 - 45/90) = 1, and at 90 degrees it gives 0. Like the points below, the
+                // start point gets none at or above OffsetTopAngleLimit.
+                offsetTop = slopeAngle < OffsetTopAngleLimit ? OffsetTop * (1f - slopeAngle / 90f) : 0f;
             }
             else
             {
                 slopeAngle = Utils.AngleX(colliderPoints.Last(), colliderPoints[1]);
-                offsetTop = OffsetTop * (1f - slopeAngle / 90f);
+                offsetTop = slopeAngle < OffsetTopAngleLimit ? OffsetTop * (1f - slopeAngle / 90f) : 0f;
             }
             metaVertices.Add(new MetaVertex(metaPoints[metaPointIndex], metaPoints[metaPointIndexB], colliderPoints[0], slopeAngle, offsetTop));
             for (int i = 1; i < colliderPoints.Count; i++)
@@ -310,7 +310,7 @@ namespace Zenvelin.SBR2
                         offsetTop = OffsetTop * (1f - slopeAngle / 90f);
                     }
                 }
-                else if(!spriteShapeController.spline.isOpenEnded)
+                else if(!controller.spline.isOpenEnded)
                 {
                     slopeAngle = Utils.AngleX(colliderPoints[i - 1], colliderPoints[0]);
                     if (slopeAngle < OffsetTopAngleLimit)
