@@ -186,6 +186,19 @@ namespace Zenvelin.Tests
                 Enumerable.Range(0, 6).Select(i => foliage.Trees.GetChild(i).GetComponent<MeshRenderer>().enabled));
             foliage.ChangeQualityLevel(3);
             Assert.All(Enumerable.Range(0, 6), i => Assert.True(foliage.Trees.GetChild(i).GetComponent<MeshRenderer>().enabled));
+
+            // Grass over 10..12: the front row steps by 3 to 13, the back row by 1 to 11 and 12. Each row
+            // reads GrassCurve at its own cursor, so only the back row's two steps cast a ray.
+            int rays = 0;
+            Application.logMessageReceived += (text, stack, type) => { if (text.Contains("IntersectRayMesh")) rays++; };
+            foliage.GrassStartGenX = 50f;
+            foliage.GrassEndGenX = 60f;
+            foliage.Settings.GrassDensityFront = -0.75f;
+            foliage.Settings.GrassDensityBack = 0f;
+            foliage.Settings.GrassFallOfCurve = new AnimationCurve(new Keyframe(0f, 1f));
+            foliage.GrassCurve = new AnimationCurve(new Keyframe(0.52f, 0f), new Keyframe(0.54f, 1f), new Keyframe(0.61f, 1f), new Keyframe(0.63f, 0f));
+            foliage.GenerateGrass();
+            Assert.Equal(2, rays);
         }
 
         [Fact]

@@ -744,9 +744,7 @@ namespace Zenvelin.SBR2
                     isFront = false;
                     origin = new Vector3(currentXBack + Random.Range(-stepXBack * 0.4f, stepXBack * 0.4f), 1300, MeshRenderer.transform.position.z + TrackWidth * Settings.GrassTrackWidth + Random.Range(0, BackBulgeWidth * Settings.GrassTerrainDepthLimitBack));
                     currentXBack += stepXBack;
-                    // Here currentF follows the front cursor even on a back step, so back grass
-                    // uses GrassCurve at the front row's position.
-                    currentF = (currentXFront - allMinX) / width;
+                    currentF = (currentXBack - allMinX) / width;
                 }
 
                 // Distance from the track centre line, divided by the allowed depth on that side,
