@@ -60,31 +60,48 @@ namespace Zenvelin.Tests
             Assert.False(UtilsDoTween.IsActive(seq));
         }
 
-        [Fact]
-        public void AnimationGroupPlaysWhenTheTweensExistAndReportsCompletion()
+        static DOTweenAnimation Mover(GameObject root, string name, float duration)
         {
-            var root = new GameObject("group");
-            var child = new GameObject("child");
+            var child = new GameObject(name);
             child.SetActive(false);
             var anim = child.AddComponent<DOTweenAnimation>();
             anim.animationType = DOTweenAnimation.AnimationType.LocalMove;
             anim.endValueV3 = new Vector3(0f, 3f, 0f);
-            anim.duration = 0.5f;
+            anim.duration = duration;
             anim.autoPlay = false;
             anim.autoKill = false;
             child.transform.SetParent(root.transform);
             child.SetActive(true);
+            return anim;
+        }
+
+        [Fact]
+        public void AnimationGroupPlaysWhenTheTweensExistAndReportsCompletion()
+        {
+            var root = new GameObject("group");
+            var quick = Mover(root, "quick", 0.2f);
+            Mover(root, "slow", 0.5f);
+            var hidden = Mover(root, "hidden", 1f);
+            hidden.gameObject.SetActive(false);
             var group = root.AddComponent<DOTweenAnimationGroup>();
             int completed = 0;
             group.OnComplete = () => completed++;
+            // The hidden member is not played, so it is not waited on either; forced, it is.
             group.Play();
             Assert.True(EngineLoop.RunUntil(() => completed == 1, 3f));
             Assert.True(group.HasCompleted());
+            group.Play(playIfDisabled: true);
+            Assert.True(EngineLoop.RunUntil(() => completed == 2, 3f));
+            Assert.True(hidden.tween.IsComplete());
 
+            // Killed mid-play, the group is stopped before its handler plays it again; the finished
+            // quick tween then keeps running.
             group.Play();
-            EngineLoop.Frame();
+            EngineLoop.RunFor(0.3f);
+            group.OnComplete = () => { completed++; group.Play(); };
             group.Kill(triggerOnCompleteIfPlaying: true);
-            Assert.Equal(2, completed);
+            Assert.Equal(3, completed);
+            Assert.True(quick.tween != null && quick.tween.IsPlaying());
         }
     }
 }

@@ -58,6 +58,7 @@ namespace Zenvelin.Helpers.DoTween
         protected bool playRequestedBeforeFirstFrameEnd;
         
         protected bool isPlaying;
+        protected bool playingIfDisabled;
         public void LateUpdate()
         {
             // Completion is polled here instead of through tween callbacks, so OnComplete fires at
@@ -119,13 +120,14 @@ namespace Zenvelin.Helpers.DoTween
                 }
 
                 isPlaying = true;
+                playingIfDisabled = playIfDisabled;
                 
                 foreach (var anim in Animations)
                 {
                     if (anim != null)
                     {
-                        // Inactive objects are skipped unless forced, and HasCompleted still waits
-                        // on their tweens.
+                        // Inactive objects are skipped unless forced, and HasCompleted skips them
+                        // too.
                         if (playIfDisabled || anim.gameObject.activeInHierarchy)
                         {
                             anim.DORestart();
@@ -137,13 +139,9 @@ namespace Zenvelin.Helpers.DoTween
 
         public void Kill(bool triggerOnCompleteIfPlaying = false)
         {
-            // OnComplete is invoked before isPlaying is cleared, so a handler that calls Play
-            // again is then stopped by the line below.
-            if (isPlaying & triggerOnCompleteIfPlaying)
-            {
-                OnComplete?.Invoke();
-            }
-
+            // The group is stopped before OnComplete is invoked, so a handler that calls Play
+            // again keeps running.
+            var complete = isPlaying & triggerOnCompleteIfPlaying;
             isPlaying = false;
 
             if (Animations != null && Animations.Count > 0)
@@ -158,6 +156,11 @@ namespace Zenvelin.Helpers.DoTween
                     }
                 }
             }
+
+            if (complete)
+            {
+                OnComplete?.Invoke();
+            }
         }
 
         public bool HasCompleted()
@@ -166,7 +169,7 @@ namespace Zenvelin.Helpers.DoTween
             {
                 foreach (var anim in Animations)
                 {
-                    if (anim != null)
+                    if (anim != null && (playingIfDisabled || anim.gameObject.activeInHierarchy))
                     {
                         // A missing, unfinished or killed tween counts as not complete; an empty
                         // or null list counts as complete.
