@@ -128,6 +128,15 @@ namespace Zenvelin.Tests
             Assert.False(saveGame.CanTopUpResources(new ResourceBundle(coins: 2000)) || saveGame.ExchangeResources(new ResourceBundle(coins: 1000)));
             Assert.Equal(32, saveGame.GetResource(Resource.Gem));
 
+            // Paid in coins (a key is 10), the coins are checked and spent, whatever the gems.
+            saveGame.SetResource(Resource.Gem, 0);
+            Assert.True(saveGame.CanExchangeResource(Resource.Key, 1, Resource.Coin));
+            Assert.True(saveGame.TopUpResources(new ResourceBundle(keys: 13), Resource.Coin) && saveGame.ExchangeResources(new ResourceBundle(keys: 2), Resource.Coin));
+            Assert.Equal((0, 660, 15), (saveGame.GetResource(Resource.Gem), saveGame.GetResource(Resource.Coin), saveGame.GetResource(Resource.Key)));
+            saveGame.SetResource(Resource.Gem, 32);
+            saveGame.SetResource(Resource.Coin, 0);
+            Assert.False(saveGame.CanExchangeResource(Resource.Key, 1, Resource.Coin));
+
             var bundle = new ResourceBundle(xp: 3, coins: 40, gems: 1);
             Assert.Equal(3, bundle.GetTotalValueInResRounded(Resource.Gem)); // 0.03 + 2 + 1
             bundle.Multiply(0.5f);                                           // rounded up

@@ -831,7 +831,7 @@ namespace Zenvelin.SBR2
         {
             // The whole bundle is priced in one step before anything is paid. Each entry is then
             // exchanged separately, and every one of them rechecks its own price.
-            if (CanExchangeResources(resources))
+            if (CanExchangeResources(resources, paymentResource))
             {
                 foreach (var kv in resources.Resources)
                 {
@@ -854,9 +854,7 @@ namespace Zenvelin.SBR2
         /// <param name="paymentResource">The resource that is used for paying. Default is gems.</param>
         public bool TopUpResources(ResourceBundle resources, Resource paymentResource = Resource.Gem)
         {
-            // CanTopUpResources is called without paymentResource, so the affordability check
-            // always prices in Gem.
-            if (CanTopUpResources(resources))
+            if (CanTopUpResources(resources, paymentResource))
             {
                 foreach (var kv in resources.Resources)
                 {
@@ -924,10 +922,8 @@ namespace Zenvelin.SBR2
             if (Resources == null || Resources.Count == 0 || amount < 0)
                 return false;
 
-            // The price is checked against Gem even when paymentResource is something else,
-            // whereas ExchangeResource deducts from paymentResource.
             int exchangeValue = Config.ConvertResourceRounded(amount, resource, paymentResource);
-            return HasResource(Resource.Gem, exchangeValue);
+            return HasResource(paymentResource, exchangeValue);
         }
 
         public bool CanExchangeResources(ResourceBundle resources, Resource paymentResource = Resource.Gem)
