@@ -39,7 +39,7 @@ namespace Zenvelin.Tests
             var rewards = Game().Rewards;
             SaveGame.UnlockLevel(2, 1, 1);
             Data.DailyReward.Progress = RuntimeData.DailyRewardProgressGoal - 1;
-            int keys = SaveGame.GetResource(Resource.Key), coins = SaveGame.GetResource(Resource.Coin), items = Data.Inventory.CountItems(), epics = Data.Inventory.CountItemsOfQuality(ItemQuality.Epic);
+            int keys = SaveGame.GetResource(Resource.Key), coins = SaveGame.GetResource(Resource.Coin), items = Data.Inventory.CountItems(), epics = Data.Inventory.CountItemsOfQuality(ItemQuality.Epic), rockets = SaveGame.GetConsumeableCount(Mechanic.RocketsFullAtStart);
             var factory = ItemFactory.Instance;
             var chest = new RewardBundle(new ItemReward(factory.CreateItem(Mechanic.Glider, ItemQuality.Rare, 1, 1, 1, false)), null,
                 new ResourceBundle(xp: 120, coins: 300, gems: 10), new MapReward(factory.CreateItem(Mechanic.Map, ItemQuality.Common, 1, 1, 2, false)),
@@ -56,11 +56,26 @@ namespace Zenvelin.Tests
             Assert.Equal(keys - 2, SaveGame.GetResource(Resource.Key));        // the double is a copy of the chest, key price and all
             Assert.Equal(coins + 20 + 2 * 300, SaveGame.GetResource(Resource.Coin));
             Assert.Equal(5 + 2 * 120, SaveGame.GetResource(Resource.XP));
+            Assert.Equal(rockets + 2 * 2, SaveGame.GetConsumeableCount(Mechanic.RocketsFullAtStart));
             Assert.Equal(1, SaveGame.GetAbilityPoints(Mechanic.Boost));           // level 2's point
             Assert.Equal(items + 2 + dailyItems, Data.Inventory.CountItems());     // glider, map, daily epic
             Assert.Equal(epics + dailyItems, Data.Inventory.CountItemsOfQuality(ItemQuality.Epic));
             Assert.Equal(0, Data.DailyReward.Progress);
             Assert.True(Data.DailyReward.NeedsMoreTime());
+        }
+
+        [Fact]
+        public void AChestShortOfKeysAsksForTheGemsOfAllItsKeys()
+        {
+            BootFirstStart();
+            SaveGame.SetResource(Resource.Key, 0);
+            SaveGame.SetResource(Resource.Gem, 0);
+            var chest = new RewardBundle(null, null, new ResourceBundle(coins: 100), null, null, 6);   // 6 keys: 3 gems
+            Game().Rewards.ShowLevelReward(new LevelReward(null, chest, true), true, Rewards.PresentAs.Chest);
+            Until(() => Dialog<DialogOutOfKeys>() != null);
+            Do("click ButtonYes");
+            Until(() => Dialog<DialogOutOfGems>() != null);
+            Assert.Equal(Config.ResourceAndAmountToStringWithIcon(Resource.Gem, 3), Dialog<DialogOutOfGems>().MissingTf.text);
         }
 
         [Fact]

@@ -213,9 +213,7 @@ namespace Zenvelin.SBR2
                             }
                             else
                             {
-                                // The shortfall shown is computed for one key, not for all
-                                // required keys.
-                                int missingGems = SaveGameProvider.SaveGame.CalcMissingResourceRounded(Resource.Key, 1, Resource.Gem);
+                                int missingGems = SaveGameProvider.SaveGame.CalcMissingResourceRounded(Resource.Key, reward.RequiredKeys, Resource.Gem);
                                 if (await Main.Instance.OutOfGemsDialog(ct, missingGems))
                                 {
                                     if (SaveGameProvider.SaveGame.CanExchangeResource(Resource.Key, reward.RequiredKeys, Resource.Gem))
@@ -364,6 +362,15 @@ namespace Zenvelin.SBR2
                 foreach (var item in reward.Maps.Maps)
                 {
                     inventory.AddNewItem(item);
+                }
+            }
+
+            // Consumeables
+            if (reward.HasConsumeables())
+            {
+                foreach (var consumeable in reward.Consumeables.Consumeables)
+                {
+                    saveGame.AddToConsumeable(consumeable.Mechanic, consumeable.Amount);
                 }
             }
 
