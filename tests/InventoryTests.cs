@@ -69,6 +69,20 @@ namespace Zenvelin.Tests
         }
 
         [Fact]
+        public void TheTopUpDialogBuysUpToTheWholePriceOfAnUpgrade()
+        {
+            BootToInventory();
+            // The upgrade's 70 shards with 40 held: the top-up buys the other 30 for 3 gems.
+            SaveGame.SetResource(Resource.Shard, 40);
+            Do("click Btn Item 0");
+            Do("click UpgradeBtn");
+            Until(() => Dialog<DialogOutOfResources>() != null);
+            Do("click ButtonYes");
+            Until(() => Dialog<DialogOutOfResources>() == null);
+            Assert.Equal((70, 47), (SaveGame.GetResource(Resource.Shard), SaveGame.GetResource(Resource.Gem)));
+        }
+
+        [Fact]
         public void AnEmptySlotClearsThePreviousItemsPrices()
         {
             BootToInventory();

@@ -264,7 +264,7 @@ namespace Zenvelin.SBR2
             }
             else
             {
-                await Main.Instance.OutOfResourcesDialog(ct, SaveGameProvider.SaveGame.CalcMissingResources(price), DialogOutOfResources.Reason.Unknown);
+                await Main.Instance.OutOfResourcesDialog(ct, price, DialogOutOfResources.Reason.Unknown);
                 UpdateVisuals();
             }
         }
