@@ -69,7 +69,7 @@ namespace Zenvelin.Tests
         }
 
         [Fact]
-        public void TheTopUpDialogBuysUpToTheWholePriceOfAnUpgrade()
+        public void TheTopUpDialogBuysUpToTheWholePriceOfAnUpgradeAndOfAPremiumSlot()
         {
             BootToInventory();
             // The upgrade's 70 shards with 40 held: the top-up buys the other 30 for 3 gems.
@@ -80,6 +80,22 @@ namespace Zenvelin.Tests
             Do("click ButtonYes");
             Until(() => Dialog<DialogOutOfResources>() == null);
             Assert.Equal((70, 47), (SaveGame.GetResource(Resource.Shard), SaveGame.GetResource(Resource.Gem)));
+
+            // Premium: the 50-gem slot costs 1000 coins; with 400 held the top-up buys 600 for 30 gems and the slot unlocks.
+            Config.IsPremium = true;
+            try
+            {
+                SaveGame.SetResource(Resource.Coin, 400);
+                Do("click Btn Slot Bike3");
+                Until(() => Dialog<DialogUnlockSlot>() != null);
+                Do("click ButtonYes");
+                Until(() => Dialog<DialogOutOfResources>() != null);
+                Zenvelin.Player.PlayerHost.Click(Dialog<DialogOutOfResources>().ButtonYes.gameObject);
+                Until(() => Dialog<DialogUnlockSlot>() == null);
+                Assert.True(Inventory.IsSlotUnlocked(SlotCategory.Bike3));
+                Assert.Equal((0, 17), (SaveGame.GetResource(Resource.Coin), SaveGame.GetResource(Resource.Gem)));
+            }
+            finally { Config.IsPremium = false; }
         }
 
         [Fact]

@@ -124,10 +124,7 @@ namespace Zenvelin.SBR2
 							var costInCoins = Config.ConvertResourceRounded(costInGems, Resource.Gem, Resource.Coin);
 							if (!SaveGameProvider.SaveGame.HasResource(Resource.Coin, costInCoins))
 							{
-								// Only the missing amount is requested, for example a cost of 300
-								// with 120 owned asks for 180.
-								var missing = costInCoins - SaveGameProvider.SaveGame.GetResource(Resource.Coin);
-								await Main.Instance.OutOfResourcesDialog(ct, new ResourceBundle(new ResourceAmount(Resource.Coin, missing)), DialogOutOfResources.Reason.Unknown);
+								await Main.Instance.OutOfResourcesDialog(ct, new ResourceBundle(new ResourceAmount(Resource.Coin, costInCoins)), DialogOutOfResources.Reason.Unknown);
 							}
 							// Checked again after the top-up dialog; the resource is removed, the
 							// slot unlocked, then saved locally and uploaded, all in that order.
