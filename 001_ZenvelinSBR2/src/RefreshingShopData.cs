@@ -259,7 +259,7 @@ namespace Zenvelin.SBR2
                     float statisticsPowerAdvantage = Mathf.Max(1, Mathf.Max(0, Config.CalcItemPower(createdItem) - (bestItemWithMechanic == null ? 0 : Config.CalcItemPower(bestItemWithMechanic))) * Config.GetTotalNumOfUpgrades());
                     price.Amount = Mathf.CeilToInt(price.Amount * (statisticsPowerAdvantage));
                 }
-                else if (slotIndex == 0 && createdItem.ItemQuality != ItemQuality.Legendary && price.Resource == Resource.Coin)
+                else if (slotIndex == 0 && createdItem.ItemQuality != ItemQuality.Legendary && price.Resource != Resource.Coin)
                 {
                     price = new ResourceAmount(Resource.Coin, Config.ConvertResourceRounded(price.Amount, price.Resource, Resource.Coin));
                 }
