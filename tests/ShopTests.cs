@@ -89,6 +89,9 @@ namespace Zenvelin.Tests
             Assert.True(Shop.BuyPaint(Mechanic.Paint3, Provider, upload: false));
             Assert.Equal((0, items + 1), (SaveGame.GetResource(Resource.Gem), SaveGame.Inventory.CountItems()));
             Assert.Contains(SaveGame.Inventory.GetItemList(), i => i.Mechanic == Mechanic.Paint3);
+            var saved = ScriptableObject.CreateInstance<SaveGame>();       // and saved at once
+            saved.Load(Provider.FileName);
+            Assert.Equal((0, items + 1), (saved.GetResource(Resource.Gem), new Inventory(saved.InventoryData).CountItems()));
 
             // Ability points: the spread comes back either way, but only paid points are added.
             int points = SaveGame.GetAbilities().Sum(a => a.Points);

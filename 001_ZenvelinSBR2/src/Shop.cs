@@ -271,6 +271,8 @@ namespace Zenvelin.SBR2
                 Item paint = ItemFactory.Instance.CreateItem(config.Mechanic, ItemQuality.Common, 1, 1, 1, false);
                 saveGame.Inventory.AddNewItem(paint);
 
+                saveGameProvider.Persist();
+
                 if (upload)
                 {
                     saveGameProvider.Upload("Paint purchased in the shop.");
