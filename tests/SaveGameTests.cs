@@ -9,6 +9,14 @@ namespace Zenvelin.Tests
     /// <summary>The save game, its wallet, abilities and level progress, and the Config tables they read, through their public calls (no boot).</summary>
     public class SaveGameTests : GameTest
     {
+        /// <summary>A random source that hands out the given draws in turn.</summary>
+        class Draws : System.Random
+        {
+            readonly System.Collections.Generic.Queue<int> draws;
+            public Draws(params int[] draws) { this.draws = new System.Collections.Generic.Queue<int>(draws); }
+            public override int Next(int minValue, int maxValue) => draws.Dequeue();
+        }
+
         static SaveGame Fresh()
         {
             var saveGame = ScriptableObject.CreateInstance<SaveGame>();
@@ -81,6 +89,7 @@ namespace Zenvelin.Tests
             // Boost's tiers cost 0, 1, 2 and 3 points.
             Assert.Equal(new[] { 1, 2, 2, 3, 3, 3, 4 }, Enumerable.Range(0, 7).Select(p => Config.GetPossibleAbilityLevelForPoints(Mechanic.Boost, p)));
             Assert.Equal(0.5f, Config.GetAbilityLevelProgress(Mechanic.Boost, 2));
+            Assert.Equal(1f, Config.GetAbilityLevelProgress(Mechanic.Boost, 7));       // above all tiers: full
             Assert.Equal(1, Config.GetAbilityLevelProgressInPoints(Mechanic.Boost, 2));
             Assert.Equal(5, Config.AbilityLevelToItemLevel(2));
 
@@ -172,6 +181,9 @@ namespace Zenvelin.Tests
             Assert.True(Config.IsLevelAbove(1, 1, -3, 1, 1, 2));            // after level 2 in the catalogue
             Assert.False(Config.IsLevelAbove(1, 1, 2, 1, 1, -3) || Config.IsLevelAbove(1, 2, 1, 1, 2, 1));
             Assert.Equal((1, -1, 0), (Config.CompareLevel(2, 1, 1, 1, 2, 4), Config.CompareLevel(1, 1, 1, 1, 1, 2), Config.CompareLevel(1, 1, -3, 1, 1, 2)));
+
+            var drawn = Config.GetRandomLevelConfig(new Draws(1, 1, 6, 1, 2, 3));   // no level 1-1-6: drawn again
+            Assert.Equal((1, 2, 3), (drawn.Difficulty, drawn.Region, drawn.Level));
         }
 
         [Fact]

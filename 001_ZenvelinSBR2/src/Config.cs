@@ -235,16 +235,17 @@ namespace Zenvelin.SBR2
                 for (int i = 0; i < abilityConfig.UgradePoints.Length; i++)
                 {
                     accumulatedPoints += abilityConfig.UgradePoints[i];
-                    if (accumulatedPoints >= pointsTotal)
+                    // The last tier also takes the points above the sum of all tiers.
+                    if (accumulatedPoints >= pointsTotal || i == abilityConfig.UgradePoints.Length - 1)
                     {
                         // Points gathered inside tier i, counted from the start of that tier.
                         // Example with tiers 0,1,2,3 and 2 points: tier 2 ends at 3 accumulated,
                         // so 2 - 3 + 2 = 1 of 2, giving 0.5.
                         int missingPoints = pointsTotal - accumulatedPoints + abilityConfig.UgradePoints[i];
-                        // Landing exactly on a tier boundary makes the gathered points equal the
-                        // tier cost; this is reported as a full bar, or as an empty bar for the
-                        // next tier when returnOneOnLevelUp is false.
-                        if (missingPoints == abilityConfig.UgradePoints[i])
+                        // Landing exactly on a tier boundary (or beyond the last one) makes the
+                        // gathered points reach the tier cost; this is reported as a full bar, or
+                        // as an empty bar for the next tier when returnOneOnLevelUp is false.
+                        if (missingPoints >= abilityConfig.UgradePoints[i])
                         {
                             if (returnOneOnLevelUp == false)
                             {
@@ -261,8 +262,6 @@ namespace Zenvelin.SBR2
                 }
             }
 
-            // Points above the sum of all tiers never meet the loop condition, so the result stays
-            // 0 and not 1.
             return progress;
         }
 
@@ -879,17 +878,11 @@ namespace Zenvelin.SBR2
 
         public static LevelConfig GetRandomLevelConfig(System.Random rnd)
         {
-            int diff = rnd.Next(1, MaxDifficulty + 1);
-            int region = rnd.Next(1, MaxRegion + 1);
-            int level = rnd.Next(1, MaxLevel + 1);
-
             int tries = 20;
             LevelConfig levelConfig = null;
-            // The coordinates are drawn only once, so every retry looks up the same level. If that
-            // level does not exist, the result is always level 1,1,1.
             while (tries-- > 0 && levelConfig == null)
             {
-                levelConfig = GetLevelConfig(diff, region, level);
+                levelConfig = GetLevelConfig(rnd.Next(1, MaxDifficulty + 1), rnd.Next(1, MaxRegion + 1), rnd.Next(1, MaxLevel + 1));
             }
 
             if (levelConfig == null)
