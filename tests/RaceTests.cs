@@ -48,6 +48,12 @@ namespace Zenvelin.Tests
             Release(Zenvelin.SBR2.Game.KeySpeedRight);
             Assert.DoesNotContain(Mechanic.SpeedRight, Active());
             Assert.DoesNotContain(Mechanic.TiltBackward, Active());
+            // In the air the released tilt fades with its ramp; then the no-tilt drag stops the spin and no torque is added.
+            Host.Wait(0.5f);
+            float torque = Bike.BikeBody.totalTorque;
+            EngineLoop.Frames(3, Time.fixedDeltaTime);
+            Assert.Equal(120f, Bike.BikeBody.angularDrag);
+            Assert.Equal(torque, Bike.BikeBody.totalTorque);
 
             Do("touch Trigger");
             Assert.True(Named("Checkpoint").transform.Find("On").gameObject.activeSelf);

@@ -1852,6 +1852,8 @@ namespace Zenvelin.SBR2
         protected void updateInput()
         {
             tiltInAirASR.Update();
+            if (tiltDirection == 0)
+                updateNextTorque();
         }
 
         /// <summary>
