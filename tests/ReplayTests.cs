@@ -55,6 +55,15 @@ namespace Zenvelin.Tests
             Bike.transform.position = ghost.transform.position + new Vector3(3f, 0f, 0f);
             EngineLoop.Frame();
             Assert.Equal(0.4f, ghost.Visibility, 3);
+
+            // A colour volume over the ghost tints it without an error over the race.
+            var volume = new GameObject("ColorVolume").AddComponent<Zenvelin.Helpers.ColorVolume.ColorVolume>();
+            volume.transform.SetParent(Named("Level").transform, false);
+            volume.transform.position = ghost.transform.position;
+            volume.Color = Color.red;
+            Host.Wait(0.2f);
+            Assert.NotEqual(ghost.DefaultColor, ghost.Color);
+            Assert.False(Host.Main.LoadingScreen.IsShowingError);
         }
 
         [Fact]

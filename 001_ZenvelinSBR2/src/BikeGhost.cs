@@ -35,12 +35,11 @@ namespace Zenvelin.SBR2
         protected float visibility;
 
         /// <summary>
-        /// Requires a spawned glider instance. The tint is skipped while the glider object is
-        /// switched off.
+        /// The tint is skipped while no glider is spawned or the glider object is switched off.
         /// </summary>
         public void gliderOnColorVolumeColorChanged(Color oldColor, Color newColor, float transitionProgress, bool isInyAnyVolume)
         {
-            if (gliderCurrentInstance.gameObject.activeSelf)
+            if (gliderCurrentInstance != null && gliderCurrentInstance.gameObject.activeSelf)
             {
                 // The tint stays during a transition and returns to the default colour only once
                 // the transition is almost done outside every volume.
