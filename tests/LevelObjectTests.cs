@@ -90,6 +90,10 @@ namespace Zenvelin.Tests
             area.Trigger2D.SendMessage("OnTriggerEnter2D", BikeBody);
             Host.Wait(0.1f);
             Assert.Equal(0.5f, Time.timeScale);
+            // One of the bike's wheels leaving, which holds no receiver, does not end it.
+            area.Trigger2D.SendMessage("OnTriggerExit2D", Bike.FrontWheel.AddComponent<CircleCollider2D>());
+            Host.Wait(0.1f);
+            Assert.Equal(0.5f, Time.timeScale);
             area.Trigger2D.SendMessage("OnTriggerExit2D", BikeBody);
             Host.Wait(0.1f);
             Assert.Equal(1f, Time.timeScale);

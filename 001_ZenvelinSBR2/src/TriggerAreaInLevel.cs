@@ -143,11 +143,13 @@ public class TriggerAreaInLevel : MonoBehaviour, ITrigger2DReceiver
 
     public void OnCustomTriggerExit2D(Trigger2D trigger, Collider2D other)
     {
-        // Any object on a matching layer sets this, even one without a receiver, and Update then
-        // drops the tracked receiver.
+        // Only the tracked receiver leaving sets this; Update then drops it.
         if ((triggerLayers.value & (1 << other.gameObject.layer)) != 0) // test if "other" object is in the layer mask
         {
-            dynamicReceiverLeft = true;
+            Utils.GetScriptsWithInterfaceNonAlloc<ITriggerAreaInLevelReceiver>(ref tmpValidReceivers, other.gameObject);
+            if (tmpValidReceivers.Contains(dynamicReceiver))
+                dynamicReceiverLeft = true;
+            tmpValidReceivers.Clear();
         }
     }
 
