@@ -126,11 +126,16 @@ namespace Zenvelin.Tests
             rewinders.transform.SetParent(Named("Level").transform, false);
             var pickup = new GameObject("Pickup").AddComponent<PickupInLevel>();
             pickup.transform.SetParent(rewinders.transform, false);
+            var collect = Trigger<TriggerInLevel>(pickup, "CollectTrigger");
+            collect.ReceiversInLevel = new[] { pickup.gameObject };
+            var area = Trigger<TriggerAreaInLevel>(rewinders, "AreaTrigger");
 
             Race();
             Host.Wait(0.5f);
             Bike.transform.position = new Vector3(20f, 1f, 0f);
-            pickup.gameObject.SetActive(false);
+            Do("touch CollectTrigger");
+            Assert.False(pickup.gameObject.activeSelf);
+            area.Trigger2D.gameObject.SetActive(false);
             Host.Wait(0.5f);
             Input.SimulateKeyDown(Zenvelin.SBR2.Game.KeyAction2);
             EngineLoop.Frame();
@@ -139,6 +144,7 @@ namespace Zenvelin.Tests
             Host.Wait(0.7f);
             Assert.Equal(new Vector3(0f, 1f, 0f), Bike.transform.position);
             Assert.True(pickup.gameObject.activeSelf);
+            Assert.True(area.Trigger2D.gameObject.activeSelf);
             Input.SimulateKeyUp(Zenvelin.SBR2.Game.KeyAction2);
             EngineLoop.Frame();
             Assert.False(Bike.TimeMachineIsActive);
@@ -146,6 +152,23 @@ namespace Zenvelin.Tests
             Assert.Equal(GameState.Racing, State);
             float time = float.Parse(Named("RaceTimeTf").GetComponent<TMPro.TMP_Text>().text, System.Globalization.CultureInfo.InvariantCulture);
             Assert.InRange(time, 0.1f, 0.5f);
+        }
+
+        /// <summary>A level trigger under parent with its collider child named name, as a level scene holds it.</summary>
+        static T Trigger<T>(Component parent, string name) where T : Component
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            go.transform.SetParent(parent.transform, false);
+            var trigger2D = new GameObject(name).AddComponent<Zenvelin.Helpers.Trigger2D>();
+            trigger2D.gameObject.AddComponent<BoxCollider2D>();
+            trigger2D.transform.SetParent(go.transform, false);
+            var t = go.AddComponent<T>();
+            if (t is TriggerInLevel tl) tl.Trigger2D = trigger2D;
+            if (t is TriggerAreaInLevel ta) ta.Trigger2D = trigger2D;
+            SerializedDefaults.Fill(t, go);
+            go.SetActive(true);
+            return t;
         }
     }
 }

@@ -6,7 +6,7 @@ using Zenvelin.Helpers;
 /// Physics callbacks only set flags. Update turns them into at most one enter and one exit per
 /// frame, enter first, so both fire when an object enters and leaves within one frame.
 /// </summary>
-public class TriggerAreaInLevel : MonoBehaviour, ITrigger2DReceiver
+public class TriggerAreaInLevel : MonoBehaviour, ITrigger2DReceiver, Zenvelin.IRewindable
 {
     public Trigger2D Trigger2D;
 
