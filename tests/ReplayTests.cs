@@ -152,6 +152,9 @@ namespace Zenvelin.Tests
             Assert.Equal(GameState.Racing, State);
             float time = float.Parse(Named("RaceTimeTf").GetComponent<TMPro.TMP_Text>().text, System.Globalization.CultureInfo.InvariantCulture);
             Assert.InRange(time, 0.1f, 0.5f);
+            // The rewound pickup is collected again.
+            Do("touch CollectTrigger");
+            Assert.False(pickup.gameObject.activeSelf);
         }
 
         /// <summary>A level trigger under parent with its collider child named name, as a level scene holds it.</summary>

@@ -9,7 +9,7 @@ using TMPro;
 namespace Zenvelin.SBR2
 {
 
-    public class TriggerInLevel : MonoBehaviour, ITrigger2DReceiver
+    public class TriggerInLevel : MonoBehaviour, ITrigger2DReceiver, IRewindable
     {
         public enum TriggerKey
         {
