@@ -62,6 +62,18 @@ namespace Zenvelin.Tests
             Host.Wait(1.1f);
             Assert.Equal(Bike.transform.position, pickup.transform.position);
 
+            // A timed trigger that may fire only while racing: its time runs out in the pause, it fires once the race goes on.
+            collect.TriggerEvenIfGameOver = false;
+            collect.Trigger2D.SendMessage("OnTriggerEnter2D", BikeBody);
+            Do("key Escape");
+            Until(() => Dialog<UiGamePause>() != null);
+            Host.Wait(0.7f);
+            Assert.True(pickup.gameObject.activeSelf);
+            Do("key Escape");
+            Until(() => Game().IsRacing);
+            Host.Wait(0.1f);
+            Assert.False(pickup.gameObject.activeSelf);
+
             // A level key the bike forwards to the game: the jump unlocks.
             Assert.False(Bike.ItemJumpEnabled);
             var unlock = Trigger<TriggerInLevel>("JumpUnlock");

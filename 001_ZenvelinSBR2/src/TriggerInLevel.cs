@@ -231,20 +231,15 @@ namespace Zenvelin.SBR2
 
         protected void Trigger()
         {
-            if (!triggered)
+            // Outside racing with TriggerEvenIfGameOver off it waits, unused, until racing again.
+            if (!triggered && (TriggerEvenIfGameOver || game.IsRacing))
             {
                 triggered = true;
-                
-                // triggered is set before this check, so a trigger that fires outside racing with
-                // TriggerEvenIfGameOver off is used up without running OnTrigger, unless
-                // TriggerOnce is false.
-                if (TriggerEvenIfGameOver || game.IsRacing)
-                {
-                    if(TriggerOnce == true)
-                        Trigger2D.gameObject.SetActive(false);
 
-                    OnTrigger();
-                }
+                if(TriggerOnce == true)
+                    Trigger2D.gameObject.SetActive(false);
+
+                OnTrigger();
 
                 dynamicReceiver = null;
 
