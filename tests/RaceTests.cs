@@ -139,9 +139,17 @@ namespace Zenvelin.Tests
             Assert.Equal(50f, Bike.transform.position.x);
             Assert.NotEqual("0.00", Named("RaceTimeTf").GetComponent<TMPro.TMP_Text>().text);
 
-            // Back pauses the race (the clock stands), back again resumes it.
+            // Racing, the clock is redrawn every second frame; back pauses the race (the clock stands), back again resumes it.
             Hold(Zenvelin.SBR2.Game.KeySpeedRight);
             Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
+            string last = Text("RaceTimeTf");
+            int redraws = 0;
+            for (int i = 0; i < 12; i++, last = Text("RaceTimeTf"))
+            {
+                EngineLoop.Frame();
+                if (Text("RaceTimeTf") != last) redraws++;
+            }
+            Assert.Equal(6, redraws);
             Do("key Escape");
             Until(() => Shown<UiGamePause>());
             string time = Named("RaceTimeTf").GetComponent<TMPro.TMP_Text>().text;

@@ -93,8 +93,7 @@ namespace Zenvelin.SBR2
         }
 
         /// <summary>
-        /// With 2, the time text is rebuilt on every third limited call, since the counter must
-        /// pass 2 before it resets.
+        /// With 2, the time text is rebuilt on every second limited call.
         /// </summary>
         protected int updateTimeEveryNthFrame = 2; // update the time only every nth frame to avoid too much text component rebuilding
         protected int updateTimeEveryNthFrameCounter = 0;
@@ -237,8 +236,8 @@ namespace Zenvelin.SBR2
         public void SetTime(float timeInSec, bool limitUpdateFrequency = false)
         {
             // Unlimited calls always update and reset the counter; limited calls update only when
-            // the post-incremented counter had already reached the threshold.
-            if (!limitUpdateFrequency || updateTimeEveryNthFrameCounter++ >= updateTimeEveryNthFrame)
+            // the incremented counter reaches the threshold.
+            if (!limitUpdateFrequency || ++updateTimeEveryNthFrameCounter >= updateTimeEveryNthFrame)
             {
                 updateTimeEveryNthFrameCounter = 0;
 
