@@ -98,7 +98,7 @@ namespace Zenvelin.Tests
         }
 
         [Fact]
-        public void TheServersNameWinsAndAnAnchorTheServerDoesNotKnowIsRegisteredAgainWithTheSameIdAndKey()
+        public void TheServersNameWinsAnAnchorTheServerDoesNotKnowIsRegisteredAgainWithTheSameIdAndKeyAndAFailedNameLookupChangesNeither()
         {
             var first = Serve();
             BootFirstStart("Rider One");
@@ -118,6 +118,19 @@ namespace Zenvelin.Tests
             Assert.Equal(key, Anchor.PlayerKey);
             Assert.Contains("\"name\":\"Renamed\"", second.Answer(Endpoints.PlayerNameGet, new Dictionary<string, string> { { "uniqueId", id } }));
             Assert.Equal("Renamed", SaveGame.Name);
+
+            // A name lookup the server fails (HTTP 500) is no unknown anchor: nothing is registered and the server's name stays.
+            second.Answer(Endpoints.PlayerNameSet, new Dictionary<string, string> { { "uniqueId", id }, { "playerKey", key }, { "name", "Server Name" } });
+            using (var relay = new Relay(second, (path, p) => path != Endpoints.PlayerNameGet))
+            {
+                Environment.SetEnvironmentVariable("SBR2_SERVER_URL", relay.Url);
+                Reboot();
+                UntilReady();
+                Assert.Contains(Endpoints.PlayerNameGet, relay.Calls);
+                Assert.DoesNotContain(Endpoints.PlayerNew, relay.Calls);
+                Assert.Equal(id, Anchor.UniqueId);
+                Assert.Contains("\"name\":\"Server Name\"", second.Answer(Endpoints.PlayerNameGet, new Dictionary<string, string> { { "uniqueId", id } }));
+            }
         }
 
         [Fact]
@@ -159,7 +172,7 @@ namespace Zenvelin.Tests
         {
             var server = Serve();
             BootFirstStart();
-            using (var relay = new OldVersionRelay(server))
+            using (var relay = new Relay(server, (path, p) => { if (path.Contains("savegame")) p["version"] = "0.9"; return true; }))
             {
                 Environment.SetEnvironmentVariable("SBR2_SERVER_URL", relay.Url);
                 Reboot();
@@ -365,13 +378,14 @@ namespace Zenvelin.Tests
             Assert.Equal(Config.MaxRechargingKeys + 5, SaveGame.GetResource(Resource.Key));
         }
 
-        /// <summary>Passes the game's calls on to a server stand-in as from a game too old for the save game calls.</summary>
-        sealed class OldVersionRelay : IDisposable
+        /// <summary>Passes the game's calls on to a server stand-in; pass may change a call's parameters or refuse it with HTTP 500.</summary>
+        sealed class Relay : IDisposable
         {
             readonly System.Net.HttpListener listener = new System.Net.HttpListener();
             public readonly string Url;
+            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Calls = new System.Collections.Concurrent.ConcurrentQueue<string>();
 
-            public OldVersionRelay(GameServerStub server)
+            public Relay(GameServerStub server, Func<string, Dictionary<string, string>, bool> pass)
             {
                 var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
                 probe.Start();
@@ -387,9 +401,14 @@ namespace Zenvelin.Tests
                         try { ctx = listener.GetContext(); } catch (Exception) { return; }
                         var p = new StreamReader(ctx.Request.InputStream).ReadToEnd().Split('&').Select(kv => kv.Split('='))
                             .ToDictionary(kv => System.Net.WebUtility.UrlDecode(kv[0]), kv => kv.Length > 1 ? System.Net.WebUtility.UrlDecode(kv[1]) : "");
-                        if (ctx.Request.Url.AbsolutePath.Contains("savegame")) p["version"] = "0.9";
-                        byte[] body = System.Text.Encoding.UTF8.GetBytes(server.Answer(ctx.Request.Url.AbsolutePath, p));
-                        ctx.Response.OutputStream.Write(body, 0, body.Length);
+                        string path = ctx.Request.Url.AbsolutePath.Trim('/');
+                        Calls.Enqueue(path);
+                        if (pass(path, p))
+                        {
+                            byte[] body = System.Text.Encoding.UTF8.GetBytes(server.Answer(path, p));
+                            ctx.Response.OutputStream.Write(body, 0, body.Length);
+                        }
+                        else ctx.Response.StatusCode = 500;
                         ctx.Response.Close();
                     }
                 });

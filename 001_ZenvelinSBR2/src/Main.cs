@@ -912,11 +912,11 @@ namespace Zenvelin.SBR2
             if (ct.IsCancellationRequested)
                 return null;
 
-            // The result starts as invalid. Only a success or an "invalidPlayerKey" error changes
-            // it, so any other failure (network, server) also counts as an invalid anchor.
+            // The result starts as valid. Only an "invalidPlayerKey" error marks the anchor
+            // invalid; any other failure (network, server) leaves it alone.
             var requestResult = new UserAnchorValidationResult();
             requestResult.Data = null;
-            requestResult.AnchorIsInvalid = true;
+            requestResult.AnchorIsInvalid = false;
 
             var request = ServerAPI.Instance.PlayerNameGet(uniqueId, playerKey);
             await request.WaitUntilFinishedOrCancelled(ct);
