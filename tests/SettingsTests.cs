@@ -144,8 +144,9 @@ namespace Zenvelin.Tests
             Host.Wait(0.7f);
             Assert.Equal(KeyCode.Space, save.KeyboardAction0);
 
-            // Escape and the cancel button leave the binding as it was.
+            // Escape and the cancel button leave the binding as it was; the overlay opens without the last warning.
             Do("click Btn Key TiltRight");
+            Assert.False(overlay.KeyAlreadyInUseMsg.activeSelf);
             Do("key Escape");
             Assert.False(overlay.IsActive());
             Do("click Btn Key TiltRight");

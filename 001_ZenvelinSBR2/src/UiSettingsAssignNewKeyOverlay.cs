@@ -48,6 +48,7 @@ namespace Zenvelin.SBR2
             this.alreadyAssignedKeys = assignedKeys;
 
             this.pressing = false;
+            this.KeyAlreadyInUseMsg.SetActive(false);
             this.onKeyPressed = onKeyPressed;
             this.ignoreFirstKeyPress = ignoreFirstKeyPress;
             this.SetActiveAndInput(true);
