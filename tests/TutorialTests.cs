@@ -97,7 +97,8 @@ namespace Zenvelin.Tests
             Assert.Contains(Mechanic.TiltForward, Active());
             Input.SimulateKeyUp(Zenvelin.SBR2.Game.KeyTiltLeft);
 
-            // The boost hint with an empty tank says so and closes on the boost key, boosting nothing.
+            // The boost hint with an empty tank says so and closes on the boost key (here bound to '@'), boosting nothing.
+            SerializedDefaults.SharedAsset<SaveGameProvider>().SaveGame.KeyboardAction0 = KeyCode.At;
             var boostKey = UtilsGameInput.GetKeyForMechanic(Mechanic.Boost, Inventory);
             tutorial.HighlightBoosterKeyTrigger2.SendMessage("OnTriggerEnter2D", body);
             Until(() => State == Zenvelin.SBR2.Game.GameState.Pause && hint.gameObject.activeSelf);
@@ -112,7 +113,7 @@ namespace Zenvelin.Tests
             Bike.AddBoosterFuel(1f);
             tutorial.HighlightBoosterKeyTrigger2.SendMessage("OnTriggerEnter2D", body);
             Until(() => State == Zenvelin.SBR2.Game.GameState.Pause && hint.gameObject.activeSelf);
-            Assert.Contains(boostKey.ToString(), hint.TextTf.text);
+            Assert.Equal("Press @ to boost!", hint.TextTf.text);
             Host.Wait(0.5f);
             Input.SimulateKeyDown(boostKey);
             EngineLoop.Frame();

@@ -531,7 +531,7 @@ namespace Zenvelin.SBR2
 				case KeyCode.Equals: return "=";
 				case KeyCode.Greater: return ">";
 				case KeyCode.Question: return "?";
-				case KeyCode.At: return "Alt";
+				case KeyCode.At: return "@";
 				case KeyCode.LeftBracket: return "[";
 				case KeyCode.Backslash: return "\\";
 				case KeyCode.RightBracket: return "]";
