@@ -167,7 +167,7 @@ namespace Zenvelin.Tests
         }
 
         [Fact]
-        public void TouchPageSwitchesHandSchemesAndSavesACustomLayoutIntoThePreview()
+        public void TouchPageSwitchesHandSchemesSavesACustomLayoutIntoThePreviewAndResetsIt()
         {
             OpenSettings();
             Input.SimulateTouches(new Touch { position = Vector2.one, phase = TouchPhase.Began });
@@ -200,6 +200,13 @@ namespace Zenvelin.Tests
             Assert.True(page.CustomCtn.activeSelf);
             var preview = page.CustomTouchPreview.SpeedLeft;
             Assert.True(preview.transform.localScale.x > 0f && preview.transform.localScale.x <= 1f);
+
+            // Reset puts the default layout back instead of saving the dragged one.
+            Do("click Btn Main Touch Custom Controls");
+            page.AssignCustomTouchUi.SpeedLeft.SetRectData(new Vector4(50f, 60f, 300f, 150f));
+            Do("click Btn Reset");
+            Assert.False(page.AssignCustomTouchUi.IsActive());
+            Assert.Equal(Vector4.zero, save.TouchSpeedLeft);
         }
 
         [Fact]

@@ -10,7 +10,7 @@ namespace Zenvelin.SBR2
 {
     /// <summary>
     /// Modal overlay where the player drags the seven touch controls into place; Show opens it and
-    /// the Confirm or Reset button saves the layout and closes it.
+    /// the Confirm button saves the layout, the Reset button the default one, and both close it.
     /// </summary>
     public class UiSettingsAssignCustomTouch : UiBaseForMatrix<UiStack>
     {
@@ -85,14 +85,7 @@ namespace Zenvelin.SBR2
 
                 if (target.name.Contains("Reset"))
                 {
-                    // This branch saves the current draggable rects exactly like Confirm.
-                    this.SaveGameProvider.SaveGame.TouchSpeedLeft = this.SpeedLeft.GetRectData();
-                    this.SaveGameProvider.SaveGame.TouchSpeedRight = this.SpeedRight.GetRectData();
-                    this.SaveGameProvider.SaveGame.TouchTiltLeft = this.TiltLeft.GetRectData();
-                    this.SaveGameProvider.SaveGame.TouchTiltRight = this.TiltRight.GetRectData();
-                    this.SaveGameProvider.SaveGame.TouchAction0 = this.Action0.GetRectData();
-                    this.SaveGameProvider.SaveGame.TouchAction1 = this.Action1.GetRectData();
-                    this.SaveGameProvider.SaveGame.TouchAction2 = this.Action2.GetRectData();
+                    this.SaveGameProvider.SaveGame.ResetTouchToDefault();
                     this.SaveGameProvider.Persist();
 
                     this.SetActiveAndInput(false);
