@@ -86,6 +86,32 @@ namespace Zenvelin.Tests
         }
 
         [Fact]
+        public void TheLevelListComesBackToEachRegionsOwnScrollPosition()
+        {
+            BootToMenu();
+            SaveGame.UnlockLevel(1, 1, 1);
+            SaveGame.UnlockLevel(2, 1, 1);
+            // The list scrolls: its content is five views wide.
+            var scroll = Object.FindObjectOfType<UiLevels>().LevelsScrollRect;
+            ((RectTransform)scroll.transform).sizeDelta = new Vector2(1000f, 100f);
+            scroll.content.sizeDelta = new Vector2(5000f, 100f);
+            void Open(string difficultyBtn, float scrollTo)
+            {
+                Do("click Btn Levels Back To Region");
+                if (difficultyBtn != null) Do("click " + difficultyBtn);
+                Do("click Btn Region 1");
+                Until(() => Shown("Btn Level 1-0"));
+                if (scrollTo >= 0f) { scroll.horizontalNormalizedPosition = scrollTo; Do("wait 0.1"); }
+            }
+
+            // Region 1 of difficulty 1 and of difficulty 2 are two regions of the game.
+            Open(null, 0.75f);
+            Open("DifficultyNextBtn", 0.25f);
+            Open("DifficultyPrevBtn", -1f);
+            Assert.Equal(0.75f, scroll.horizontalNormalizedPosition, 3);
+        }
+
+        [Fact]
         public void WithoutKeysALevelThatDropsItemsWarnsFirst()
         {
             BootToMenu();

@@ -135,7 +135,7 @@ namespace Zenvelin.SBR2
             LevelsScrollRect.ForceUpdate();
 
             // Scroll to start or last scroll pos or to currently open level.
-            float lastScrollViewPos = getLastViewedLevel(this.region);
+            float lastScrollViewPos = getLastViewedLevel(regionNr);
             bool focusMostRightUnlockedLevel = false;
             // Touch and mouse users get their saved scroll position back; gamepad users always
             // jump to the furthest unlocked level so that a selection exists for navigation.
@@ -179,7 +179,7 @@ namespace Zenvelin.SBR2
                     LevelsScrollRect.horizontalNormalizedPosition = 0;
                     // Stores the start position so that the next visit to this region restores the
                     // scroll instead of searching again.
-                    setLastScrollViewPos(this.region, LevelsScrollRect.horizontalNormalizedPosition);
+                    setLastScrollViewPos(regionNr, LevelsScrollRect.horizontalNormalizedPosition);
                     // focus first button on start
                     FocusButton(AllLevelButtons.FirstNonAlloc((b) => 
                                 { 
@@ -500,9 +500,8 @@ namespace Zenvelin.SBR2
 
         private void scrollChanged(Vector2 pos)
         {
-            // Saved under the field region, which is the in-difficulty index used by
-            // getLastViewedLevel, not the total region number.
-            setLastScrollViewPos(region, LevelsScrollRect.horizontalNormalizedPosition);
+            // Saved under the total region number, as Show reads it with getLastViewedLevel.
+            setLastScrollViewPos(Config.GetTotalRegionNr(difficulty, region), LevelsScrollRect.horizontalNormalizedPosition);
         }
     }
 }
