@@ -336,6 +336,11 @@ namespace Zenvelin.Tests
                 Until(Shown<DialogTermsOfService>);
                 Assert.True(SaveGame.IntroMessageRead);
                 Assert.True(Dialog<DialogTermsOfService>().DemoBanner.activeSelf);
+                // The demo's paragraph has no heading: its text loses the left indent of the heading column, and only that.
+                var paragraph = Dialog<DialogTermsOfService>().GetComponentInChildren<UiLegalTextParagraph>();
+                paragraph.TextTf.margin = new Vector4(200f, 0f, 0f, 10f);
+                paragraph.SetData(Config.LegalDemoParagraphs[0].Text, Config.LegalDemoParagraphs[0].ShortText);
+                Assert.Equal(new Vector4(0f, 0f, 0f, 10f), paragraph.TextTf.margin);
                 Do("click ButtonYes");
                 UntilReady();
                 Assert.StartsWith("Rider ", SaveGame.Name);

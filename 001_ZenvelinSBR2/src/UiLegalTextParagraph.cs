@@ -22,9 +22,9 @@ namespace Zenvelin.SBR2
 
                 // disable left padding
                 var textMargin = TextTf.margin;
-                // In a TMP margin, w is the left side; only it is cleared, and later calls with a
+                // In a TMP margin, x is the left side; only it is cleared, and later calls with a
                 // short text do not put it back.
-                textMargin.w = 0;
+                textMargin.x = 0;
                 TextTf.margin = textMargin;
             }
             else
