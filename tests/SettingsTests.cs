@@ -254,6 +254,19 @@ namespace Zenvelin.Tests
             int level = QualitySettings.GetQualityLevel();
             Do("click Btn Main Quality Minus");
             Assert.Equal(System.Math.Max(level - 1, 0), QualitySettings.GetQualityLevel());
+            // Its reward gives five chips (taken with the menu closed); the render toggles keep it open.
+            var save = Save.SaveGame;
+            int chips = save.GetResource(Resource.Chip), gems = save.GetResource(Resource.Gem);
+            Do("click Btn Main Debug Reward");
+            Do("click Btn Main Debug Open Ctn");
+            Until(() => { if (GameObject.Find("ContinueBtn") != null) Do("click ContinueBtn"); return Game().Rewards.Finished; });
+            Assert.Equal(chips + 5, save.GetResource(Resource.Chip));
+            Assert.Equal(gems, save.GetResource(Resource.Gem));
+            Do("click Btn Main Debug Open Ctn");
+            bool shadows = UtilsUniversalRenderPipelineAsset.CurrentMainLightCastShadows;
+            Do("click Btn Main Toggle Shadows");
+            Assert.Equal(!shadows, UtilsUniversalRenderPipelineAsset.CurrentMainLightCastShadows);
+            Assert.True(overlay.MainDebugCtn.activeSelf);
             Do("click Btn Main Debug Server");
             Assert.False(overlay.MainDebugCtn.activeSelf);
             Do("click Btn Server Back");

@@ -114,8 +114,8 @@ namespace Zenvelin.SBR2
 				{
 					var rewards = Utils.FindObjectInAllLoadedScenes<Rewards>();
 					AbilityReward armor = null;
-					// A bundle with 5 as its fourth value, the only non-zero amount.
-					var chips = new ResourceBundle(0, 0, 0, 5, 0, 0, 0);
+					// A bundle with 5 as its sixth value (chips), the only non-zero amount.
+					var chips = new ResourceBundle(0, 0, 0, 0, 0, 5, 0);
 
 					var reward = new RewardBundle(null, armor, chips, 0);
 					
@@ -278,23 +278,20 @@ namespace Zenvelin.SBR2
 					this.UiDebugServerCtn.SetActiveAndInput(true);
 					return true;
 				}
-
-				// Every matched button above returns before this point, so the hideAfter = false
-				// assignments never reach it. Only unmatched names and the shadows button get
-				// here, and hideAfter is always true at this point.
-				if (hideAfter)
-				{
-					this.gameObject.SetActive(false);
-				}
-
-				// This check runs after the menu has been hidden, so toggling shadows also closes
-				// the menu.
-				if (target.name.Contains("Btn Main Toggle Shadows"))
+				else if (target.name.Contains("Btn Main Toggle Shadows"))
 				{
 					UtilsUniversalRenderPipelineAsset.CurrentMainLightCastShadows = !UtilsUniversalRenderPipelineAsset.CurrentMainLightCastShadows;
 					updateCastShadowsText();
 					hideAfter = false;
 					return true;
+				}
+
+				// Every matched button above returns before this point, so the hideAfter = false
+				// assignments never reach it. Only unmatched names get here, and hideAfter is
+				// always true at this point.
+				if (hideAfter)
+				{
+					this.gameObject.SetActive(false);
 				}
 
 			}
