@@ -142,6 +142,8 @@ namespace Zenvelin.SBR2
 				inventory.AddNewItem(ItemFactory.Instance.CreateItem(Mechanic.TimeMachine, ItemQuality.Common, 1, 1, 1, true));
 			if (!inventory.HasMechanic(Mechanic.Gravity))
 				inventory.AddNewItem(ItemFactory.Instance.CreateItem(Mechanic.Gravity, ItemQuality.Common, 1, 1, 1, true));
+			if (!inventory.HasMechanic(Mechanic.Rocket))
+				inventory.AddNewItem(ItemFactory.Instance.CreateItem(Mechanic.Rocket, ItemQuality.Common, 1, 1, 1, true));
 
 			// Checks are independent and in this order, so a name matching several substrings gets
 			// the last matching preset; "Level Gravity" also matches "Gravity". Only the three
@@ -161,8 +163,6 @@ namespace Zenvelin.SBR2
 			if (DebugLevels[debugLevelIndex].name.Contains("Forcefield"))
 			{
 				game.Inventory.SetItemInSlot(SlotCategory.Action0, inventory.GetFirstItemWithMechanic(Mechanic.Boost));
-				// Rocket is not in the added set above, so this slot is set to whatever
-				// GetFirstItemWithMechanic returns when the inventory has none.
 				game.Inventory.SetItemInSlot(SlotCategory.Action1, inventory.GetFirstItemWithMechanic(Mechanic.Rocket));
 				game.Inventory.SetItemInSlot(SlotCategory.Action2, inventory.GetFirstItemWithMechanic(Mechanic.ForceField));
 			}
