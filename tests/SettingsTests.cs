@@ -280,6 +280,36 @@ namespace Zenvelin.Tests
             Assert.False(gameDebug.GameDebugButtonsCtn.activeSelf);
         }
 
+        [Fact]
+        public void ADebugBuildsRaceTakesEachSlotChoiceOnceAndItsTestLevelPresetsEquipTheRocket()
+        {
+            System.Environment.SetEnvironmentVariable("SBR2_DEBUG", "1");
+            BootToRace();
+            // The test levels as the Forcefield and Level Rocket presets: each equips the rocket it grants.
+            var levels = Object.FindObjectOfType<GameDebugTestLevel>().DebugLevels;
+            levels[0].name = "Level Forcefield";
+            levels[1].name = "Level Rocket";
+            Do("click Btn ChangeLevel");
+            Assert.Equal(Mechanic.Rocket, Game().Inventory.GetMechanicInSlot(SlotCategory.Action1));
+            Until(() => Game().StateMachine.State == SBR2.Game.GameState.WaitingToRace);
+            Do("click Btn ChangeLevel");
+            Assert.Equal(Mechanic.Rocket, Game().Inventory.GetMechanicInSlot(SlotCategory.Action2));
+            Until(() => Game().StateMachine.State == SBR2.Game.GameState.WaitingToRace);
+
+            // The slots panel, closed through the info toggle and opened again, assigns a choice once.
+            Do("click Btn Main Debug Open Ctn");
+            Do("click Btn Main Debug Game");
+            Do("click ToggleSlotsBtn");
+            Do("click Btn ToggleInfo");
+            Do("click ToggleSlotsBtn");
+            var inventory = Game().Inventory;
+            int changes = 0;
+            inventory.OnSlotItemsChanged += i => changes++;
+            var action0 = Object.FindObjectOfType<GameDebug>().UiGameDebugSlots.DebugSlotAction0;
+            action0.onValueChanged.Invoke(action0.options.FindIndex(o => o.text != "-"));
+            Assert.Equal(1, changes);
+        }
+
         public override void Dispose()
         {
             Config.Debug = false;

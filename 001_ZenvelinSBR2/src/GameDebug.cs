@@ -86,9 +86,9 @@ namespace Zenvelin.SBR2
 
 				if(isOn)
 				{
-					// Listeners are added every time the panel opens and removed when it closes;
-					// closing first keeps each callback from being registered twice and firing
-					// twice per change.
+					// Listeners are added every time the panel opens and removed when it closes
+					// through here; debugSetupSlotDropDown drops an earlier one first, as the panel
+					// also closes through ToggleInfo and GameClose without removing them.
 					debugSetupSlotDropDown(UiGameDebugSlots.DebugSlotAction0, MechanicCategory.Active, SlotCategory.Action0, debugOnSlotAction0ValueChanged);
 					debugSetupSlotDropDown(UiGameDebugSlots.DebugSlotAction1, MechanicCategory.Active, SlotCategory.Action1, debugOnSlotAction1ValueChanged);
 					debugSetupSlotDropDown(UiGameDebugSlots.DebugSlotAction2, MechanicCategory.Active, SlotCategory.Action2, debugOnSlotAction2ValueChanged);
@@ -152,6 +152,7 @@ namespace Zenvelin.SBR2
 			var items = Game.Inventory.GetItemsInCategory(category);
 			// The listener is attached before the options change; the selection below uses
 			// SetValueWithoutNotify so filling the list does not assign items or restart the game.
+			dropDown.onValueChanged.RemoveListener(call);
 			dropDown.onValueChanged.AddListener(call);
 			dropDown.ClearOptions();
 			List<string> options = items.Select(item => item.InventoryId + ": " + item.GetNameDebug()).ToList();
