@@ -58,6 +58,24 @@ namespace Zenvelin.Tests
             Until(() => !Game().IsALevelLoaded && GameObject.Find("Btn Level 0-1") != null);
         }
 
+        /// <summary>A level trigger as a level scene holds it, with its collider child name + "Trigger", under parent, else under the receiver it acts on.</summary>
+        protected static T Trigger<T>(string name, GameObject receiver = null, Component parent = null) where T : Component
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            var trigger2D = new GameObject(name + "Trigger");
+            trigger2D.transform.SetParent(go.transform, false);
+            trigger2D.AddComponent<BoxCollider2D>();
+            var t = go.AddComponent<T>();
+            if (t is TriggerInLevel tl) { tl.Trigger2D = trigger2D.AddComponent<Zenvelin.Helpers.Trigger2D>(); if (receiver != null) tl.ReceiversInLevel = new[] { receiver }; }
+            if (t is TriggerAreaInLevel ta) { ta.Trigger2D = trigger2D.AddComponent<Zenvelin.Helpers.Trigger2D>(); ta.triggerLayers = ~0; }
+            SerializedDefaults.Fill(t, go);
+            if (parent != null || receiver != null) go.transform.SetParent(parent != null ? parent.transform : receiver.transform, false);
+            go.SetActive(true);
+            EngineLoop.Frame();
+            return t;
+        }
+
         protected T Await<T>(Task<T> task) { Until(() => task.IsCompleted); return task.Result; }
         protected T Await<T>(T request) where T : SBR2.server.Request { Until(() => request.Finished); return request; }
 

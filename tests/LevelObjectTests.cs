@@ -21,23 +21,6 @@ namespace Zenvelin.Tests
         }
 
         /// <summary>A trigger with its collider child, as placed in a level.</summary>
-        static T Trigger<T>(string name, GameObject receiver = null) where T : Component
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            var trigger2D = new GameObject("Trigger2D");
-            trigger2D.transform.SetParent(go.transform, false);
-            trigger2D.AddComponent<BoxCollider2D>();
-            var t = go.AddComponent<T>();
-            if (t is TriggerInLevel tl) { tl.Trigger2D = trigger2D.AddComponent<Trigger2D>(); if (receiver != null) tl.ReceiversInLevel = new[] { receiver }; }
-            if (t is TriggerAreaInLevel ta) { ta.Trigger2D = trigger2D.AddComponent<Trigger2D>(); ta.triggerLayers = ~0; }
-            SerializedDefaults.Fill(t, go);
-            if (receiver != null) go.transform.SetParent(receiver.transform, false);
-            go.SetActive(true);
-            EngineLoop.Frame();
-            return t;
-        }
-
         [Fact]
         public void TriggersReachTheBikeTheGameAndTheirReceiversAndPickupsRewind()
         {

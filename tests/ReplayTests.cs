@@ -126,9 +126,8 @@ namespace Zenvelin.Tests
             rewinders.transform.SetParent(Named("Level").transform, false);
             var pickup = new GameObject("Pickup").AddComponent<PickupInLevel>();
             pickup.transform.SetParent(rewinders.transform, false);
-            var collect = Trigger<TriggerInLevel>(pickup, "CollectTrigger");
-            collect.ReceiversInLevel = new[] { pickup.gameObject };
-            var area = Trigger<TriggerAreaInLevel>(rewinders, "AreaTrigger");
+            Trigger<TriggerInLevel>("Collect", pickup.gameObject);
+            var area = Trigger<TriggerAreaInLevel>("Area", parent: rewinders);
 
             Race();
             Host.Wait(0.5f);
@@ -155,23 +154,6 @@ namespace Zenvelin.Tests
             // The rewound pickup is collected again.
             Do("touch CollectTrigger");
             Assert.False(pickup.gameObject.activeSelf);
-        }
-
-        /// <summary>A level trigger under parent with its collider child named name, as a level scene holds it.</summary>
-        static T Trigger<T>(Component parent, string name) where T : Component
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.SetActive(false);
-            go.transform.SetParent(parent.transform, false);
-            var trigger2D = new GameObject(name).AddComponent<Zenvelin.Helpers.Trigger2D>();
-            trigger2D.gameObject.AddComponent<BoxCollider2D>();
-            trigger2D.transform.SetParent(go.transform, false);
-            var t = go.AddComponent<T>();
-            if (t is TriggerInLevel tl) tl.Trigger2D = trigger2D;
-            if (t is TriggerAreaInLevel ta) ta.Trigger2D = trigger2D;
-            SerializedDefaults.Fill(t, go);
-            go.SetActive(true);
-            return t;
         }
     }
 }
