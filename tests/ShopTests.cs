@@ -145,6 +145,12 @@ namespace Zenvelin.Tests
             Assert.DoesNotContain(offer, shop.Items);
             Assert.Equal(Resource.MetalParts, shop.GetRefreshPrice(1).Resource);
             Assert.True(Config.GetSecondsUntilNextShopRefresh(SaveGame) > Config.RefreshingShopDelayInSeconds - 60);
+
+            // A reset, which has no save game, stocks the shop anew for the first level.
+            offer = shop.Items[0];
+            shop.Reset();
+            Assert.NotEmpty(shop.Items);
+            Assert.DoesNotContain(offer, shop.Items);
         }
 
         [Fact]

@@ -177,7 +177,7 @@ namespace Zenvelin.SBR2
                 PurchasedRefreshWithCoinsInThisSession = false;
             }
 
-            refreshItems(saveGame.Inventory, maxDifficulty, maxRegion, maxLevel);
+            refreshItems(saveGame?.Inventory, maxDifficulty, maxRegion, maxLevel);
             refreshMapPacks(maxDifficulty, maxRegion, maxLevel);
         }
 
@@ -251,7 +251,7 @@ namespace Zenvelin.SBR2
                 // boost price with coins
                 if (price.Resource == Resource.Coin)
                 {
-                    var bestItemWithMechanic = inventory.GetBestItemWithMechanic(createdItem.Mechanic);
+                    var bestItemWithMechanic = inventory?.GetBestItemWithMechanic(createdItem.Mechanic);
                     // Multiplier is the power gain over the best owned item of the same mechanic,
                     // times the total upgrade count, and is never below 1. For example, a gain of
                     // 0.5 with 4 upgrades gives 2, which doubles the price. No gain, or a weaker
