@@ -156,8 +156,8 @@ namespace Zenvelin.Tests
             Assert.True(a.activeSelf && c.activeSelf && !b.activeSelf && !d.activeSelf);
             Assert.False(trailer.Music.isPlaying);
 
-            // The race starts the music and the start effects; the timed scenes follow, each
-            // switching the biome, the second list too.
+            // The race starts the music and the start effects; the timed scenes follow, the
+            // first list's switching the biome, the second list's leaving it.
             Input.SimulateKeyDown(Zenvelin.SBR2.Game.KeySpeedRight);
             Until(() => State == Zenvelin.SBR2.Game.GameState.Racing);
             EngineLoop.Frame();
@@ -168,7 +168,7 @@ namespace Zenvelin.Tests
             Assert.Equal(BiomeType.Winter, trailer.BiomeManager.CurrentBiome);
             Host.Wait(0.5f);
             Assert.True(d.activeSelf && !c.activeSelf);
-            Assert.Equal(BiomeType.Forest, trailer.BiomeManager.CurrentBiome);
+            Assert.Equal(BiomeType.Winter, trailer.BiomeManager.CurrentBiome);
 
             // A pause starts the schedule over.
             Do("key Escape");

@@ -108,13 +108,13 @@ namespace Zenvelin.SBR2
                     // Unscaled time keeps the schedule tied to real time even if the time scale
                     // changes.
                     time += Time.unscaledDeltaTime;
-                    UpdateGoSwap(prevTime, TimedObjects);
+                    UpdateGoSwap(prevTime, TimedObjects, true);
                     UpdateGoSwap(prevTime, TimedObjects2);
                 }
             }
         }
 
-        private void UpdateGoSwap(float prevTime, List<TimeToGo> timedObjects)
+        private void UpdateGoSwap(float prevTime, List<TimeToGo> timedObjects, bool changeBiome = false)
         {
             GameObject nextGo = null;
             foreach (var timeToGo in timedObjects)
@@ -127,9 +127,11 @@ namespace Zenvelin.SBR2
 
                     nextGo = timeToGo.GameObject;
 
-                    // The biome changes for every list that triggers, including TimedObjects2,
-                    // which InitGoSwap leaves without a biome change.
-                    BiomeManager.ChangeBiomeTo((BiomeType)timeToGo.TerrainType, false);
+                    // Only the first list changes the biome, as in InitGoSwap.
+                    if (changeBiome)
+                    {
+                        BiomeManager.ChangeBiomeTo((BiomeType)timeToGo.TerrainType, false);
+                    }
                 }
             }
 
