@@ -165,6 +165,15 @@ namespace Zenvelin.Tests
             Until(() => !Shown("Tutorial EquipFirstBikeItem"));
             Assert.True(SaveGame.IsTutorialCompleted(SaveGame.Tutorial.EquipFirstBikeItem));
             Until(() => Object.FindObjectOfType<UiInventory>() != null);
+
+            // Shown again over a plain button, the step hooks that button, not the tab it hooked before.
+            var plain = SerializedDefaults.NewObject("Btn Plain");
+            plain.transform.SetParent(Object.FindObjectOfType<UiMainMenuTabBar>().transform, false);
+            plain.AddComponent<UnityEngine.UI.Button>();
+            bool completed = false;
+            Main.Instance.ShowMenuTutorialStep(SaveGame.Tutorial.EquipFirstBikeItem, 1, t => completed = true, new[] { plain.GetComponent<RectTransform>() });
+            Do("click Btn Plain");
+            Assert.True(completed);
         }
     }
 }

@@ -55,8 +55,9 @@ namespace Zenvelin.SBR2
 
 		/// <summary>
 		/// A non-null target array replaces the targets; each target counts as an event trigger if
-		/// one is in its children, otherwise as a submit handler. Either list is only replaced when
-		/// the scan found at least one entry, so a scan that finds nothing keeps the previous list.
+		/// one is in its children, otherwise as a submit handler. A scan that finds no target keeps
+		/// the previous lists; otherwise the triggers are replaced, and the submit handlers when the
+		/// scan found at least one.
 		/// </summary>
 		public void Show(string text, Action<SaveGame.Tutorial> onComplete, RectTransform[] encapsulationTargets = null)
 		{
@@ -85,7 +86,7 @@ namespace Zenvelin.SBR2
 
 				}
 
-				if (eventTriggers.Count > 0)
+				if (eventTriggers.Count > 0 || submitHandlers.Count > 0)
 				{
 					ActiveTriggers = eventTriggers;
 				}
